@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class AutoDestroy : MonoBehaviour {
+	public float time = 3f;
+	
+	void Start () {
+	}
+}

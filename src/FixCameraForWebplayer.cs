@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FixCameraForWebplayer : MonoBehaviour
+{
+	private Camera _uiCamera;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class GameFlowMigrater : MonoBehaviour
+{
+	public string filename = "GameFlow.prefab";
+}
