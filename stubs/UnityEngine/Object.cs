@@ -146,7 +146,7 @@ namespace UnityEngine
 				bool all = t.Assembly == StubsAssembly;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsInitOnly || f.IsNotSerialized)
+					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)))
 						continue;
 					if (!all && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)
 						continue;
@@ -190,7 +190,7 @@ namespace UnityEngine
 				}
 				return result;
 			}
-			if (vt.IsSerializable && vt.Assembly != typeof(object).Assembly && !(vt.Namespace ?? "").StartsWith("System"))
+			if (vt.IsDefined(typeof(SerializableAttribute), false) && vt.Assembly != typeof(object).Assembly && !(vt.Namespace ?? "").StartsWith("System"))
 			{
 				object result = vt.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
 					? Activator.CreateInstance(vt, true) : RuntimeHelpers.GetUninitializedObject(vt);
