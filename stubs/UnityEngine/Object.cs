@@ -148,7 +148,7 @@ namespace UnityEngine
 				{
 					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)))
 						continue;
-					if (!all && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)
+					if (!all && !f.IsPublic)
 						continue;
 					object v = CopyValue(f.GetValue(from), map, depth, all);
 					if (v != Skip)

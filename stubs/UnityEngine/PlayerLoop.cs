@@ -225,19 +225,19 @@ namespace UnityEngine
 				return null;
 			MethodInfo method = methods.FirstOrDefault(m => m.GetParameters().Length == (value == null ? 0 : 1)
 				&& (value == null || Accepts(m.GetParameters()[0].ParameterType, value))) ?? methods[0];
-			object[] args = null;
-			if (method.GetParameters().Length == 1)
-			{
-				Type pt = method.GetParameters()[0].ParameterType;
-				object arg = value;
-				if (arg == null)
-					arg = pt.IsValueType ? Activator.CreateInstance(pt) : null;
-				else if (!pt.IsInstanceOfType(arg))
-					arg = Convert.ChangeType(arg, pt, CultureInfo.InvariantCulture);
-				args = new[] { arg };
-			}
 			try
 			{
+				object[] args = null;
+				if (method.GetParameters().Length == 1)
+				{
+					Type pt = method.GetParameters()[0].ParameterType;
+					object arg = value;
+					if (arg == null)
+						arg = pt.IsValueType ? Activator.CreateInstance(pt) : null;
+					else if (!pt.IsInstanceOfType(arg))
+						arg = Convert.ChangeType(arg, pt, CultureInfo.InvariantCulture);
+					args = new[] { arg };
+				}
 				return method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, args, null);
 			}
 			catch (Exception e)
