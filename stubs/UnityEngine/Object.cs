@@ -66,14 +66,15 @@ namespace UnityEngine
 			return null;
 		}
 		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-		public static Object[] FindObjectsOfType(Type type) => new List<Object>(PlayerLoop.LiveObjects(type)).ToArray();
-		public static T[] FindObjectsOfType<T>() where T : Object
+		// The array has the element type asked for, so callers may cast it.
+		public static Object[] FindObjectsOfType(Type type)
 		{
-			var list = new List<T>();
-			foreach (Object o in PlayerLoop.LiveObjects(typeof(T)))
-				list.Add((T)o);
-			return list.ToArray();
+			var list = new List<Object>(PlayerLoop.LiveObjects(type));
+			var result = (Object[])Array.CreateInstance(type, list.Count);
+			list.CopyTo(result);
+			return result;
 		}
+		public static T[] FindObjectsOfType<T>() where T : Object => (T[])FindObjectsOfType(typeof(T));
 
 		// ---- Instantiate: copy the hierarchy, then its serialized fields with references remapped ----
 
