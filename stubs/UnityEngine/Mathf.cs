@@ -1,0 +1,110 @@
+// Stand-in for UnityEngine.Mathf: float maths helpers, including Perlin noise.
+using System;
+namespace UnityEngine
+{
+	public static class Mathf
+	{
+		public const float PI = (float)Math.PI;
+		public const float Deg2Rad = PI / 180f;
+		public const float Rad2Deg = 180f / PI;
+		public const float Infinity = float.PositiveInfinity;
+		public const float NegativeInfinity = float.NegativeInfinity;
+		public static readonly float Epsilon = float.Epsilon;
+
+		public static float Sin(float f) => (float)Math.Sin(f);
+		public static float Cos(float f) => (float)Math.Cos(f);
+		public static float Tan(float f) => (float)Math.Tan(f);
+		public static float Asin(float f) => (float)Math.Asin(f);
+		public static float Acos(float f) => (float)Math.Acos(f);
+		public static float Atan(float f) => (float)Math.Atan(f);
+		public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
+		public static float Sqrt(float f) => (float)Math.Sqrt(f);
+		public static float Pow(float f, float p) => (float)Math.Pow(f, p);
+		public static float Exp(float p) => (float)Math.Exp(p);
+		public static float Log(float f) => (float)Math.Log(f);
+		public static float Log10(float f) => (float)Math.Log10(f);
+
+		public static float Abs(float f) => Math.Abs(f);
+		public static int Abs(int v) => Math.Abs(v);
+		public static float Min(float a, float b) => a < b ? a : b;
+		public static int Min(int a, int b) => a < b ? a : b;
+		public static float Min(params float[] v) { float m = v.Length > 0 ? v[0] : 0f; foreach (float f in v) if (f < m) m = f; return m; }
+		public static int Min(params int[] v) { int m = v.Length > 0 ? v[0] : 0; foreach (int i in v) if (i < m) m = i; return m; }
+		public static float Max(float a, float b) => a > b ? a : b;
+		public static int Max(int a, int b) => a > b ? a : b;
+		public static float Max(params float[] v) { float m = v.Length > 0 ? v[0] : 0f; foreach (float f in v) if (f > m) m = f; return m; }
+		public static int Max(params int[] v) { int m = v.Length > 0 ? v[0] : 0; foreach (int i in v) if (i > m) m = i; return m; }
+		public static float Sign(float f) => f >= 0f ? 1f : -1f;
+
+		// Unity rounds halves to even, as Math.Round does by default.
+		public static float Round(float f) => (float)Math.Round(f);
+		public static int RoundToInt(float f) => (int)Math.Round(f);
+		public static float Floor(float f) => (float)Math.Floor(f);
+		public static int FloorToInt(float f) => (int)Math.Floor(f);
+		public static float Ceil(float f) => (float)Math.Ceiling(f);
+		public static int CeilToInt(float f) => (int)Math.Ceiling(f);
+
+		public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
+		public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
+		public static float Clamp01(float v) => v < 0f ? 0f : v > 1f ? 1f : v;
+
+		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+		public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
+		public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
+		public static float MoveTowards(float current, float target, float maxDelta) =>
+			Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
+		public static float SmoothStep(float from, float to, float t)
+		{
+			t = Clamp01(t);
+			t = -2f * t * t * t + 3f * t * t;
+			return to * t + from * (1f - t);
+		}
+		public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
+		public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Math.Abs(t - length); }
+		public static bool Approximately(float a, float b) =>
+			Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
+
+		// Gradient noise on a lattice of pseudo-random gradients, in about 0..1 (0.5 at lattice points).
+		static readonly int[] _perm = MakePermutation();
+
+		static int[] MakePermutation()
+		{
+			var p = new int[512];
+			var rng = new System.Random(1);
+			for (int i = 0; i < 256; i++) p[i] = i;
+			for (int i = 255; i > 0; i--) { int j = rng.Next(i + 1); (p[i], p[j]) = (p[j], p[i]); }
+			for (int i = 0; i < 256; i++) p[256 + i] = p[i];
+			return p;
+		}
+
+		static float Fade(float t) => t * t * t * (t * (t * 6f - 15f) + 10f);
+
+		static float Grad(int hash, float x, float y)
+		{
+			switch (hash & 7)
+			{
+				case 0: return x + y;
+				case 1: return -x + y;
+				case 2: return x - y;
+				case 3: return -x - y;
+				case 4: return x;
+				case 5: return -x;
+				case 6: return y;
+				default: return -y;
+			}
+		}
+
+		public static float PerlinNoise(float x, float y)
+		{
+			int xi = FloorToInt(x) & 255, yi = FloorToInt(y) & 255;
+			float xf = x - Floor(x), yf = y - Floor(y);
+			float u = Fade(xf), v = Fade(yf);
+			int aa = _perm[_perm[xi] + yi], ab = _perm[_perm[xi] + yi + 1];
+			int ba = _perm[_perm[xi + 1] + yi], bb = _perm[_perm[xi + 1] + yi + 1];
+			float n = LerpUnclamped(
+				LerpUnclamped(Grad(aa, xf, yf), Grad(ba, xf - 1f, yf), u),
+				LerpUnclamped(Grad(ab, xf, yf - 1f), Grad(bb, xf - 1f, yf - 1f), u), v);
+			return Clamp01(0.5f + n * 0.5f);
+		}
+	}
+}

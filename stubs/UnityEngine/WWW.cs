@@ -1,0 +1,149 @@
+// Stand-in for UnityEngine.WWW and WWWForm. Real HTTP only to this machine (loopback), off-thread;
+// file:// reads the file. A request to any other host is not sent: it is recorded in Requests and
+// finishes with an error, as when offline. A coroutine yielding a WWW waits until isDone.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+namespace UnityEngine
+{
+	public class WWWForm
+	{
+		readonly List<(string name, byte[] value, string fileName, string mimeType)> _fields = new List<(string, byte[], string, string)>();
+		readonly string _boundary = "----form" + Guid.NewGuid().ToString("N");
+
+		public void AddField(string fieldName, string value) =>
+			_fields.Add((fieldName, Encoding.UTF8.GetBytes(value ?? ""), null, null));
+
+		public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
+
+		public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null) =>
+			_fields.Add((fieldName, contents, fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream"));
+
+		bool multipart => _fields.Any(f => f.fileName != null);
+
+		public Dictionary<string, string> headers => new Dictionary<string, string>
+		{
+			["Content-Type"] = multipart ? "multipart/form-data; boundary=\"" + _boundary + "\"" : "application/x-www-form-urlencoded"
+		};
+
+		public byte[] data
+		{
+			get
+			{
+				if (!multipart)
+					return Encoding.UTF8.GetBytes(string.Join("&", _fields.Select(f =>
+						WWW.EscapeURL(f.name) + "=" + WWW.EscapeURL(Encoding.UTF8.GetString(f.value)))));
+				var body = new MemoryStream();
+				void Write(string s) => body.Write(Encoding.UTF8.GetBytes(s));
+				foreach (var f in _fields)
+				{
+					Write("--" + _boundary + "\r\nContent-Disposition: form-data; name=\"" + f.name + "\"");
+					Write(f.fileName != null ? "; filename=\"" + f.fileName + "\"\r\nContent-Type: " + f.mimeType + "\r\n\r\n" : "\r\n\r\n");
+					body.Write(f.value);
+					Write("\r\n");
+				}
+				Write("--" + _boundary + "--\r\n");
+				return body.ToArray();
+			}
+		}
+	}
+
+	public class WWW : IDisposable
+	{
+		// Stand-in only: every request not sent because its host is not this machine (url, form or null).
+		public static readonly List<(string url, WWWForm form)> Requests = new List<(string, WWWForm)>();
+
+		static readonly HttpClient _http = new HttpClient();
+
+		readonly Task _task;
+		byte[] _bytes = new byte[0];
+		string _error;
+		Dictionary<string, string> _headers = new Dictionary<string, string>();
+
+		public WWW(string url) : this(url, (WWWForm)null) { }
+
+		public WWW(string url, WWWForm form)
+		{
+			this.url = url;
+			Uri uri;
+			if (!Uri.TryCreate(url, UriKind.Absolute, out uri))
+				_error = "Malformed URL: " + url;
+			else if (uri.IsFile)
+			{
+				if (File.Exists(uri.LocalPath)) _bytes = File.ReadAllBytes(uri.LocalPath);
+				else _error = "Couldn't open file " + uri.LocalPath;
+			}
+			else if (!uri.IsLoopback)
+			{
+				Requests.Add((url, form));
+				_error = "Could not resolve host: " + uri.Host;
+			}
+			else
+				_task = Send(uri, form);
+		}
+
+		async Task Send(Uri uri, WWWForm form)
+		{
+			try
+			{
+				var request = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, uri);
+				if (form != null)
+				{
+					request.Content = new ByteArrayContent(form.data);
+					request.Content.Headers.TryAddWithoutValidation("Content-Type", form.headers["Content-Type"]);
+				}
+				using (var response = await _http.SendAsync(request).ConfigureAwait(false))
+				{
+					var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+					{
+						["STATUS"] = "HTTP/" + response.Version + " " + (int)response.StatusCode + " " + response.ReasonPhrase
+					};
+					foreach (var h in response.Headers.Concat(response.Content.Headers))
+						headers[h.Key] = string.Join(", ", h.Value);
+					_bytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+					_headers = headers;
+					if (!response.IsSuccessStatusCode)
+						_error = (int)response.StatusCode + " " + response.ReasonPhrase;
+				}
+			}
+			catch (Exception e)
+			{
+				_error = e is HttpRequestException ? "Failed to connect to " + uri.Authority : e.Message;
+			}
+		}
+
+		public string url { get; }
+		public bool isDone => _task == null || _task.IsCompleted;
+		public float progress => isDone ? 1f : 0f;
+		public string error => isDone ? _error : null;
+		public byte[] bytes => isDone ? _bytes : new byte[0];
+		public string text => Encoding.UTF8.GetString(bytes);
+		public Dictionary<string, string> responseHeaders => isDone ? _headers : new Dictionary<string, string>();
+
+		// The downloaded image as a texture; bytes that are no image give Unity's 8 x 8 error texture.
+		public Texture2D texture
+		{
+			get
+			{
+				var t = new Texture2D(8, 8);
+				t.LoadImage(bytes);
+				return t;
+			}
+		}
+
+		public Texture2D textureNonReadable => texture;
+
+		public void LoadImageIntoTexture(Texture2D tex) => tex.LoadImage(bytes);
+
+		public AssetBundle assetBundle => isDone && _error == null && _bytes.Length > 0 ? new AssetBundle() : null;
+
+		public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
+
+		public void Dispose() { }
+	}
+}
