@@ -1,9 +1,7 @@
-// Stand-in for UnityEngine.Screen and the orientation enums: a 720 x 1280 portrait phone screen.
+// Stand-in for UnityEngine.Screen and ScreenOrientation: a 720 x 1280 portrait phone screen.
 namespace UnityEngine
 {
 	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = LandscapeLeft }
-
-	public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
 
 	public static class Screen
 	{

@@ -112,6 +112,69 @@ namespace UnityEngine
 			return png.ToArray();
 		}
 
+		// A baseline JPEG of the pixels at the block level: each 8 x 8 block keeps its mean colour (its
+		// DC term; no finer detail), in YCbCr with unit quantisation.
+		public byte[] EncodeToJPG()
+		{
+			var o = new MemoryStream();
+			void Seg(int marker, params byte[] body)
+			{
+				o.Write(new byte[] { 0xFF, (byte)marker, (byte)((body.Length + 2) >> 8), (byte)(body.Length + 2) });
+				o.Write(body);
+			}
+			o.Write(new byte[] { 0xFF, 0xD8 });
+			var dqt = new byte[65];
+			for (int i = 1; i < 65; i++) dqt[i] = 1;
+			Seg(0xDB, dqt);
+			Seg(0xC0, 8, (byte)(height >> 8), (byte)height, (byte)(width >> 8), (byte)width, 3, 1, 0x11, 0, 2, 0x11, 0, 3, 0x11, 0);
+			// DC codes: 4 bits each for sizes 0..11; AC: the end-of-block code alone, one bit.
+			var dht = new byte[1 + 16 + 12 + 1 + 16 + 1];
+			dht[4] = 12;
+			for (int i = 0; i < 12; i++) dht[17 + i] = (byte)i;
+			dht[29] = 0x10;
+			dht[30] = 1;
+			Seg(0xC4, dht);
+			Seg(0xDA, 3, 1, 0, 2, 0, 3, 0, 0, 63, 0);
+			int acc = 0, bits = 0;
+			void Put(int value, int n)
+			{
+				for (int i = n - 1; i >= 0; i--)
+				{
+					acc = acc << 1 | (value >> i & 1);
+					if (++bits < 8) continue;
+					o.WriteByte((byte)acc);
+					if (acc == 0xFF) o.WriteByte(0);
+					acc = bits = 0;
+				}
+			}
+			var prev = new int[3];
+			for (int by = 0; by < height; by += 8)
+				for (int bx = 0; bx < width; bx += 8)
+				{
+					var sum = new double[3];
+					for (int y = by; y < by + 8; y++)
+						for (int x = bx; x < bx + 8; x++)
+						{
+							Color32 c = _pixels[(height - 1 - Math.Min(y, height - 1)) * width + Math.Min(x, width - 1)];
+							sum[0] += 0.299 * c.r + 0.587 * c.g + 0.114 * c.b - 128;
+							sum[1] += -0.1687 * c.r - 0.3313 * c.g + 0.5 * c.b;
+							sum[2] += 0.5 * c.r - 0.4187 * c.g - 0.0813 * c.b;
+						}
+					for (int k = 0; k < 3; k++)
+					{
+						int dc = (int)Math.Round(sum[k] / 8), diff = dc - prev[k], size = 0;
+						prev[k] = dc;
+						while (Math.Abs(diff) >> size != 0) size++;
+						Put(size, 4);
+						Put(diff >= 0 ? diff : diff - 1, size);
+						Put(0, 1);
+					}
+				}
+			Put(0x7F, (8 - bits) % 8);
+			o.Write(new byte[] { 0xFF, 0xD9 });
+			return o.ToArray();
+		}
+
 		static void WriteInt(byte[] b, int at, int v)
 		{
 			b[at] = (byte)(v >> 24);

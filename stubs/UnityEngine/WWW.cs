@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 namespace UnityEngine
 {
@@ -61,6 +62,7 @@ namespace UnityEngine
 		static readonly HttpClient _http = new HttpClient();
 
 		readonly Task _task;
+		readonly CancellationTokenSource _cancel = new CancellationTokenSource();
 		byte[] _bytes = new byte[0];
 		string _error;
 		Dictionary<string, string> _headers = new Dictionary<string, string>();
@@ -97,7 +99,7 @@ namespace UnityEngine
 					request.Content = new ByteArrayContent(form.data);
 					request.Content.Headers.TryAddWithoutValidation("Content-Type", form.headers["Content-Type"]);
 				}
-				using (var response = await _http.SendAsync(request).ConfigureAwait(false))
+				using (var response = await _http.SendAsync(request, _cancel.Token).ConfigureAwait(false))
 				{
 					var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
 					{
@@ -105,7 +107,7 @@ namespace UnityEngine
 					};
 					foreach (var h in response.Headers.Concat(response.Content.Headers))
 						headers[h.Key] = string.Join(", ", h.Value);
-					_bytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+					_bytes = await response.Content.ReadAsByteArrayAsync(_cancel.Token).ConfigureAwait(false);
 					_headers = headers;
 					if (!response.IsSuccessStatusCode)
 						_error = (int)response.StatusCode + " " + response.ReasonPhrase;
@@ -144,6 +146,7 @@ namespace UnityEngine
 
 		public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
 
-		public void Dispose() { }
+		// Aborts a request still under way.
+		public void Dispose() => _cancel.Cancel();
 	}
 }
