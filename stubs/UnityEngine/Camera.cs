@@ -1,13 +1,10 @@
 // Stand-in for UnityEngine.Camera: maps between world, viewport and screen (720 x 1280) points.
 // Nothing renders; the camera's transform gives its position and rotation.
 using System;
-using System.Collections.Generic;
 namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		static readonly List<Camera> _enabled = new List<Camera>();
-
 		public bool orthographic { get; set; } = true;
 		public float orthographicSize { get; set; } = 1f;
 		public float fieldOfView { get; set; } = 60f;
@@ -19,12 +16,9 @@ namespace UnityEngine
 		public int pixelHeight => Screen.height;
 		public float aspect => (float)Screen.width / Screen.height;
 
-		// The first enabled camera tagged "MainCamera".
-		public static Camera main => _enabled.Find(c => c && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera");
-		public static Camera[] allCameras => _enabled.FindAll(c => c && c.gameObject.activeInHierarchy).ToArray();
-
-		void OnEnable() => _enabled.Add(this);
-		void OnDisable() => _enabled.Remove(this);
+		// The first enabled camera of an active object tagged "MainCamera".
+		public static Camera main => Array.Find(allCameras, c => c.CompareTag("MainCamera"));
+		public static Camera[] allCameras => Array.FindAll(FindObjectsOfType<Camera>(), c => c.enabled);
 
 		// Half the view's height at the given distance in front of the camera.
 		float HalfHeight(float distance) => orthographic ? orthographicSize : distance * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2);

@@ -16,6 +16,7 @@ namespace UnityEngine
 		public GameObject gameObject { get; internal set; }
 		public Transform transform => gameObject.transform;
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
+		public bool CompareTag(string t) => gameObject.tag == t;
 	}
 	public class Behaviour : Component { public bool enabled { get; set; } = true; }
 	public class MonoBehaviour : Behaviour { }
