@@ -33,7 +33,6 @@ namespace UnityEngine
 		public static implicit operator LayerMask(int v) => new LayerMask { value = v };
 
 		public static int NameToLayer(string name) => Array.IndexOf(_names, name);
-		public static string LayerToName(int layer) => layer >= 0 && layer < _names.Length ? _names[layer] ?? "" : "";
 
 		public static int GetMask(params string[] names)
 		{

@@ -142,7 +142,10 @@ namespace UnityEngine
 
 		public void LoadImageIntoTexture(Texture2D tex) => tex.LoadImage(bytes);
 
-		public AssetBundle assetBundle => isDone && _error == null && _bytes.Length > 0 ? new AssetBundle() : null;
+		AssetBundle _bundle;
+
+		// A downloaded bundle (its assets are blank placeholders); null while loading or on an error.
+		public AssetBundle assetBundle => isDone && _error == null && _bytes.Length > 0 ? _bundle ?? (_bundle = new AssetBundle()) : null;
 
 		public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
 
