@@ -5,12 +5,12 @@ using System.IO;
 using System.IO.Compression;
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, ETC_RGB4 = 34 }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
 	public class Texture : Object
 	{
-		public virtual int width { get; set; }
-		public virtual int height { get; set; }
+		public int width { get; protected set; }
+		public int height { get; protected set; }
 	}
 
 	public class Texture2D : Texture
@@ -19,20 +19,13 @@ namespace UnityEngine
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
-		{
-			this.format = format;
-			Resize(width, height);
-		}
-
-		public TextureFormat format { get; private set; }
-		public override int width { get => base.width; set => Resize(value, height); }
-		public override int height { get => base.height; set => Resize(width, value); }
+		// Pixels are kept as RGBA whatever the format.
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) => Resize(width, height);
 
 		void Resize(int w, int h)
 		{
-			base.width = w;
-			base.height = h;
+			width = w;
+			height = h;
 			_pixels = new Color32[Math.Max(0, w * h)];
 		}
 
@@ -53,7 +46,6 @@ namespace UnityEngine
 		{
 			if (!ImageSize(data, out int w, out int h)) return false;
 			Resize(w, h);
-			format = TextureFormat.RGBA32;
 			return true;
 		}
 
