@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using ArabicSupport;
 using JsonFx.Json;
 using System;
 using System.Collections.Generic;

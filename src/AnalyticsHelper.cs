@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.IO.Compression;
 using UnityEngine;
 using System.Collections;
-using DravaRio;
 using com.adjust.sdk;
 
 public class AnalyticsHelper : MonoBehaviour

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SimpleJSON;
 
 /// <summary>
 /// Shown when a GiveFreeBonusFromMatchable notification carries an advisor string; the booster is

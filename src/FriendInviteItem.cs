@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using SimpleJSON;
 
 public class FriendInviteItem : MonoBehaviour
 {

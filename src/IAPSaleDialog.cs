@@ -1,5 +1,4 @@
 using System;
-using Valdavio;
 
 /// <summary>
 /// Popup shown at most once per sale offer. It shows the best coin-pack discount and a countdown
@@ -23,7 +22,7 @@ public class IAPSaleDialog : DailyDialogBase
         HasAlreadyShownDialog = true;
 
         // Compute the maximum discount over all coin products.
-        Array values = Enum.GetValues(typeof (Valdavio.TypocalyptoProduct));
+        Array values = Enum.GetValues(typeof (TypocalyptoProduct));
         // Starts at 0, so the label reads 0 when no coin product has a positive discount.
         int maxDiscount = 0;
         foreach (object item in values)

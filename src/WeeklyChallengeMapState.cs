@@ -1,4 +1,3 @@
-using El;
 using System.Collections;
 using UnityEngine;
 
