@@ -28,7 +28,7 @@ public class BombTile : Tile
 			_alreadyActivated = true;
 			
 			NotificationCenter.Post(NotificationType.ActivatedBombTile, this);
-			TilePuzzleController.Instance.ProcessBomb(GridCoord, transform, tileColor);
+			TilePuzzleController.Instance.ProcessBomb(GridCoord, transform, tileColor, 1);
 			
 			SoundManager.Play(soundEvent);
 		};

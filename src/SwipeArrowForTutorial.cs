@@ -49,7 +49,7 @@ public class SwipeArrowForTutorial : MonoBehaviour
     private void OnShowNextTutorialStep(Notification note)
     {
         TutorialStep step = (TutorialStep)note.data;
-        if (step.actionType == TutorialStep.ActionType.SwipeTile)
+        if (step.actionType == TutorialStep.ActionType.Swipe)
         {
             gameObject.SetActive(true);
             

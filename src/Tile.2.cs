@@ -1116,7 +1116,7 @@ public class Tile : PoolObject
 		{
 			RestoreFromTutorial();
 			
-			if (tutorialStep.actionType == TutorialStep.ActionType.SwipeTiles)
+			if (tutorialStep.actionType == TutorialStep.ActionType.Swipe)
 			{
 				// In a swipe step, only the two swipe tiles among the highlighted ones stay
 				// interactive.

@@ -290,7 +290,7 @@ public class TilePlaceHolder : PlaceHolder
 	{
 		Tile p = TilePrefabsManager.Instance.GetTilePrefab(tileColor, tileMode);
 		
-		PoolObject pobj 	= Pool.Get(p, 1);
+		Pool pobj 	= Pool.Get(p, 1);
 		
 		
 		Tile d = (Tile)pobj.Spawn(

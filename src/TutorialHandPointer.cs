@@ -123,7 +123,7 @@ public class TutorialHandPointer : MonoBehaviour {
 		// before the action coroutines, which take localScale as their base.
 		AdjustHandScaleAndOrientation(step.handPosition);
 				
-		if (step.actionType == TutorialStep.ActionType.SwipeTileAtoB) {
+		if (step.actionType == TutorialStep.ActionType.Swipe) {
 			PuzzleGrid puzzleGrid = TilePuzzleController.Instance.puzzleGrid;
 
 			Vector3 fromPos = puzzleGrid.GetTilePlaceHolder(step.swipeFrom).transform.position;

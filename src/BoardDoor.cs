@@ -1,0 +1,67 @@
+using UnityEngine;
+
+/// <summary>
+/// The door in front of the board. Opening takes DOOR_TIME and then posts BoardDoorOpened. Closing
+/// at the end of a game posts BoardDoorClosed once closed, which brings the summary and ends the
+/// level; closing between rounds (endless mode, a duel's anagram) posts nothing.
+/// </summary>
+public class BoardDoor : MonoBehaviour, IDescribed
+{
+	private const float DOOR_TIME = 0.5f;
+
+	private static BoardDoor _instance;
+
+	private float _openness = 1f;
+	private int _animationId;
+
+	public static BoardDoor Instance
+	{
+		get
+		{
+			if (_instance == null)
+			{
+				_instance = FindObjectOfType(typeof(BoardDoor)) as BoardDoor;
+			}
+			return _instance;
+		}
+	}
+
+	private void Awake()
+	{
+		_instance = this;
+	}
+
+	public void Open()
+	{
+		MoveTo(1f, () => NotificationCenter.Post(NotificationType.BoardDoorOpened));
+	}
+
+	public void Close()
+	{
+		MoveTo(0f, null);
+	}
+
+	/// <summary>
+	/// Without a door on the screen the game ends at once.
+	/// </summary>
+	public static void CloseForEndOfGame()
+	{
+		if (Instance == null)
+		{
+			NotificationCenter.Post(NotificationType.BoardDoorClosed);
+			return;
+		}
+		Instance.MoveTo(0f, () => NotificationCenter.Post(NotificationType.BoardDoorClosed));
+	}
+
+	private void MoveTo(float openness, System.Action onDone)
+	{
+		MyTween.StopAnimation(this, _animationId);
+		_animationId = MyTween.ValueTo(this, _openness, openness, DOOR_TIME, value => _openness = value, 0f, MyTween.Ease.easeOutCubic, onDone);
+	}
+
+	public string Describe()
+	{
+		return _openness >= 1f ? "open" : _openness <= 0f ? "closed" : "moving";
+	}
+}

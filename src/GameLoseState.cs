@@ -1,0 +1,55 @@
+/// <summary>
+/// The level is lost. Out of moves, extra moves are offered first: accepted, they are added and
+/// play resumes; declined, or with no offer to make (endless mode, no move possible), GameLost is
+/// posted and the board's door closes, which brings the summary.
+/// </summary>
+public class GameLoseState : FSMState<TilePuzzleController, TilePuzzleTransition, TilePuzzleStateID>
+{
+	public GameLoseState()
+	{
+		stateID = TilePuzzleStateID.GameLoseState;
+	}
+
+	public override void OnEnter()
+	{
+		owner.StopHint();
+		if (EndlessModeManager.Instance.IsPlayingEndlessMode || MovesConstraint.Instance.MovesLeft > 0)
+		{
+			Lose();
+			return;
+		}
+		NotificationCenter.AddListener(OnUserProcessedOfferToContinuePlayingDialog, NotificationType.UserProcessedOfferToContinuePlayingDialog);
+		NotificationCenter.Post(NotificationType.OfferToContinuePlaying);
+	}
+
+	public override void OnExit()
+	{
+		NotificationCenter.RemoveListener(OnUserProcessedOfferToContinuePlayingDialog, NotificationType.UserProcessedOfferToContinuePlayingDialog);
+	}
+
+	public override void OnUpdate()
+	{
+	}
+
+	/// <summary>
+	/// note.data is the price paid, or -1 when declined.
+	/// </summary>
+	private void OnUserProcessedOfferToContinuePlayingDialog(Notification note)
+	{
+		NotificationCenter.RemoveListener(OnUserProcessedOfferToContinuePlayingDialog, NotificationType.UserProcessedOfferToContinuePlayingDialog);
+		if ((int)note.data == -1)
+		{
+			Lose();
+			return;
+		}
+		NotificationCenter.Post(NotificationType.AddExtraMovesOrTime);
+		owner.SetTransition(TilePuzzleTransition.ResumeLostGame);
+	}
+
+	private void Lose()
+	{
+		owner.Result = GameResult.Lost;
+		NotificationCenter.Post(NotificationType.GameLost);
+		BoardDoor.CloseForEndOfGame();
+	}
+}

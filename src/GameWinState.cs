@@ -1,0 +1,26 @@
+/// <summary>
+/// The level is won: GameWon is posted and the board's door closes, which brings the summary.
+/// </summary>
+public class GameWinState : FSMState<TilePuzzleController, TilePuzzleTransition, TilePuzzleStateID>
+{
+	public GameWinState()
+	{
+		stateID = TilePuzzleStateID.GameWinState;
+	}
+
+	public override void OnEnter()
+	{
+		owner.StopHint();
+		owner.Result = GameResult.Won;
+		NotificationCenter.Post(NotificationType.GameWon);
+		BoardDoor.CloseForEndOfGame();
+	}
+
+	public override void OnExit()
+	{
+	}
+
+	public override void OnUpdate()
+	{
+	}
+}

@@ -1,0 +1,5 @@
+public enum RemovablePlaceHolderType
+{
+	None,
+	Blocker
+}

@@ -1,0 +1,14 @@
+public enum TilePuzzleStateID
+{
+	NullStateID,
+	PrefillTiles,
+	DropTiles,
+	ProcessTilesState,
+	ShuffleTiles,
+	GameCheckState,
+	Idle,
+	MovesLeftState,
+	GameWinState,
+	GameLoseState,
+	RemoveLettersAsBonusState
+}

@@ -1,0 +1,20 @@
+public enum TilePuzzleTransition
+{
+	WinGame,
+	LoseGame,
+	PrefilledTiles,
+	DropTiles,
+	DroppedTiles,
+	FoundMatches,
+	FoundNoMatches,
+	ShuffledTiles,
+	ProcessTiles,
+	NoMoreMatches,
+	RemovedTiles,
+	RemovedMovesBonusTiles,
+	StillPlaying,
+	MovesLeft,
+	CheckForNewMatches,
+	RemoveLettersAsBonus,
+	ResumeLostGame
+}

@@ -1,0 +1,95 @@
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// Speaks each level tutorial step: its text is typed out, FinishedSpeechBubbleTextAnimation is
+/// posted, and a step with a continue button holds the board (isActive, no swiping) until the
+/// button posts ContinueTutorial.
+/// </summary>
+public class TutorialSpeechBubble : MonoBehaviour
+{
+	private const float TIME_PER_CHARACTER = 0.02f;
+
+	public static bool isActive;
+
+	public UILabel label;
+	public GameObject continueButton;
+
+	private void Awake()
+	{
+		NotificationCenter.AddListener(OnShowNextTutorialStep, NotificationType.ShowNextTutorialStep);
+		NotificationCenter.AddListener(OnFinishedTutorial, NotificationType.FinishedTutorial);
+	}
+
+	private void OnDestroy()
+	{
+		if (App.isQuitting)
+		{
+			return;
+		}
+		NotificationCenter.RemoveListener(OnShowNextTutorialStep, NotificationType.ShowNextTutorialStep);
+		NotificationCenter.RemoveListener(OnFinishedTutorial, NotificationType.FinishedTutorial);
+	}
+
+	private void OnShowNextTutorialStep(Notification note)
+	{
+		TutorialStep step = (TutorialStep)note.data;
+		isActive = step.enableContinueButton;
+		if (isActive)
+		{
+			GameInput.IsSwipingEnabled = false;
+		}
+		if (continueButton != null)
+		{
+			continueButton.SetActive(false);
+		}
+		StopAllCoroutines();
+		StartCoroutine(TypeTextCoroutine(Localization.Get(step.textKey), step.enableContinueButton));
+	}
+
+	private IEnumerator TypeTextCoroutine(string text, bool showContinueButton)
+	{
+		for (int i = 1; i <= text.Length; i++)
+		{
+			if (label != null)
+			{
+				label.text = text.Substring(0, i);
+			}
+			yield return new WaitForSeconds(TIME_PER_CHARACTER);
+		}
+		if (continueButton != null)
+		{
+			continueButton.SetActive(showContinueButton);
+		}
+		NotificationCenter.Post(NotificationType.FinishedSpeechBubbleTextAnimation);
+	}
+
+	public void OnContinueButtonClickedMsg()
+	{
+		Release();
+		NotificationCenter.Post(NotificationType.ContinueTutorial);
+	}
+
+	private void OnFinishedTutorial(Notification note)
+	{
+		StopAllCoroutines();
+		if (label != null)
+		{
+			label.text = string.Empty;
+		}
+		Release();
+	}
+
+	private void Release()
+	{
+		if (isActive)
+		{
+			isActive = false;
+			GameInput.IsSwipingEnabled = true;
+		}
+		if (continueButton != null)
+		{
+			continueButton.SetActive(false);
+		}
+	}
+}
