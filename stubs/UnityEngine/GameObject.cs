@@ -126,52 +126,34 @@ namespace UnityEngine
 		}
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 
-		public Component[] GetComponents(Type type) => Collect(type, false, false, false).ToArray();
-		public T[] GetComponents<T>() => Cast<T>(Collect(typeof(T), false, false, false));
-
 		public Component GetComponentInChildren(Type type, bool includeInactive = false)
 		{
-			List<Component> all = Collect(type, true, false, includeInactive);
+			List<Component> all = InChildren(type, includeInactive);
 			return all.Count > 0 ? all[0] : null;
 		}
 		public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Collect(type, true, false, includeInactive).ToArray();
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Cast<T>(Collect(typeof(T), true, false, includeInactive));
+		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => InChildren(type, includeInactive).ToArray();
 
-		public Component GetComponentInParent(Type type)
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
-			List<Component> all = Collect(type, false, true, false);
-			return all.Count > 0 ? all[0] : null;
-		}
-		public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) => Cast<T>(Collect(typeof(T), false, true, includeInactive));
-
-		static T[] Cast<T>(List<Component> list)
-		{
+			List<Component> list = InChildren(typeof(T), includeInactive);
 			var result = new T[list.Count];
 			for (int i = 0; i < result.Length; i++)
 				result[i] = (T)(object)list[i];
 			return result;
 		}
 
-		List<Component> Collect(Type type, bool children, bool parents, bool includeInactive)
+		// This object and its descendants, depth first; inactive ones only when asked.
+		List<Component> InChildren(Type type, bool includeInactive, List<Component> list = null)
 		{
-			var list = new List<Component>();
-			Collect(type, children, parents, includeInactive, list);
-			return list;
-		}
-
-		void Collect(Type type, bool children, bool parents, bool includeInactive, List<Component> list)
-		{
-			if (children || parents ? includeInactive || activeInHierarchy : true)
+			list ??= new List<Component>();
+			if (includeInactive || activeInHierarchy)
 				foreach (Component c in _components)
 					if (!c._destroyed && type.IsInstanceOfType(c))
 						list.Add(c);
-			if (children)
-				foreach (Transform child in _transform._children)
-					child.gameObject.Collect(type, true, false, includeInactive, list);
-			if (parents && _transform._parent != null)
-				_transform._parent.gameObject.Collect(type, false, true, includeInactive, list);
+			foreach (Transform child in _transform._children)
+				child.gameObject.InChildren(type, includeInactive, list);
+			return list;
 		}
 
 		// ---- Messages ----

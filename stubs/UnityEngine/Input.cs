@@ -4,7 +4,6 @@ namespace UnityEngine
 {
 	public enum KeyCode
 	{
-		None = 0,
 		Escape = 27,
 		G = 103
 	}
@@ -22,15 +21,11 @@ namespace UnityEngine
 
 		internal static void Reset() => _keyFrame = -1;
 
-		public static bool GetKey(KeyCode key) => key == _key && Time.frameCount == _keyFrame;
-		public static bool GetKeyDown(KeyCode key) => GetKey(key);
-		public static bool GetKeyUp(KeyCode key) => key == _key && Time.frameCount == _keyFrame + 1;
-		public static bool anyKey => Time.frameCount == _keyFrame;
-		public static bool anyKeyDown => anyKey;
+		public static bool GetKeyDown(KeyCode key) => key == _key && Time.frameCount == _keyFrame;
+
 
 		public static bool GetMouseButton(int button) => false;
 		public static bool GetMouseButtonDown(int button) => false;
-		public static bool GetMouseButtonUp(int button) => false;
 		public static Vector3 mousePosition => Vector3.zero;
 		public static int touchCount => 0;
 	}

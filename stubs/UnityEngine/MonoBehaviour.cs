@@ -7,8 +7,6 @@ namespace UnityEngine
 	{
 		internal bool _awoken, _onEnableCalled, _started;
 
-		public bool useGUILayout { get; set; } = true;
-
 		public static void print(object message) => Debug.Log(message);
 
 		public Coroutine StartCoroutine(IEnumerator routine) => PlayerLoop.StartCoroutine(this, routine, null);
@@ -27,10 +25,7 @@ namespace UnityEngine
 		public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this, c => true);
 
 		public void Invoke(string methodName, float time) => PlayerLoop.AddInvoke(this, methodName, time, -1f);
-		public void InvokeRepeating(string methodName, float time, float repeatRate) => PlayerLoop.AddInvoke(this, methodName, time, repeatRate);
 		public void CancelInvoke() => PlayerLoop.CancelInvokes(this, null);
 		public void CancelInvoke(string methodName) => PlayerLoop.CancelInvokes(this, methodName);
-		public bool IsInvoking() => PlayerLoop.IsInvoking(this, null);
-		public bool IsInvoking(string methodName) => PlayerLoop.IsInvoking(this, methodName);
 	}
 }

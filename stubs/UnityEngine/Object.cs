@@ -21,8 +21,6 @@ namespace UnityEngine
 			set => _name = value;
 		}
 
-		public int GetInstanceID() => _id;
-
 		static bool IsNull(Object o) => ReferenceEquals(o, null) || o._destroyed;
 		public static implicit operator bool(Object o) => !IsNull(o);
 		public static bool operator ==(Object a, Object b)
@@ -35,22 +33,15 @@ namespace UnityEngine
 		public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
 		public override string ToString() => IsNull(this) ? "null" : name + " (" + GetType().FullName + ")";
 
-		public static Object Instantiate(Object original) => Clone(original, null, false, null);
-		public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null);
-		public static Object Instantiate(Object original, Transform parent, bool worldPositionStays) => Clone(original, parent, worldPositionStays, null);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, false, (position, rotation));
-		public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, false, (position, rotation));
+		public static Object Instantiate(Object original) => Clone(original);
+		public static T Instantiate<T>(T original) where T : Object => (T)Clone(original);
 
-		public static void Destroy(Object obj) => Destroy(obj, 0f);
-		public static void Destroy(Object obj, float t)
+		public static void Destroy(Object obj)
 		{
 			if (!IsNull(obj))
-				PlayerLoop.ScheduleDestroy(obj, t);
+				PlayerLoop.ScheduleDestroy(obj);
 		}
 		public static void DestroyImmediate(Object obj) => PlayerLoop.DestroyNow(obj);
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => PlayerLoop.DestroyNow(obj);
 
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -65,7 +56,6 @@ namespace UnityEngine
 				return o;
 			return null;
 		}
-		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
 		// The array has the element type asked for, so callers may cast it.
 		public static Object[] FindObjectsOfType(Type type)
 		{
@@ -78,7 +68,7 @@ namespace UnityEngine
 
 		// ---- Instantiate: copy the hierarchy, then its serialized fields with references remapped ----
 
-		static Object Clone(Object original, Transform parent, bool worldPositionStays, (Vector3, Quaternion)? placement)
+		static Object Clone(Object original)
 		{
 			if (IsNull(original))
 				throw new ArgumentException("The Object you want to instantiate is null.");
@@ -100,13 +90,6 @@ namespace UnityEngine
 					((Behaviour)to)._enabled = b._enabled;
 				CopyFields(from, to, map, 0);
 			}
-			if (placement.HasValue)
-			{
-				root.transform.position = placement.Value.Item1;
-				root.transform.rotation = placement.Value.Item2;
-			}
-			if (parent != null)
-				root.transform.SetParent(parent, worldPositionStays);
 			PlayerLoop.Activate(root);
 			return map[original];
 		}

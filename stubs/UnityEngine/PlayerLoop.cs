@@ -9,7 +9,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -34,12 +33,11 @@ namespace UnityEngine
 		static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
 		static readonly List<Coroutine> _coroutines = new List<Coroutine>();
 		static readonly List<Invocation> _invokes = new List<Invocation>();
-		static readonly List<(Object obj, double time)> _destroys = new List<(Object, double)>();
+		static readonly List<Object> _destroys = new List<Object>();
 		static readonly Dictionary<string, (int index, Action build)> _scenes = new Dictionary<string, (int, Action)>();
 		static readonly List<(string name, bool additive, bool unload)> _sceneQueue = new List<(string, bool, bool)>();
-		static readonly List<string> _loadedScenes = new List<string>();
 		static readonly Dictionary<(Type, string), MethodInfo[]> _methods = new Dictionary<(Type, string), MethodInfo[]>();
-		static string _building;
+		static string _building, _activeScene;
 		static int _suspend;
 		static bool _inFrame;
 
@@ -47,8 +45,7 @@ namespace UnityEngine
 		public static GameObject PointerTarget { get; private set; }
 		public static Vector2 PointerDelta { get; private set; }
 
-		internal static Scene ActiveScene { get; private set; }
-		internal static string CurrentScene => _building ?? ActiveScene.name;
+		internal static string CurrentScene => _building ?? _activeScene;
 
 		// ---- Objects ----
 
@@ -150,7 +147,7 @@ namespace UnityEngine
 
 		// ---- Destroy ----
 
-		internal static void ScheduleDestroy(Object obj, float delay) => _destroys.Add((obj, Time._time + delay));
+		internal static void ScheduleDestroy(Object obj) => _destroys.Add(obj);
 
 		internal static void DestroyNow(Object obj)
 		{
@@ -397,9 +394,6 @@ namespace UnityEngine
 					i.cancelled = true;
 		}
 
-		internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-			_invokes.Any(i => !i.cancelled && i.owner == (object)owner && (method == null || i.method == method));
-
 		static void RunInvokes()
 		{
 			foreach (Invocation i in _invokes.ToArray())
@@ -432,8 +426,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		internal static bool IsLoaded(string name) => _loadedScenes.Contains(name);
-
 		static void ApplyScenes()
 		{
 			while (_sceneQueue.Count > 0)
@@ -447,16 +439,9 @@ namespace UnityEngine
 							DestroyNow(go);
 				}
 				if (unload)
-				{
-					_loadedScenes.Remove(name);
 					continue;
-				}
 				if (!additive)
-				{
-					_loadedScenes.Clear();
-					ActiveScene = new Scene { name = name, buildIndex = _scenes[name].index };
-				}
-				_loadedScenes.Add(name);
+					_activeScene = name;
 				string previous = _building;
 				_building = name;
 				_suspend++;
@@ -507,12 +492,13 @@ namespace UnityEngine
 			ResumeCoroutines(false);
 			ForEach("LateUpdate", mb => mb._started);
 			ResumeCoroutines(true);
-			foreach (var d in _destroys.ToArray())
-				if (d.time <= Time._time + 1e-6)
-				{
-					_destroys.Remove(d);
-					DestroyNow(d.obj);
-				}
+			while (_destroys.Count > 0)
+			{
+				Object[] due = _destroys.ToArray();
+				_destroys.Clear();
+				foreach (Object obj in due)
+					DestroyNow(obj);
+			}
 			_inFrame = false;
 			ApplyScenes();
 			_objects.RemoveAll(g => g._destroyed);
@@ -664,8 +650,7 @@ namespace UnityEngine
 			_invokes.Clear();
 			_destroys.Clear();
 			_sceneQueue.Clear();
-			_loadedScenes.Clear();
-			ActiveScene = default;
+			_activeScene = null;
 			_building = null;
 			_suspend = 0;
 			_inFrame = false;

@@ -10,10 +10,8 @@ namespace UnityEngine
 
 		public static float time => (float)(_inFixedUpdate ? _fixedTime : _time);
 		public static float deltaTime => _inFixedUpdate ? fixedDeltaTime : (float)(Step * _timeScale);
-		public static float unscaledTime => (float)_unscaledTime;
 		public static float unscaledDeltaTime => (float)Step;
 		public static float realtimeSinceStartup => (float)_unscaledTime;
-		public static float fixedTime => (float)_fixedTime;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static int frameCount { get; internal set; }
 

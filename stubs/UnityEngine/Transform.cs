@@ -1,10 +1,9 @@
 // Stand-in for UnityEngine.Transform: the hierarchy and the local and world placement of an object.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform _parent;
 		internal readonly List<Transform> _children = new List<Transform>();
@@ -21,8 +20,6 @@ namespace UnityEngine
 			get => _parent;
 			set => SetParent(value, true);
 		}
-
-		public void SetParent(Transform p) => SetParent(p, true);
 
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
@@ -78,7 +75,6 @@ namespace UnityEngine
 
 		public int childCount => _children.Count;
 		public Transform GetChild(int index) => _children[index];
-		public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
 
 		public Transform Find(string n)
 		{
@@ -91,25 +87,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform c in _children.ToArray())
-				c.SetParent(null, true);
-		}
-
-		public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
-
-		public void SetSiblingIndex(int index)
-		{
-			if (_parent == null)
-				return;
-			_parent._children.Remove(this);
-			_parent._children.Insert(System.Math.Clamp(index, 0, _parent._children.Count), this);
-		}
-
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
-		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
 		public bool IsChildOf(Transform p)
 		{
@@ -151,12 +128,6 @@ namespace UnityEngine
 			set => _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
 		}
 
-		public Vector3 eulerAngles
-		{
-			get => rotation.eulerAngles;
-			set => rotation = Quaternion.Euler(value);
-		}
-
 		public Vector3 localEulerAngles
 		{
 			get => _localRotation.eulerAngles;
@@ -165,8 +136,6 @@ namespace UnityEngine
 
 		public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
 
-		public Vector3 right => rotation * Vector3.right;
-		public Vector3 up => rotation * Vector3.up;
 		public Vector3 forward => rotation * Vector3.forward;
 
 		public Vector3 TransformPoint(Vector3 p)
@@ -180,12 +149,6 @@ namespace UnityEngine
 			Vector3 v = Quaternion.Inverse(_localRotation) * ((_parent == null ? p : _parent.InverseTransformPoint(p)) - _localPosition);
 			return new Vector3(Div(v.x, _localScale.x), Div(v.y, _localScale.y), Div(v.z, _localScale.z));
 		}
-
-		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
-		public void Translate(Vector3 translation) => position = position + TransformDirection(translation);
-		public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
 
 		public void Rotate(Vector3 eulers) => _localRotation = _localRotation * Quaternion.Euler(eulers);
 		public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
