@@ -24,7 +24,7 @@ namespace UnityEngine
 		public void StopCoroutine(string methodName) => PlayerLoop.StopCoroutines(this, c => c._methodName == methodName);
 		public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this, c => true);
 
-		public void Invoke(string methodName, float time) => PlayerLoop.AddInvoke(this, methodName, time, -1f);
+		public void Invoke(string methodName, float time) => PlayerLoop.AddInvoke(this, methodName, time);
 		public void CancelInvoke() => PlayerLoop.CancelInvokes(this, null);
 		public void CancelInvoke(string methodName) => PlayerLoop.CancelInvokes(this, methodName);
 	}

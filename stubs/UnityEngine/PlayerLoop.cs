@@ -25,7 +25,6 @@ namespace UnityEngine
 			public MonoBehaviour owner;
 			public string method;
 			public double time;
-			public float repeat;
 			public bool cancelled;
 		}
 
@@ -384,8 +383,8 @@ namespace UnityEngine
 
 		// ---- Invoke ----
 
-		internal static void AddInvoke(MonoBehaviour owner, string method, float delay, float repeat) =>
-			_invokes.Add(new Invocation { owner = owner, method = method, time = Time._time + delay, repeat = repeat });
+		internal static void AddInvoke(MonoBehaviour owner, string method, float delay) =>
+			_invokes.Add(new Invocation { owner = owner, method = method, time = Time._time + delay });
 
 		internal static void CancelInvokes(MonoBehaviour owner, string method)
 		{
@@ -400,10 +399,7 @@ namespace UnityEngine
 			{
 				if (i.cancelled || i.time > Time._time + 1e-6)
 					continue;
-				if (i.repeat > 0f)
-					i.time += i.repeat;
-				else
-					i.cancelled = true;
+				i.cancelled = true;
 				if (!CallMessage(i.owner, i.method, null))
 					Debug.LogError("Trying to Invoke method: " + i.owner.GetType().Name + "." + i.method + " couldn't be called.");
 			}
