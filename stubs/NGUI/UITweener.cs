@@ -16,8 +16,6 @@ public abstract class UITweener : MonoBehaviour
 	private float _direction = 1f;
 	private float _waited;
 
-	public float tweenFactor { get { return _factor; } }
-
 	private void Update()
 	{
 		float delta = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
