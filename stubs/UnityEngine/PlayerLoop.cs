@@ -523,8 +523,11 @@ namespace UnityEngine
 
 		// ---- Commands ----
 
+		// The game starts with a first frame (which completes a queued scene load), then takes the
+		// commands; the end of input quits.
 		public static void Run(TextReader input)
 		{
+			RunFrame();
 			string line;
 			while ((line = input.ReadLine()) != null)
 				Execute(line);
