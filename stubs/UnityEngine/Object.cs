@@ -10,8 +10,6 @@ namespace UnityEngine
 {
 	public class Object
 	{
-		static int _nextId;
-		int _id = ++_nextId;
 		string _name;
 		internal bool _destroyed;
 
@@ -76,7 +74,6 @@ namespace UnityEngine
 			if (source == null)
 			{
 				Object copy = (Object)original.MemberwiseClone();
-				copy._id = ++_nextId;
 				copy._name = original._name + "(Clone)";
 				return copy;
 			}
