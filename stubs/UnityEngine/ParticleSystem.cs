@@ -44,8 +44,6 @@ namespace UnityEngine
 
 		public EmissionModule emission => new EmissionModule(this);
 		public bool isPlaying { get { Advance(); return _playing; } }
-		public bool isStopped => !isPlaying && particleCount == 0;
-		public int particleCount { get { Advance(); return _particles.Count; } }
 
 		void Advance()
 		{
