@@ -120,7 +120,9 @@ namespace UnityEngine
 		}
 
 		public string url { get; }
-		public bool isDone => _task == null || _task.IsCompleted;
+		// Frames run on simulated time, so asking waits (up to 10 s of real time) for the local server's
+		// answer: a coroutine yielding the request resumes on the next frame, and runs repeat exactly.
+		public bool isDone => _task == null || _task.Wait(TimeSpan.FromSeconds(10));
 		public float progress => isDone ? 1f : 0f;
 		public string error => isDone ? _error : null;
 		public byte[] bytes => isDone ? _bytes : new byte[0];
