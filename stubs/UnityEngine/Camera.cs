@@ -9,16 +9,9 @@ namespace UnityEngine
 		public float orthographicSize { get; set; } = 1f;
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
-		public int cullingMask { get; set; } = -1;
-		public float depth { get; set; }
 		public int pixelWidth => Screen.width;
 		public int pixelHeight => Screen.height;
 		public float aspect => (float)Screen.width / Screen.height;
-
-		// The first enabled camera of an active object tagged "MainCamera".
-		public static Camera main => Array.Find(allCameras, c => c.CompareTag("MainCamera"));
-		public static Camera[] allCameras => Array.FindAll(FindObjectsOfType<Camera>(), c => c.enabled);
 
 		// Half the view's height at the given distance in front of the camera.
 		float HalfHeight(float distance) => orthographic ? orthographicSize : distance * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2);
