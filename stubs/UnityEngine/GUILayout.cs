@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.GUI, GUILayout and GUILayoutOption: the immediate-mode debug GUI. Nothing
-// renders and nothing can be clicked, so buttons are never pressed and fields keep their text.
+// renders; a button is pressed only through Press (the player's command), fields keep their text.
 namespace UnityEngine
 {
 	public class GUILayoutOption
@@ -16,7 +16,18 @@ namespace UnityEngine
 		public static GUILayoutOption Width(float width) => new GUILayoutOption();
 		public static GUILayoutOption Height(float height) => new GUILayoutOption();
 
-		public static bool Button(string text, params GUILayoutOption[] options) => false;
+		static string _pressed;
+
+		// Stand-in only: the player presses the button with this text; the next OnGUI drawing it sees
+		// the press.
+		public static void Press(string text) => _pressed = text;
+
+		public static bool Button(string text, params GUILayoutOption[] options)
+		{
+			if (text != _pressed || !GUI.enabled) return false;
+			_pressed = null;
+			return true;
+		}
 		public static string TextField(string text, params GUILayoutOption[] options) => text;
 		public static void Label(string text, params GUILayoutOption[] options) { }
 		public static void BeginHorizontal(params GUILayoutOption[] options) { }
