@@ -59,7 +59,8 @@ namespace UnityEngine
 		// Stand-in only: every request not sent because its host is not this machine (url, form or null).
 		public static readonly List<(string url, WWWForm form)> Requests = new List<(string, WWWForm)>();
 
-		static readonly HttpClient _http = new HttpClient();
+		// No proxy and no redirects, so a request never goes beyond the local server.
+		static readonly HttpClient _http = new HttpClient(new HttpClientHandler { UseProxy = false, AllowAutoRedirect = false });
 
 		readonly Task _task;
 		readonly CancellationTokenSource _cancel = new CancellationTokenSource();
