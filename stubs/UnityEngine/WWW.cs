@@ -59,7 +59,8 @@ namespace UnityEngine
 		// Stand-in only: every request not sent because its host is not this machine (url, form or null).
 		public static readonly List<(string url, WWWForm form)> Requests = new List<(string, WWWForm)>();
 
-		static readonly HttpClient _http = new HttpClient();
+		// No proxy and no redirects, so a request never goes beyond the local server.
+		static readonly HttpClient _http = new HttpClient(new HttpClientHandler { UseProxy = false, AllowAutoRedirect = false });
 
 		readonly Task _task;
 		readonly CancellationTokenSource _cancel = new CancellationTokenSource();
@@ -120,7 +121,9 @@ namespace UnityEngine
 		}
 
 		public string url { get; }
-		public bool isDone => _task == null || _task.IsCompleted;
+		// Frames run on simulated time, so asking waits (up to 10 s of real time) for the local server's
+		// answer: a coroutine yielding the request resumes on the next frame, and runs repeat exactly.
+		public bool isDone => _task == null || _task.Wait(TimeSpan.FromSeconds(10));
 		public float progress => isDone ? 1f : 0f;
 		public string error => isDone ? _error : null;
 		public byte[] bytes => isDone ? _bytes : new byte[0];
