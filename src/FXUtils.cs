@@ -80,12 +80,11 @@ public class FXUtils : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A ripple on the board spreading from cell (x, y) for the given time.
+	/// A ripple over the board spreading from cell (x, y) for the given time.
 	/// </summary>
 	public void RippleAt(int x, int y, float time)
 	{
-		PuzzleGrid grid = TilePuzzleController.Instance.puzzleGrid;
-		CreateEffect("Ripple", grid.transform.TransformPoint(grid.GridToWorld(new GridVector(x, y))), time);
+		CreateEffect("Ripple_" + x + "_" + y, transform.position, time);
 	}
 
 	public void CreateSparksFromOutOfScreenToTransform(Transform target)

@@ -20,7 +20,7 @@ public struct HSBColor
 
 	public Color ToColor()
 	{
-		float hue = (h - Mathf.Floor(h)) * 6f;
+		float hue = (h - (float)System.Math.Floor(h)) * 6f;
 		int sector = (int)hue;
 		float f = hue - sector;
 		float p = b * (1f - s);

@@ -183,6 +183,11 @@ public static class MyTween
 	private static int Run(MonoBehaviour target, float time, float delay, Ease ease, Func<Action<float>> begin, Action onComplete, Loop loop, int loops, bool ignoreTimeScale)
 	{
 		int id = ++_lastId;
+		// As with any coroutine, an inactive target runs nothing.
+		if (!target.gameObject.activeInHierarchy)
+		{
+			return id;
+		}
 		_running.Add(id);
 		target.StartCoroutine(TweenCoroutine(id, time, delay, ease, begin, onComplete, loop == Loop.none ? 1 : Math.Max(loops, 1), loop == Loop.pingPong, ignoreTimeScale));
 		return id;
