@@ -55,9 +55,12 @@ public class SoundManager : MonoBehaviour, IDescribed
 		_lastPlayed = string.Empty;
 	}
 
-	public static void Play(SoundEvent soundEvent, float delay = 0f)
+	/// <summary>
+	/// onComplete runs once the sound has played; sounds here take no time.
+	/// </summary>
+	public static void Play(SoundEvent soundEvent, float delay = 0f, System.Action onComplete = null)
 	{
-		Begin(soundEvent.ToString(), delay);
+		Begin(soundEvent.ToString(), delay, onComplete);
 	}
 
 	/// <summary>
@@ -65,7 +68,7 @@ public class SoundManager : MonoBehaviour, IDescribed
 	/// </summary>
 	public static void PlayLetterSound(char letter, int index)
 	{
-		Begin("Letter " + letter + index, 0f);
+		Begin("Letter " + letter + index, 0f, null);
 	}
 
 	public static void Loop(SoundEvent soundEvent, float fadeInTime = 0f)
@@ -84,21 +87,29 @@ public class SoundManager : MonoBehaviour, IDescribed
 		}
 	}
 
-	private static void Begin(string sound, float delay)
+	private static void Begin(string sound, float delay, System.Action onComplete)
 	{
 		if (Instance != null && Instance.SfxVolume > 0f)
 		{
-			Instance.StartCoroutine(Instance.PlayCoroutine(sound, delay));
+			Instance.StartCoroutine(Instance.PlayCoroutine(sound, delay, onComplete));
+		}
+		else if (onComplete != null)
+		{
+			onComplete();
 		}
 	}
 
-	private System.Collections.IEnumerator PlayCoroutine(string sound, float delay)
+	private System.Collections.IEnumerator PlayCoroutine(string sound, float delay, System.Action onComplete)
 	{
 		if (delay > 0f)
 		{
 			yield return new WaitForSeconds(delay);
 		}
 		_lastPlayed = sound;
+		if (onComplete != null)
+		{
+			onComplete();
+		}
 	}
 
 	public string Describe()
