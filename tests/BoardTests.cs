@@ -63,4 +63,28 @@ public class BoardTests
 		Assert.Equal(0, process.updated);
 		Assert.Equal(1, process.exited);
 	}
+
+	[Fact]
+	public void TweenMovesInGameTimeCompletesOnceAndStopsWithItsTargetsCoroutines()
+	{
+		PlayerLoop.Reset();
+		Owner tile = new GameObject("Tile").AddComponent<Owner>();
+		int completed = 0;
+		MyTween.MoveTo(tile, new Vector3(100f, 0f, 0f), 1f, 0.5f, MyTween.CoordinateSystem.Local, MyTween.Ease.linear, () => completed++);
+		PlayerLoop.Wait(0.5f);
+		Assert.Equal(0f, tile.transform.localPosition.x);
+		PlayerLoop.Wait(0.5f);
+		Assert.InRange(tile.transform.localPosition.x, 40f, 60f);
+		PlayerLoop.Wait(1f);
+		Assert.Equal(100f, tile.transform.localPosition.x);
+		Assert.Equal(1, completed);
+
+		MyTween.MoveTo(tile, Vector3.zero, 1f, 0f, MyTween.CoordinateSystem.Local, MyTween.Ease.linear, () => completed++);
+		PlayerLoop.Wait(0.5f);
+		tile.StopAllCoroutines();
+		float stoppedAt = tile.transform.localPosition.x;
+		PlayerLoop.Wait(1f);
+		Assert.Equal(stoppedAt, tile.transform.localPosition.x);
+		Assert.Equal(1, completed);
+	}
 }
