@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 using Xunit;
 
 public class MenusTests
@@ -29,5 +30,71 @@ public class MenusTests
 
 		Assert.Equal(S.B, fsm.CurrentStateID);
 		Assert.Equal(new[] { "enter A", "leave A", "enter B from A", "changed B", "update B" }, log);
+	}
+
+	static UILabel Label(GameObject parent, string name)
+	{
+		var go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return go.AddComponent<UILabel>();
+	}
+
+	[Fact]
+	public void DialogStackCountsOpenDialogsAndTheModalRunsTheChosenButtonsAction()
+	{
+		PlayerLoop.Reset();
+		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
+		var pause = new GameObject("Pause", typeof(ScreenBase), typeof(Dialog));
+		var modalGo = new GameObject("Modal", typeof(ScreenBase));
+		var modal = modalGo.AddComponent<ModalDialog>();
+		modal.titleLabel = Label(modalGo, "Title");
+		modal.textLabel = Label(modalGo, "Text");
+		modal.okLabel = Label(modalGo, "Ok");
+		modal.cancelLabel = Label(modalGo, "CancelLabel");
+		modal.cancelButton = new GameObject("Cancel");
+		object handedOn = null;
+		NotificationCenter.AddListener(note => handedOn = note.data, NotificationType.UI_DequeueModalDialog);
+		bool quit = false;
+
+		pause.GetComponent<ScreenBase>().Show();
+		NotificationCenter.Post(NotificationType.UI_ShowModalDialog, new ModalDialogInfo("quit.title", "Quit?", "button.ok", "button.cancel", () => quit = true));
+		var second = new ModalDialogInfo("other.title", "Later");
+		NotificationCenter.Post(NotificationType.UI_ShowModalDialog, second);
+		Assert.Equal(2, Dialog.NumOfDialogs);
+		Assert.True(modalGo.activeSelf);
+		Assert.Equal("Quit?", modal.textLabel.text);
+		Assert.True(modal.cancelButton.activeSelf);
+
+		modal.OnOkClickedMsg();
+		Assert.True(quit);
+		Assert.Equal(1, Dialog.NumOfDialogs);
+		Assert.Same(second, handedOn);
+
+		Dialog.ResetStack();
+		PlayerLoop.Wait(1.5f);
+		Assert.Equal(0, Dialog.NumOfDialogs);
+		Assert.False(pause.activeSelf);
+		Assert.False(modalGo.activeSelf);
+	}
+
+	[Fact]
+	public void StoryBoardPostsStoryBoardFinishedWhenItsFramesEnd()
+	{
+		PlayerLoop.Reset();
+		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
+		new GameObject("Fader", typeof(UISprite), typeof(SceneFader));
+		int finished = 0;
+		NotificationCenter.AddListener(note => finished++, NotificationType.StoryBoardFinished);
+		var go = new GameObject("StoryBoard");
+		var storyBoard = go.AddComponent<StoryBoard>();
+		storyBoard.frames = new[] { new GameObject("Frame1"), new GameObject("Frame2") };
+		storyBoard.secondsPerFrame = 1f;
+
+		PlayerLoop.Wait(1.5f);
+		Assert.Equal(0, finished);
+		Assert.True(storyBoard.frames[1].activeSelf);
+		PlayerLoop.Wait(1f);
+		Assert.Equal(1, finished);
+		Assert.True(go == null);
 	}
 }
