@@ -29,7 +29,7 @@ public class WeeklyChallengePrizesDialog : MonoBehaviour
 		{
 			ChestPrizeData prizeData = chestLoot[i].prize;
 			// Only the largest coin prize is shown; coin entries never take a sprite slot.
-			if (prizeData.item == TypocalyptoInventoryItem.Coin)
+			if (prizeData.item == TypocalyptoInventoryItem.coins)
 			{
 				if (prizeData.count > coins)
 					coins = prizeData.count;
