@@ -34,6 +34,7 @@ namespace UnityEngine
 			}
 		}
 
-		bool _ownsMaterial;
+		// A copy made by Instantiate shares the material until it asks for its own.
+		[System.NonSerialized] bool _ownsMaterial;
 	}
 }
