@@ -94,7 +94,7 @@ public class BringToBottomTile : Tile
 				
 				// Only y is tested, so nodes are expected to descend. Velocity is negative, and
 				// direction points away from the node, so the step moves toward it.
-				if (nextPosition.y < _nodes[i].y)
+				if (nextPosition.y <= _nodes[i].y)
 				{
 					transform.localPosition = _nodes[i];
 					

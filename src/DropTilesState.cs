@@ -29,6 +29,9 @@ public class DropTilesState : FSMState<TilePuzzleController, TilePuzzleTransitio
 	public override void OnEnter()
 	{
 		_hasLanded = false;
+		// Tiles queued for deletion by delayed effects leave first, so that none is refilled from
+		// the pool while still queued.
+		owner.RemoveTiles();
 		NotificationCenter.AddListener(OnTileDropAnimationComplete, NotificationType.TileDropAnimationComplete);
 		tilesJustDroppedCount = DropTiles();
 		fallingTileCount += tilesJustDroppedCount;

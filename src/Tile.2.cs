@@ -683,9 +683,9 @@ public class Tile : PoolObject
 				float increment = _velocity * Time.deltaTime;
 				
 				Vector3 nextPosition = _cachedTransform.localPosition + increment * direction;
-				// Arrival is judged on y alone. The tile snaps to the node once it would pass
-				// below it, which assumes every node is at or below the previous position.
-				if (nextPosition.y < _animationPathNodes[i].transform.localPosition.y)
+				// Arrival is judged on y alone. The tile snaps to the node once it would reach or
+				// pass below it, which assumes every node is at or below the previous position.
+				if (nextPosition.y <= _animationPathNodes[i].transform.localPosition.y)
 				{
 					_cachedTransform.localPosition = _animationPathNodes[i].transform.localPosition;
 					// i stays on the last node. The snap below and the bounce callback both use
