@@ -100,6 +100,11 @@ namespace LeanplumSDK
 			Name = name;
 			Value = defaultValue;
 		}
+
+		public static implicit operator T(Var<T> v)
+		{
+			return v.Value;
+		}
 	}
 
 	/// <summary>The SDK implementation the Leanplum calls go to; each one here records locally.</summary>
