@@ -33,6 +33,10 @@ public class GenericStoreManager<T> : MonoBehaviour where T : struct, IComparabl
 			{
 				_instance = FindObjectOfType(typeof(GenericStoreManager<T>)) as GenericStoreManager<T>;
 			}
+			if (_instance == null)
+			{
+				new GameObject("GenericStoreManager").AddComponent<GenericStoreManager<T>>();
+			}
 			return _instance;
 		}
 	}
