@@ -24,6 +24,7 @@ public class WordMatcher : MonoBehaviour
 	// Tiles of the matched word, removed when its animation completes.
 	private List<Tile> _matchedTiles = new List<Tile>();
 	private int _lastWordLength = MIN_WORD_LENGTH;
+	private bool _hasCheckedReportedWords;
 
 	public static WordMatcher Instance
 	{
@@ -102,6 +103,19 @@ public class WordMatcher : MonoBehaviour
 	private void OnChangedLanguage(Notification note)
 	{
 		LoadDictionary();
+		_hasCheckedReportedWords = false;
+	}
+
+	/// <summary>
+	/// Once a dictionary is loaded, words the player reported that it now holds are credited.
+	/// </summary>
+	void Update()
+	{
+		if (!_hasCheckedReportedWords && IsDictionaryLoaded)
+		{
+			_hasCheckedReportedWords = true;
+			InvalidWordsManager.Instance.CheckForRewardForReportedWords(_dictionary);
+		}
 	}
 
 	public bool IsWordValid(string word)
@@ -267,6 +281,11 @@ public class WordMatcher : MonoBehaviour
 		{
 			// Reset first, so the tiles are no longer selected when the rejection is heard.
 			ResetWord(false);
+			if (word.Length >= MIN_WORD_LENGTH)
+			{
+				InvalidWordsManager.Instance.AddInvalidWords(new string[] { word });
+				NotificationCenter.Post(NotificationType.InvalidWordsModified);
+			}
 			NotificationCenter.Post(NotificationType.WordDoesNotExist, word);
 			return;
 		}
