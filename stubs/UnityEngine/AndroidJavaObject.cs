@@ -16,10 +16,7 @@ namespace UnityEngine
 		}
 
 		public T Call<T>(string methodName, params object[] args) => Answer<T>();
-		public void Call(string methodName, params object[] args) { }
-		public T Get<T>(string fieldName) => Answer<T>();
 		public T CallStatic<T>(string methodName, params object[] args) => Answer<T>();
-		public void CallStatic(string methodName, params object[] args) { }
 		public T GetStatic<T>(string fieldName) => Answer<T>();
 
 		public void Dispose() { }

@@ -30,23 +30,14 @@ namespace UnityEngine
 			}
 		}
 
-		public static string dataPath => AppContext.BaseDirectory;
-		public static string temporaryCachePath => Path.GetTempPath();
 		public static RuntimePlatform platform => RuntimePlatform.Android;
 		public static bool isEditor => false;
-		public static bool isPlaying => true;
-		public static bool isMobilePlatform => true;
 		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static SystemLanguage systemLanguage => SystemLanguage.English;
-		public static string version => "1.0";
-		public static string identifier => "com.example.wordgame";
-		public static int targetFrameRate { get; set; } = -1;
 
 		public static void OpenURL(string url) => Debug.Log("Application.OpenURL " + url);
 
 		public static void ExternalCall(string functionName, params object[] args) =>
 			Debug.Log("Application.ExternalCall " + functionName + "(" + string.Join(", ", args) + ")");
-
-		public static void Quit() => Debug.Log("Application.Quit");
 	}
 }

@@ -97,12 +97,6 @@ namespace UnityEngine
 			_playing = false;
 		}
 
-		public void Clear()
-		{
-			Advance();
-			_particles.Clear();
-		}
-
 		public void Emit(int count)
 		{
 			Advance();

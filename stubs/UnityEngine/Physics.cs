@@ -25,27 +25,15 @@ namespace UnityEngine
 
 	public struct LayerMask
 	{
-		static readonly string[] _names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
-
 		public int value { get; set; }
 
 		public static implicit operator int(LayerMask m) => m.value;
 		public static implicit operator LayerMask(int v) => new LayerMask { value = v };
-
-		public static int NameToLayer(string name) => Array.IndexOf(_names, name);
-
-		public static int GetMask(params string[] names)
-		{
-			int mask = 0;
-			foreach (string n in names)
-				if (NameToLayer(n) >= 0) mask |= 1 << NameToLayer(n);
-			return mask;
-		}
 	}
 
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = ~(1 << 2);
+		const int DefaultRaycastLayers = ~(1 << 2);
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
 		{
@@ -55,7 +43,7 @@ namespace UnityEngine
 		}
 
 		// Every hit, nearest first.
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+		static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
 		{
 			var hits = new List<RaycastHit>();
 			foreach (Collider c in Object.FindObjectsOfType<Collider>())

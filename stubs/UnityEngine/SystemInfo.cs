@@ -4,8 +4,6 @@ namespace UnityEngine
 	public static class SystemInfo
 	{
 		public static string deviceModel => "Local Device";
-		public static string deviceName => "local";
 		public static string operatingSystem => "Android OS 7.0 / API-24";
-		public static string deviceUniqueIdentifier => "00000000-0000-0000-0000-000000000001";
 	}
 }

@@ -38,7 +38,7 @@ namespace UnityEngine
 			{
 				if (!multipart)
 					return Encoding.UTF8.GetBytes(string.Join("&", _fields.Select(f =>
-						WWW.EscapeURL(f.name) + "=" + WWW.EscapeURL(Encoding.UTF8.GetString(f.value)))));
+						WebUtility.UrlEncode(f.name) + "=" + WebUtility.UrlEncode(Encoding.UTF8.GetString(f.value)))));
 				var body = new MemoryStream();
 				void Write(string s) => body.Write(Encoding.UTF8.GetBytes(s));
 				foreach (var f in _fields)
@@ -66,13 +66,11 @@ namespace UnityEngine
 		readonly CancellationTokenSource _cancel = new CancellationTokenSource();
 		byte[] _bytes = new byte[0];
 		string _error;
-		Dictionary<string, string> _headers = new Dictionary<string, string>();
 
 		public WWW(string url) : this(url, (WWWForm)null) { }
 
 		public WWW(string url, WWWForm form)
 		{
-			this.url = url;
 			Uri uri;
 			if (!Uri.TryCreate(url, UriKind.Absolute, out uri))
 				_error = "Malformed URL: " + url;
@@ -102,14 +100,7 @@ namespace UnityEngine
 				}
 				using (var response = await _http.SendAsync(request, _cancel.Token).ConfigureAwait(false))
 				{
-					var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
-					{
-						["STATUS"] = "HTTP/" + response.Version + " " + (int)response.StatusCode + " " + response.ReasonPhrase
-					};
-					foreach (var h in response.Headers.Concat(response.Content.Headers))
-						headers[h.Key] = string.Join(", ", h.Value);
 					_bytes = await response.Content.ReadAsByteArrayAsync(_cancel.Token).ConfigureAwait(false);
-					_headers = headers;
 					if (!response.IsSuccessStatusCode)
 						_error = (int)response.StatusCode + " " + response.ReasonPhrase;
 				}
@@ -120,7 +111,6 @@ namespace UnityEngine
 			}
 		}
 
-		public string url { get; }
 		// Frames run on simulated time, so asking waits (up to 10 s of real time) for the local server's
 		// answer: a coroutine yielding the request resumes on the next frame, and runs repeat exactly.
 		public bool isDone => _task == null || _task.Wait(TimeSpan.FromSeconds(10));
@@ -128,7 +118,6 @@ namespace UnityEngine
 		public string error => isDone ? _error : null;
 		public byte[] bytes => isDone ? _bytes : new byte[0];
 		public string text => Encoding.UTF8.GetString(bytes);
-		public Dictionary<string, string> responseHeaders => isDone ? _headers : new Dictionary<string, string>();
 
 		// The downloaded image as a texture; bytes that are no image give Unity's 8 x 8 error texture.
 		public Texture2D texture
@@ -143,14 +132,10 @@ namespace UnityEngine
 
 		public Texture2D textureNonReadable => texture;
 
-		public void LoadImageIntoTexture(Texture2D tex) => tex.LoadImage(bytes);
-
 		AssetBundle _bundle;
 
 		// A downloaded bundle (its assets are blank placeholders); null while loading or on an error.
 		public AssetBundle assetBundle => isDone && _error == null && _bytes.Length > 0 ? _bundle ?? (_bundle = new AssetBundle()) : null;
-
-		public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
 
 		// Aborts a request still under way.
 		public void Dispose() => _cancel.Cancel();
