@@ -6,6 +6,8 @@ namespace UnityEngine
 	{
 		// Half the view's height in world units.
 		public float orthographicSize { get; set; } = 1f;
+		// Where rays from the screen start, in front of the camera.
+		public float nearClipPlane { get; set; } = 0.3f;
 
 		static float aspect => (float)Screen.width / Screen.height;
 
@@ -31,7 +33,7 @@ namespace UnityEngine
 			return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
 		}
 
-		// A ray from the screen point straight ahead of the camera.
-		public Ray ScreenPointToRay(Vector3 p) => new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, 0f)), transform.rotation * Vector3.forward);
+		// A ray from the screen point on the near plane, straight ahead of the camera.
+		public Ray ScreenPointToRay(Vector3 p) => new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane)), transform.rotation * Vector3.forward);
 	}
 }
