@@ -1,9 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// The door in front of the board. Opening takes DOOR_TIME and then posts BoardDoorOpened. Closing
-/// at the end of a game posts BoardDoorClosed once closed, which brings the summary and ends the
-/// level; closing between rounds (endless mode, a duel's anagram) posts nothing.
+/// The door in front of the board; it opens when a game starts. Opening takes DOOR_TIME and then
+/// posts BoardDoorOpened. Closing at the end of a game posts BoardDoorClosed once closed, which
+/// brings the summary and ends the level; closing between rounds (endless mode, a duel's anagram)
+/// posts nothing.
 /// </summary>
 public class BoardDoor : MonoBehaviour, IDescribed
 {
@@ -29,6 +30,21 @@ public class BoardDoor : MonoBehaviour, IDescribed
 	private void Awake()
 	{
 		_instance = this;
+		NotificationCenter.AddListener(OnGameStart, NotificationType.GameStart);
+	}
+
+	private void OnDestroy()
+	{
+		if (App.isQuitting)
+		{
+			return;
+		}
+		NotificationCenter.RemoveListener(OnGameStart, NotificationType.GameStart);
+	}
+
+	private void OnGameStart(Notification note)
+	{
+		Open();
 	}
 
 	public void Open()
