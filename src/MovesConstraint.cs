@@ -3,9 +3,10 @@ using UnityEngine;
 /// <summary>
 /// Counts the moves left in a level, on the controller's object. A game starts with the level's
 /// moves; each successful swap (ReduceMoves) uses one, extra moves (AddExtraMovesOrTime) add
-/// continueGameExtraMoves. Every change is posted as UpdateMovesConstraintHUD.
+/// continueGameExtraMoves. Every change is posted as UpdateMovesConstraintHUD; the count is shown
+/// beside the object.
 /// </summary>
-public class MovesConstraint : MonoBehaviour
+public class MovesConstraint : MonoBehaviour, IDescribed
 {
 	private static MovesConstraint _instance;
 
@@ -101,5 +102,10 @@ public class MovesConstraint : MonoBehaviour
 	public void SetMovesLeftForRestoringLevel(int movesLeft)
 	{
 		MovesLeft = movesLeft;
+	}
+
+	public string Describe()
+	{
+		return "moves " + _movesLeft;
 	}
 }
