@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Speaks each level tutorial step: its text is typed out, FinishedSpeechBubbleTextAnimation is
 /// posted, and a step with a continue button holds the board (isActive, no swiping) until the
-/// button posts ContinueTutorial.
+/// button posts ContinueTutorial. The end of the tutorial, or of the game, clears it.
 /// </summary>
 public class TutorialSpeechBubble : MonoBehaviour
 {
@@ -19,6 +19,8 @@ public class TutorialSpeechBubble : MonoBehaviour
 	{
 		NotificationCenter.AddListener(OnShowNextTutorialStep, NotificationType.ShowNextTutorialStep);
 		NotificationCenter.AddListener(OnFinishedTutorial, NotificationType.FinishedTutorial);
+		NotificationCenter.AddListener(OnFinishedTutorial, NotificationType.GameWon);
+		NotificationCenter.AddListener(OnFinishedTutorial, NotificationType.GameLost);
 	}
 
 	private void OnDestroy()
@@ -29,6 +31,8 @@ public class TutorialSpeechBubble : MonoBehaviour
 		}
 		NotificationCenter.RemoveListener(OnShowNextTutorialStep, NotificationType.ShowNextTutorialStep);
 		NotificationCenter.RemoveListener(OnFinishedTutorial, NotificationType.FinishedTutorial);
+		NotificationCenter.RemoveListener(OnFinishedTutorial, NotificationType.GameWon);
+		NotificationCenter.RemoveListener(OnFinishedTutorial, NotificationType.GameLost);
 	}
 
 	private void OnShowNextTutorialStep(Notification note)
