@@ -442,7 +442,7 @@ public class CurrentMapViewManager : MonoBehaviour
             int currentLevelIndex = currentLevelNode.LevelNumber - 1;
             if (currentLevelIndex == MapViewManager.Instance.lastWonLevel)
             {
-                currentLevelNode.UpdateStars(StatsManager.GetCachedStarsForLevel(MapViewManager.Instance.lastWonLevel));
+                currentLevelNode.UpdateStars(StatsManager.CalculateCachedStarsForLevelWithScore(currentLevelIndex, StatsManager.GetBestScoreForLevel(currentLevelIndex)));
             }
         }
 

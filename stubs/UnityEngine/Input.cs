@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Input, fed by the player loop's commands (`key <KeyCode>`).
-// No pointer is held between commands: clicks and drags arrive as messages.
+// No pointer is held between commands: clicks and drags arrive as messages; a drag moves
+// mousePosition by its delta between the press and the drag.
 namespace UnityEngine
 {
 	public enum KeyCode
@@ -19,14 +20,18 @@ namespace UnityEngine
 			_keyFrame = Time.frameCount + 1;
 		}
 
-		internal static void Reset() => _keyFrame = -1;
+		internal static void Reset()
+		{
+			_keyFrame = -1;
+			mousePosition = Vector3.zero;
+		}
 
 		public static bool GetKeyDown(KeyCode key) => key == _key && Time.frameCount == _keyFrame;
 
 
 		public static bool GetMouseButton(int button) => false;
 		public static bool GetMouseButtonDown(int button) => false;
-		public static Vector3 mousePosition => Vector3.zero;
+		public static Vector3 mousePosition { get; internal set; }
 		public static int touchCount => 0;
 	}
 }

@@ -567,6 +567,7 @@ namespace UnityEngine
 							Deliver(dragged, delta, go =>
 							{
 								go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+								Input.mousePosition += new Vector3(delta.x, delta.y, 0f);
 								go.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
 								go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 							});
