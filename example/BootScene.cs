@@ -44,7 +44,7 @@ public static class BootScene
 		GameObject graphics = Obj("GameGraphics", ui);
 		Transform anchor = Obj("BoardAnchor", graphics.transform).transform;
 		Obj("Board", graphics.transform, typeof(BoardView));
-		var endless = Obj("EndlessModeManager", graphics.transform, typeof(EndlessModeManager), typeof(LevelLauncher));
+		var endless = Obj("EndlessModeManager", ui, typeof(EndlessModeManager), typeof(LevelLauncher));
 		var launcher = endless.GetComponent<LevelLauncher>();
 		launcher.boardAnchor = anchor;
 		launcher.puzzlePrefab = Prefab<TilePuzzleController>("TilePuzzleController", typeof(MovesConstraint));
@@ -68,7 +68,10 @@ public static class BootScene
 		Obj("ProcessWord", graphics.transform, typeof(BoxCollider), typeof(ProcessWordButton));
 		Transform hud = Obj("Hud", graphics.transform).transform;
 		Obj("Score", hud, typeof(ScoreObjectiveHudItem));
-		Hud(hud);
+		launcher.objectiveHudItems = Hud(hud);
+		launcher.objectivesReminder = Comp<ObjectivesReminder>("ObjectivesReminder", graphics.transform);
+		launcher.objectivesReminder.objectiveSummaryScore = Comp<ObjectiveSummaryScore>("Score", launcher.objectivesReminder.transform);
+		launcher.objectivesReminder.objectiveSummaries = Rows<ObjectiveSummaryItem>(launcher.objectivesReminder.transform);
 		var pre = Obj("PrePooler", null, typeof(PrePooler)).GetComponent<PrePooler>();
 		pre.prePools = tiles.prefabs.Where((p, i) => i % 3 == 0).Select(p => new PrePooler.PrePoolInfo { prefab = p, quantity = 1 }).ToArray();
 
@@ -100,8 +103,9 @@ public static class BootScene
 		map.pinchPan = Comp<PinchPan>("PinchPan", ui);
 		map.pinchPan.pivot = Obj("Pivot", map.pinchPan.transform).transform;
 		map.closeButton = Screen("MapCloseButton", ui);
-		foreach (Transform root in new[] { ui, menu.transform, endless.transform })
+		foreach (Transform root in new[] { ui, menu.transform })
 			Art(root.gameObject);
+		graphics.SetActive(false);
 	}
 
 	static PoolObject TilePrefab(TileColor color, TileMode mode, Type type)

@@ -18,6 +18,9 @@ public class LevelLauncher : MonoBehaviour
 	public Transform tilesEndOfGameExplosionLayer;
 	public float tileWidth = 80f;
 	public float spacing = 0f;
+	// The level-start panel that flies the objectives to the HUD, then posts PlayerStartedPlaying.
+	public ObjectivesReminder objectivesReminder;
+	public ObjectiveHudItem[] objectiveHudItems;
 
 	[HideInInspector]
 	public int currentLeaderboardId;
@@ -128,6 +131,7 @@ public class LevelLauncher : MonoBehaviour
 		controller.SetTileDistribution(_currentLevel.tileDistribution);
 		controller.Initialize(tilesEndOfGameExplosionLayer);
 		NotificationCenter.Post(NotificationType.GameStart);
+		objectivesReminder.Show(_currentLevel.objectives, objectiveHudItems);
 	}
 
 	private void OnKillLevel(Notification note)
