@@ -44,6 +44,7 @@ public class MenusTests
 	{
 		PlayerLoop.Reset();
 		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
+		Dialog.ResetStack();
 		var pause = new GameObject("Pause", typeof(ScreenBase), typeof(Dialog));
 		var modalGo = new GameObject("Modal", typeof(ScreenBase));
 		var modal = modalGo.AddComponent<ModalDialog>();
@@ -96,5 +97,52 @@ public class MenusTests
 		PlayerLoop.Wait(1f);
 		Assert.Equal(1, finished);
 		Assert.True(go == null);
+	}
+
+	[Fact]
+	public void ChestAwardsItsWeightedPrizeIntoTheInventoryOnce()
+	{
+		PlayerLoop.Reset();
+		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
+		PlayerPrefs.DeleteAll();
+		new GameObject("Managers", typeof(LeanplumWrapper), typeof(InventoryManager), typeof(LiveManager), typeof(SocialManager), typeof(AnalyticsHelper), typeof(GenericStoreManager<TypocalyptoProduct>), typeof(MultiplayerManager), typeof(EndlessModeManager));
+		PlayerLoop.Wait(1);
+		var inventory = GenericInventoryManager<TypocalyptoInventoryItem>.Instance;
+		// A zero weight is never drawn, so only the bombs can come out.
+		GameplaySettings.Instance.silverChest = new[]
+		{
+			new ChestLoot { prize = new ChestPrizeData { item = TypocalyptoInventoryItem.joker, count = 9 }, weight = 0 },
+			new ChestLoot { prize = new ChestPrizeData { item = TypocalyptoInventoryItem.beginWithBomb, count = 2 }, weight = 5 }
+		};
+		int bombs = inventory.GetItemCount(TypocalyptoInventoryItem.beginWithBomb);
+		int jokers = inventory.GetItemCount(TypocalyptoInventoryItem.joker);
+		int selected = 0;
+		NotificationCenter.AddListener(note => selected++, NotificationType.ChestPrizeSelected);
+
+		var chestGo = new GameObject("Chest", typeof(ScreenBase), typeof(Dialog));
+		var chest = chestGo.AddComponent<OpenChestDialog>();
+		chest.chestParts = new Renderer[0];
+		chest.title = Label(chestGo, "Title");
+		chest.buttons = new[] { new GameObject("Close") };
+		var scroll = chestGo.AddComponent<ChestPrizesScrollAnimation>();
+		var slots = new ChestPrize[4];
+		for (int i = 0; i < slots.Length; i++)
+		{
+			var slot = new GameObject("Prize" + i);
+			slot.transform.parent = chestGo.transform;
+			slot.transform.localPosition = new Vector3(300 * (i - 1), 0, 0);
+			slots[i] = slot.AddComponent<ChestPrize>();
+			slots[i].icon = slot.AddComponent<UISprite>();
+			slots[i].countLabel = Label(slot, "Count");
+		}
+		scroll.prize0 = slots[0]; scroll.prize1 = slots[1]; scroll.prize2 = slots[2]; scroll.prize3 = slots[3];
+
+		chest.Show(ChestType.silver);
+		PlayerLoop.Wait(15);
+
+		Assert.Equal(1, selected);
+		Assert.Equal(bombs + 2, inventory.GetItemCount(TypocalyptoInventoryItem.beginWithBomb));
+		Assert.Equal(jokers, inventory.GetItemCount(TypocalyptoInventoryItem.joker));
+		Assert.True(chest.buttons[0].activeSelf);
 	}
 }
