@@ -87,6 +87,8 @@ public static class BootScene
 		var pause = menu.pausedScreen.GetComponent<PauseMenu>();
 		pause.objectiveHudItems = Hud(pause.transform);
 		pause.objectiveSummaries = Rows<ObjectiveSummaryItem>(pause.transform);
+		pause.objectiveScoreHudItem = Comp<ScoreObjectiveHudItem>("ScoreHud", pause.transform);
+		pause.objectiveSummaryScore = Comp<ObjectiveSummaryScore>("Score", pause.transform);
 		menu.gameOverScreen = Screen("GameOver", ui, typeof(GameOverSummary));
 		menu.gameOverScreen.GetComponent<GameOverSummary>().objectives = Rows<ObjectiveGameOverItem>(menu.gameOverScreen.transform);
 		menu.noMoreLivesDialog = Screen("NoMoreLives", ui, typeof(Dialog), typeof(NoMoreLivesDialog));
@@ -152,6 +154,7 @@ public static class BootScene
 		var view = Obj("Map1", null, typeof(CurrentMapViewManager)).GetComponent<CurrentMapViewManager>();
 		view.currentLevelGlowTransform = Obj("CurrentLevelGlow", view.transform, typeof(FadeWidgetsController)).transform;
 		view.avatarPrefab = Prefab<AvatarRepresentation>("Avatar");
+		Obj("Atlas", view.transform, typeof(AtlasTextureManager));
 		Transform island = Obj("Island1", view.transform, typeof(NodesCluster)).transform;
 		string data = Path.Combine(AppContext.BaseDirectory, "Resources");
 		int levels = Directory.Exists(data) ? Directory.GetFiles(data, "level_*.bytes").Length : 0;
