@@ -34,6 +34,14 @@ public class ShuffleBag<T>
 		_cursor = _data.Count - 1;
 	}
 
+	public void AddAll(IEnumerable<T> items)
+	{
+		foreach (T item in items)
+		{
+			Add(item, 1);
+		}
+	}
+
 	/// <summary>
 	/// Takes every copy of the item out of the bag.
 	/// </summary>
