@@ -658,6 +658,8 @@ namespace UnityEngine
 			PointerDelta = Vector2.zero;
 			Time.Reset();
 			Input.Reset();
+			Random.InitState(0);
+			WWW.Requests.Clear();
 		}
 	}
 }
