@@ -61,13 +61,12 @@ public class PinchPan : MonoBehaviour
 	public void ZoomToPoint(float scale, Vector3 mapPosition, float time, float delay, MyTween.Ease ease)
 	{
 		StopZoom();
-		float startScale = pivot.localScale.x;
-		Vector3 startPos = pivot.localPosition;
+		float fromScale = pivot.localScale.x;
+		Vector3 fromPos = pivot.localPosition;
 		_zoomAnimationId = MyTween.ValueTo(this, 0, 1, time, (float t) =>
 		{
-			float newScale = Mathf.Lerp(startScale, scale, t);
-			pivot.localScale = Vector3.one * newScale;
-			pivot.localPosition = Vector3.Lerp(startPos, mapPosition * scale, t);
+			pivot.localScale = Vector3.one * Mathf.Lerp(fromScale, scale, t);
+			pivot.localPosition = Vector3.Lerp(fromPos, mapPosition * scale, t);
 		}, delay, ease);
 	}
 
