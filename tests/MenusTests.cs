@@ -105,8 +105,7 @@ public class MenusTests
 		PlayerLoop.Reset();
 		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
 		PlayerPrefs.DeleteAll();
-		new GameObject("Managers", typeof(LeanplumWrapper), typeof(InventoryManager), typeof(LiveManager), typeof(SocialManager), typeof(AnalyticsHelper), typeof(GenericStoreManager<TypocalyptoProduct>), typeof(MultiplayerManager), typeof(EndlessModeManager));
-		PlayerLoop.Wait(1);
+		new GameObject("Inventory", typeof(InventoryManager));
 		var inventory = GenericInventoryManager<TypocalyptoInventoryItem>.Instance;
 		// A zero weight is never drawn, so only the bombs can come out.
 		GameplaySettings.Instance.silverChest = new[]
