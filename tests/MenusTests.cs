@@ -105,7 +105,9 @@ public class MenusTests
 		PlayerLoop.Reset();
 		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
 		PlayerPrefs.DeleteAll();
-		new GameObject("Inventory", typeof(InventoryManager));
+		// Analytics, once started by an earlier test, reads the duel and endless managers.
+		new GameObject("Managers", typeof(LeanplumWrapper), typeof(InventoryManager), typeof(MultiplayerManager), typeof(EndlessModeManager));
+		PlayerLoop.Wait(1);
 		var inventory = GenericInventoryManager<TypocalyptoInventoryItem>.Instance;
 		// A zero weight is never drawn, so only the bombs can come out.
 		GameplaySettings.Instance.silverChest = new[]
