@@ -1,0 +1,186 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// Jobs 1 and 2 of JOBS.md from the start's scene, driven by the player's commands, and the rules
+// they rest on. Level 1 (src/Resources/level_1.bytes) is seeded, so its board is known: the swap
+// f7 down makes three greens at d6-f6 into letters, and letters L, I, E stand at a3, a2, c1.
+public class JobsTests : IDisposable
+{
+	// The map, level 1's info, Play (a life), the storyboard skipped, then the board settles.
+	static readonly string[] ToLevel1 =
+	{
+		"wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2", "Node1 OnClick", "wait 1",
+		"LevelInfo OnPlayClickedMsg", "wait 2", "StoryBoard(Clone) OnClick", "wait 8",
+	};
+
+	static readonly string[] Swap = { "drag f7 0 -40", "wait 3" };
+
+	static string[] Word(params string[] cells) =>
+		cells.Select(c => c + " OnPress true").Append("ProcessWord OnProcessWordMsg").Append("wait 3").ToArray();
+
+	// No object or listener is left for the next test; the statics are as a new process has them.
+	public void Dispose()
+	{
+		PlayerLoop.Reset();
+		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
+		typeof(StatsManager).TypeInitializer.Invoke(null, null);
+	}
+
+	// A fresh game on a fresh data folder, from the start's scene, once the dictionary is read.
+	void Boot()
+	{
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("prefs").FullName);
+		Dispose();
+		BootScene.Load();
+		PlayerLoop.RunFrame();
+		for (int i = 0; i < 500 && !WordMatcher.Instance.IsDictionaryLoaded; i++)
+			Thread.Sleep(10);
+	}
+
+	static void Play(params string[][] commands)
+	{
+		foreach (string command in commands.SelectMany(c => c))
+			PlayerLoop.Execute(command);
+	}
+
+	static bool Shown(string path) => GameObject.Find(path) != null;
+	static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
+	static Tile TileAt(string cell) => GameObject.Find(cell).GetComponent<TilePlaceHolder>().tile;
+	static LevelObjective Objective => TilePuzzleController.Instance.Objectives[0];
+
+	[Fact]
+	public void BootGoesToTheMainMenuAndPlayOpensTheMapFromTheSavedProgress()
+	{
+		Boot();
+		AVPrefs.SetString("CachedMapState", "{\"myScores\":[100000],\"friends\":[]}");
+		Play(new[] { "wait 6" });
+		Assert.Equal(MenuManager.MenuState.MainMenu, MenuManager.Instance.CurrentState);
+
+		Play(new[] { "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2" });
+
+		Assert.Equal(MenuManager.MenuState.ViewingMap, MenuManager.Instance.CurrentState);
+		Assert.True(Shown("Node1/stars2"));
+		Assert.False(Shown("Node2/lockedIcon"));
+		Assert.True(Shown("Node3/lockedIcon"));
+		Assert.Equal("5", Text("InfoBar/livesLabel"));
+		Assert.Equal(VirtualCurrency.Amount.ToString(), Text("InfoBar/coinsLabel"));
+	}
+
+	[Fact]
+	public void ALevelPlaysFromItsNodeToTheSummaryAndUnlocksTheNext()
+	{
+		Boot();
+		Play(ToLevel1);
+		Assert.Equal(4, LiveManager.Instance.Lives);
+		Assert.Equal(2, Objective.targetValue);
+
+		Play(Swap, Word("a3", "a2", "c1"), Word("e6", "d6", "h5"), new[] { "wait 30" });
+
+		Assert.Equal(MenuManager.MenuState.GameOver, MenuManager.Instance.CurrentState);
+		Assert.True(Shown("GameOver/Objective0/passed"));
+		int stars = (int)LevelLauncher.Instance.CurrentLevel.GetStarTypeFromScore(StatsManager.GetScore());
+		Assert.Equal(stars, Enumerable.Range(0, 3).Count(i => Shown("GameOver/stars" + i)));
+		Assert.True(stars > 0);
+
+		Play(new[] { "GameOver OnNextClickedMsg", "wait 5" });
+
+		Assert.Equal(MenuManager.MenuState.ViewingMap, MenuManager.Instance.CurrentState);
+		Assert.False(Shown("Node2/lockedIcon"));
+		Assert.Equal(stars, Enumerable.Range(0, 3).Count(i => Shown("Node1/stars" + i)));
+		Assert.Equal(StatsManager.GetScore(), StatsManager.GetBestScoreForLevel(0));
+	}
+
+	[Fact]
+	public void AMatchOfThreeTurnsItsTilesIntoLettersShowingTheirPoints()
+	{
+		Boot();
+		Play(ToLevel1);
+		Assert.False(TileAt("e6").IsLetter);
+
+		Play(Swap);
+
+		foreach (Tile tile in new[] { "d6", "e6", "f6" }.Select(TileAt))
+		{
+			Assert.True(tile.IsLetter);
+			Assert.Equal(LanguinisLetterDistributor.Instance.GetPointsForLetter(tile.Letter).ToString(), tile.txtLetterPoints.text);
+		}
+	}
+
+	[Fact]
+	public void AWordTheDictionaryHoldsScoresItsLettersAndCountsOneTheOtherIsRejected()
+	{
+		Boot();
+		Play(ToLevel1, Swap);
+		Tile[] lie = new[] { "a3", "a2", "c1" }.Select(TileAt).ToArray();
+		int points = lie.Sum(t => StatsManager.LETTER_SCORE_MULTIPLIER * LanguinisLetterDistributor.Instance.GetPointsForLetter(t.Letter) * t.Multiplier);
+		int score = StatsManager.GetScore();
+
+		Play(Word("a3", "a2", "c1"));
+
+		Assert.Equal(score + points, StatsManager.GetScore());
+		Assert.Equal(1, Objective.Actual);
+		Assert.All(new[] { "a3", "a2", "c1" }, cell => Assert.False(TileAt(cell).IsLetter));
+
+		Play(Word("d6", "f6", "e6"));
+
+		Assert.Equal(score + points, StatsManager.GetScore());
+		Assert.Equal(1, Objective.Actual);
+		Assert.True(new[] { "d6", "f6", "e6" }.Select(TileAt).All(t => t.IsLetter && !t.IsLetterSelected));
+	}
+
+	[Fact]
+	public void OutOfMovesWithTheOfferDeclinedTheLevelIsLostAndTheNextStaysLocked()
+	{
+		Boot();
+		Play(ToLevel1);
+		MovesConstraint.Instance.SetMovesLeftForRestoringLevel(1);
+
+		Play(Swap, new[] { "wait 15" });
+
+		Assert.Equal(MenuManager.MenuState.GameOver, MenuManager.Instance.CurrentState);
+		Assert.True(Shown("GameOver/Objective0/failed"));
+		Assert.False(Shown("GameOver/stars0"));
+
+		Play(new[] { "GameOver OnCloseClickedMsg", "wait 5" });
+
+		Assert.Equal(MenuManager.MenuState.ViewingMap, MenuManager.Instance.CurrentState);
+		Assert.True(Shown("Node2/lockedIcon"));
+	}
+
+	// Two runs of the start on one data folder: the level won in the first is unlocked past in
+	// the second.
+	[Fact]
+	public void ProgressIsKeptAfterARestart()
+	{
+		string data = Directory.CreateTempSubdirectory("prefs").FullName;
+		string[] level1 = ToLevel1.Concat(Swap).Concat(Word("a3", "a2", "c1")).Concat(Word("e6", "d6", "h5"))
+			.Concat(new[] { "wait 30", "GameOver OnNextClickedMsg", "wait 5" }).ToArray();
+
+		Run(data, level1);
+		string map = Run(data, "wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2", "show Node2", "show Node3");
+
+		Assert.Contains("Node3\n  numberLabel: \"3\"\n  lockedIcon", map);
+		Assert.DoesNotContain("Node2\n  numberLabel: \"2\"\n  lockedIcon", map);
+	}
+
+	static string Run(string data, params string[] commands)
+	{
+		var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"))
+		{
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+		};
+		start.Environment["PERSISTENT_DATA_PATH"] = data;
+		using Process game = Process.Start(start);
+		game.StandardInput.Write(string.Join("\n", commands) + "\n");
+		game.StandardInput.Close();
+		string output = game.StandardOutput.ReadToEnd();
+		game.WaitForExit();
+		return output;
+	}
+}
