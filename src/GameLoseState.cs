@@ -49,6 +49,8 @@ public class GameLoseState : FSMState<TilePuzzleController, TilePuzzleTransition
 	private void Lose()
 	{
 		owner.Result = GameResult.Lost;
+		StatsManager.IncrementLostLevel(LevelLauncher.Instance.CurrentLevelIndex);
+		StatsManager.TotalPlays++;
 		NotificationCenter.Post(NotificationType.GameLost);
 		BoardDoor.CloseForEndOfGame();
 	}

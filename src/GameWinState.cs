@@ -1,5 +1,5 @@
 /// <summary>
-/// The level is won: GameWon is posted and the board's door closes, which brings the summary.
+/// The level is won: its stats are counted, GameWon is posted and the board's door closes, which brings the summary.
 /// </summary>
 public class GameWinState : FSMState<TilePuzzleController, TilePuzzleTransition, TilePuzzleStateID>
 {
@@ -12,6 +12,9 @@ public class GameWinState : FSMState<TilePuzzleController, TilePuzzleTransition,
 	{
 		owner.StopHint();
 		owner.Result = GameResult.Won;
+		StatsManager.IncrementWonLevel(LevelLauncher.Instance.CurrentLevelIndex);
+		StatsManager.TotalWins++;
+		StatsManager.TotalPlays++;
 		NotificationCenter.Post(NotificationType.GameWon);
 		BoardDoor.CloseForEndOfGame();
 	}

@@ -93,6 +93,7 @@ public class JobsTests : IDisposable
 		Assert.False(Shown("Node2/lockedIcon"));
 		Assert.Equal(stars, Enumerable.Range(0, 3).Count(i => Shown("Node1/stars" + i)));
 		Assert.Equal(StatsManager.GetScore(), StatsManager.GetBestScoreForLevel(0));
+		Assert.Equal(1, StatsManager.GetNumWonForLevel(0));
 	}
 
 	[Fact]
@@ -145,6 +146,7 @@ public class JobsTests : IDisposable
 		Assert.Equal(MenuManager.MenuState.GameOver, MenuManager.Instance.CurrentState);
 		Assert.True(Shown("GameOver/Objective0/failed"));
 		Assert.False(Shown("GameOver/stars0"));
+		Assert.Equal(1, StatsManager.GetNumLostForLevel(0));
 
 		Play(new[] { "GameOver OnCloseClickedMsg", "wait 5" });
 
