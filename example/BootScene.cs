@@ -83,6 +83,10 @@ public static class BootScene
 		menu.facebookRequestsScreen = Screen("FacebookRequests", ui);
 		menu.levelInfoScreen = Screen("LevelInfo", ui, typeof(Dialog), typeof(LevelInfo));
 		menu.levelInfoScreen.GetComponent<LevelInfo>().objectives = Rows<ObjectiveSummaryItem>(menu.levelInfoScreen.transform);
+		// The game-start power-ups on offer, picked before Play.
+		Comp<GameStartPowerUp>("Gem", menu.levelInfoScreen.transform, typeof(BoxCollider)).inventoryItem = TypocalyptoInventoryItem.beginWithGem;
+		Comp<GameStartPowerUp>("Bomb", menu.levelInfoScreen.transform, typeof(BoxCollider)).inventoryItem = TypocalyptoInventoryItem.beginWithBomb;
+		Obj("MovesOrBlockers", menu.levelInfoScreen.transform, typeof(BoxCollider), typeof(GameStartPowerUpAdditionalMovesOrRemoveBlockers));
 		menu.pausedScreen = Screen("Paused", ui, typeof(Dialog), typeof(PauseMenu));
 		var pause = menu.pausedScreen.GetComponent<PauseMenu>();
 		pause.objectiveHudItems = Hud(pause.transform);
