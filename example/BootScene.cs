@@ -152,18 +152,21 @@ public static class BootScene
 
 	static readonly Type[] HideThemselves = { typeof(LevelInfo), typeof(GameOverSummary), typeof(ModalDialog), typeof(OfferToContinuePlayingDialog), typeof(InfoBar) };
 
-	// One island with a node for each shipped level (src/Resources/level_<n>.bytes).
+	// A node for each shipped level (src/Resources/level_<n>.bytes), five to an island.
 	static void BuildMap()
 	{
 		var view = Obj("Map1", null, typeof(CurrentMapViewManager)).GetComponent<CurrentMapViewManager>();
 		view.currentLevelGlowTransform = Obj("CurrentLevelGlow", view.transform, typeof(FadeWidgetsController)).transform;
 		view.avatarPrefab = Prefab<AvatarRepresentation>("Avatar");
 		Obj("Atlas", view.transform, typeof(AtlasTextureManager));
-		Transform island = Obj("Island1", view.transform, typeof(NodesCluster)).transform;
-		string data = Path.Combine(AppContext.BaseDirectory, "Resources");
-		int levels = Directory.Exists(data) ? Directory.GetFiles(data, "level_*.bytes").Length : 0;
-		var nodes = Enumerable.Range(1, levels).Select(n => Obj("Node" + n, island, typeof(LevelNode)).GetComponent<LevelNode>()).ToList();
-		view.islandSelectors = new IslandSelector[0];
+		int levels = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources"), "level_*.bytes").Length;
+		view.islandSelectors = Enumerable.Range(1, (levels + 4) / 5).Select(i =>
+		{
+			IslandSelector island = Comp<IslandSelector>("Selector" + i, view.transform);
+			island.nodesCluster = Comp<NodesCluster>("Island" + i, view.transform);
+			return island;
+		}).ToArray();
+		var nodes = Enumerable.Range(0, levels).Select(n => Comp<LevelNode>("Node" + (n + 1), view.islandSelectors[n / 5].nodesCluster.transform)).ToList();
 		Art(view.gameObject);
 		nodes.ForEach(n => Array.ForEach(n.stars, s => s.SetActive(false)));
 	}
