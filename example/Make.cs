@@ -40,8 +40,8 @@ public static class Make
 
 	// Fills every serialized field the scene left unset on the game's components under root: art
 	// (objects, transforms and widgets) becomes a blank child named after the field, a pooled object
-	// a blank prefab, arrays of art
-	// three of them, other arrays and lists empty, serializable classes their defaults.
+	// a blank prefab, an array of art or values three of them, other arrays and lists are empty,
+	// serializable classes take their defaults.
 	public static void Art(GameObject root)
 	{
 		foreach (Component c in root.GetComponentsInChildren<Component>(true))
@@ -83,7 +83,7 @@ public static class Make
 		}
 		if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 			return Activator.CreateInstance(type);
-		if (type.IsSerializable && type.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null && type != typeof(string))
+		if (type.IsSerializable && type.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
 			return Activator.CreateInstance(type);
 		return null;
 	}
