@@ -179,6 +179,8 @@ public class JobsTests : IDisposable
 		};
 		start.Environment["PERSISTENT_DATA_PATH"] = data;
 		using Process game = Process.Start(start);
+		// The player types once the game is up and its dictionary read (on a thread of its own).
+		Thread.Sleep(1000);
 		game.StandardInput.Write(string.Join("\n", commands) + "\n");
 		game.StandardInput.Close();
 		string output = game.StandardOutput.ReadToEnd();
