@@ -9,7 +9,7 @@ using Xunit;
 // Jobs 1 and 2 of JOBS.md from the start's scene, driven by the player's commands, and the rules
 // they rest on. Level 1 (src/Resources/level_1.bytes) is seeded, so its board is known: the swap
 // f7 down makes three greens at d6-f6 into letters, and letters L, I, E stand at a3, a2, c1.
-public class JobsTests : IDisposable
+public class JobsTests : GameTest
 {
 	// The map, level 1's info, Play (a life), the storyboard skipped, then the board settles.
 	static readonly string[] ToLevel1 =
@@ -23,33 +23,6 @@ public class JobsTests : IDisposable
 	static string[] Word(params string[] cells) =>
 		cells.Select(c => c + " OnPress true").Append("ProcessWord OnProcessWordMsg").Append("wait 3").ToArray();
 
-	// No object or listener is left for the next test; the statics are as a new process has them.
-	public void Dispose()
-	{
-		PlayerLoop.Reset();
-		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
-		typeof(StatsManager).TypeInitializer.Invoke(null, null);
-	}
-
-	// A fresh game on a fresh data folder, from the start's scene, once the dictionary is read.
-	void Boot()
-	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("prefs").FullName);
-		Dispose();
-		BootScene.Load();
-		PlayerLoop.RunFrame();
-		for (int i = 0; i < 500 && !WordMatcher.Instance.IsDictionaryLoaded; i++)
-			Thread.Sleep(10);
-	}
-
-	static void Play(params string[][] commands)
-	{
-		foreach (string command in commands.SelectMany(c => c))
-			PlayerLoop.Execute(command);
-	}
-
-	static bool Shown(string path) => GameObject.Find(path) != null;
-	static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
 	static Tile TileAt(string cell) => GameObject.Find(cell).GetComponent<TilePlaceHolder>().tile;
 	static LevelObjective Objective => TilePuzzleController.Instance.Objectives[0];
 

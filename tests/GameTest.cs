@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+
+// Base of the tests that play the game from the start's scene with the player's commands. No object
+// or listener is left for the next test; the statics are as a new process has them.
+public abstract class GameTest : IDisposable
+{
+	public void Dispose()
+	{
+		PlayerLoop.Reset();
+		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
+		typeof(StatsManager).TypeInitializer.Invoke(null, null);
+	}
+
+	// A fresh game on a fresh data folder, from the start's scene, once the dictionary is read.
+	protected void Boot()
+	{
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("prefs").FullName);
+		Dispose();
+		BootScene.Load();
+		PlayerLoop.RunFrame();
+		for (int i = 0; i < 500 && !WordMatcher.Instance.IsDictionaryLoaded; i++)
+			Thread.Sleep(10);
+	}
+
+	protected static void Play(params string[][] commands)
+	{
+		foreach (string command in commands.SelectMany(c => c))
+			PlayerLoop.Execute(command);
+	}
+
+	protected static void Play(params string[] commands) => Play(new[] { commands });
+
+	protected static bool Shown(string path) => GameObject.Find(path) != null;
+	protected static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
+}
