@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using Billing;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using static Make;
@@ -84,7 +86,9 @@ public static class BootScene
 		menu.levelInfoScreen = Screen("LevelInfo", ui, typeof(Dialog), typeof(LevelInfo));
 		menu.levelInfoScreen.GetComponent<LevelInfo>().objectives = Rows<ObjectiveSummaryItem>(menu.levelInfoScreen.transform);
 		// The game-start power-ups on offer, picked before Play.
-		Comp<GameStartPowerUp>("Gem", menu.levelInfoScreen.transform, typeof(BoxCollider)).inventoryItem = TypocalyptoInventoryItem.beginWithGem;
+		var gem = Comp<GameStartPowerUp>("Gem", menu.levelInfoScreen.transform, typeof(BoxCollider));
+		gem.inventoryItem = TypocalyptoInventoryItem.beginWithGem;
+		GameObject.Find("AdsManager").GetComponent<AdsManager>().beginWithGemPowerUp = gem;
 		Comp<GameStartPowerUp>("Bomb", menu.levelInfoScreen.transform, typeof(BoxCollider)).inventoryItem = TypocalyptoInventoryItem.beginWithBomb;
 		Obj("MovesOrBlockers", menu.levelInfoScreen.transform, typeof(BoxCollider), typeof(GameStartPowerUpAdditionalMovesOrRemoveBlockers));
 		menu.pausedScreen = Screen("Paused", ui, typeof(Dialog), typeof(PauseMenu));
@@ -95,12 +99,20 @@ public static class BootScene
 		pause.objectiveSummaryScore = Comp<ObjectiveSummaryScore>("Score", pause.transform);
 		menu.gameOverScreen = Screen("GameOver", ui, typeof(GameOverSummary));
 		menu.gameOverScreen.GetComponent<GameOverSummary>().objectives = Rows<ObjectiveGameOverItem>(menu.gameOverScreen.transform);
+		menu.gameOverScreen.GetComponent<GameOverSummary>().openChestDialog = Chest(ui);
 		menu.noMoreLivesDialog = Screen("NoMoreLives", ui, typeof(Dialog), typeof(NoMoreLivesDialog));
 		menu.charactersDialog = Screen("Characters", ui);
 		menu.useSHDDialog = Screen("UseSHD", ui);
 		menu.selectOpponentDialog = Screen("SelectOpponent", ui, typeof(SelectOpponentList)).GetComponent<SelectOpponentList>();
 		Screen("ModalDialog", ui, typeof(ModalDialog));
 		Screen("OfferToContinue", ui, typeof(Dialog), typeof(OfferToContinuePlayingDialog));
+		CoinShop(ui);
+		var buy = Screen("NeedsToBuyPowerUp", ui, typeof(Dialog), typeof(NeedsToBuyPowerUpDialog)).GetComponent<NeedsToBuyPowerUpDialog>();
+		buy.wathcAdButton = Comp<WatchAdForInGamePowerUpButton>("WatchAd", buy.transform, typeof(BoxCollider));
+		var sale = Screen("SaleOffer", ui, typeof(Dialog), typeof(SaleOfferDialog)).GetComponent<SaleOfferDialog>();
+		sale.bundle = Comp<BuyBundleItem>("Bundle", sale.transform, typeof(BoxCollider));
+		sale.bundle.dialog = sale.GetComponent<Dialog>();
+		Comp<ViewSaleOfferButton>("SaleOfferButton", menu.mainMenuScreen.transform, typeof(BoxCollider));
 		Screen("InfoBar", ui, typeof(InfoBar));
 		menu.enableOnStart = new GameObject[0];
 		menu.storyBoardPrefab = Prefab<StoryBoard>("StoryBoard").transform;
@@ -150,7 +162,48 @@ public static class BootScene
 		return screen;
 	}
 
-	static readonly Type[] HideThemselves = { typeof(LevelInfo), typeof(GameOverSummary), typeof(ModalDialog), typeof(OfferToContinuePlayingDialog), typeof(InfoBar) };
+	static readonly Type[] HideThemselves = { typeof(LevelInfo), typeof(GameOverSummary), typeof(ModalDialog), typeof(OfferToContinuePlayingDialog), typeof(InfoBar),
+		typeof(NeedsMoreVirtualCurrencyDialog), typeof(NeedsToBuyPowerUpDialog), typeof(SaleOfferDialog) };
+
+	// The coin shop, a pack for each coin product, and the store console's listing of the game's
+	// products: each coin pack at its price, its discounted forms that much cheaper.
+	static void CoinShop(Transform ui)
+	{
+		Store.Clear();
+		foreach (TypocalyptoProduct p in Enum.GetValues(typeof(TypocalyptoProduct)))
+		{
+			string[] parts = p.ToString().Split('_');
+			if (parts.Length < 2 || !int.TryParse(parts[1], out int n))
+				continue;
+			decimal price = Math.Round(PackPrices[n - 1] * (parts.Length > 2 ? 100 - int.Parse(parts[2].Substring(8)) : 100) / 100, 2);
+			Store.List(new Product { productId = p.ToString(), title = p.ToString(), price = "$" + price.ToString(CultureInfo.InvariantCulture), priceDecimal = price, currencyCode = "USD" });
+		}
+		Obj("GenericStoreManager", null, typeof(GenericStoreManager<TypocalyptoProduct>));
+		var shop = Screen("CoinShop", ui, typeof(Dialog), typeof(NeedsMoreVirtualCurrencyDialog)).GetComponent<NeedsMoreVirtualCurrencyDialog>();
+		shop.packs = Enumerable.Range(1, PackPrices.Length).Select(n =>
+		{
+			var pack = Comp<VirtualCurrencyPack>("Pack" + n, shop.transform, typeof(BoxCollider), typeof(DisableButtonOnClick));
+			pack.product = Enum.Parse<TypocalyptoProduct>("coins_" + n);
+			pack.dialog = shop.GetComponent<Dialog>();
+			pack.buttonCollider = pack.GetComponent<BoxCollider>();
+			pack.disableButtonOnClick = pack.GetComponent<DisableButtonOnClick>();
+			return pack;
+		}).ToArray();
+	}
+
+	static readonly decimal[] PackPrices = { 0.99m, 1.99m, 4.99m, 9.99m, 19.99m, 49.99m };
+
+	// The chest dialog: the carousel's four prize slots side by side, the fourth out of view.
+	static OpenChestDialog Chest(Transform ui)
+	{
+		var chest = Screen("OpenChest", ui, typeof(Dialog), typeof(OpenChestDialog), typeof(ChestPrizesScrollAnimation), typeof(OpenChestAnimation));
+		var scroll = chest.GetComponent<ChestPrizesScrollAnimation>();
+		ChestPrize[] prizes = Enumerable.Range(0, 4).Select(i => Comp<ChestPrize>("Prize" + i, chest.transform)).ToArray();
+		for (int i = 0; i < 4; i++)
+			prizes[i].transform.localPosition = new Vector3((i - 1) * 300, 0);
+		(scroll.prize0, scroll.prize1, scroll.prize2, scroll.prize3) = (prizes[0], prizes[1], prizes[2], prizes[3]);
+		return chest.GetComponent<OpenChestDialog>();
+	}
 
 	// A node for each shipped level (src/Resources/level_<n>.bytes), five to an island.
 	static void BuildMap()

@@ -164,6 +164,7 @@ public class OfferToContinuePlayingDialog : MonoBehaviour
     private void AcceptedOffer()
     {
 		Mixpanel.SendEvent("VP: Used Extra Moves or Time", "multiplier", _multiplier);
+		VirtualCurrency.IncrementBy(-GetCost());
 
 		SoundManager.Play(SoundEvent.ExtraMovesOfferOut, 0.0f);
 

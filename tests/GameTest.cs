@@ -13,6 +13,9 @@ public abstract class GameTest : IDisposable
 		PlayerLoop.Reset();
 		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
 		typeof(StatsManager).TypeInitializer.Invoke(null, null);
+		// The ad events are static: a destroyed AdsManager's handlers would answer the next test's ads.
+		foreach (var handlers in typeof(SupersonicEvents).GetFields())
+			handlers.SetValue(null, null);
 	}
 
 	// A fresh game on a fresh data folder, from the start's scene, once the dictionary is read.
