@@ -1,10 +1,11 @@
-using UnityEngine;
+using System.Collections.Generic;
 
 /// <summary>
 /// Lets the tiles fall into the empty cells below them and refills the columns from the top, then,
 /// once every falling tile has landed, moves on with DroppedTiles. A tile falls straight down
 /// through empty and pass-through cells; a cell under something that does not move (a blocker, a
-/// chained tile) takes a tile sliding down from a neighbouring column.
+/// chained tile) takes a tile sliding down from a neighbouring column. A tile moves once per drop;
+/// the next drop moves it on.
 /// </summary>
 public class DropTilesState : FSMState<TilePuzzleController, TilePuzzleTransition, TilePuzzleStateID>
 {
@@ -18,6 +19,7 @@ public class DropTilesState : FSMState<TilePuzzleController, TilePuzzleTransitio
 	public static int tilesJustDroppedCount;
 
 	private bool _hasLanded;
+	private HashSet<Tile> _movedTiles = new HashSet<Tile>();
 
 	public DropTilesState()
 	{
@@ -65,6 +67,7 @@ public class DropTilesState : FSMState<TilePuzzleController, TilePuzzleTransitio
 		PuzzleGrid grid = owner.puzzleGrid;
 		int[] spawnedInColumn = new int[grid.columns];
 		int dropped = 0;
+		_movedTiles.Clear();
 		bool hasDropped = true;
 		while (hasDropped)
 		{
@@ -89,6 +92,7 @@ public class DropTilesState : FSMState<TilePuzzleController, TilePuzzleTransitio
 						// New tiles enter above the board, one above the other.
 						Tile tile = target.Refill();
 						tile.transform.localPosition = grid.GridToWorld(new GridVector(x, grid.rows + spawnedInColumn[x]++));
+						_movedTiles.Add(tile);
 						Animate(tile, target);
 					}
 					else
@@ -125,7 +129,7 @@ public class DropTilesState : FSMState<TilePuzzleController, TilePuzzleTransitio
 				{
 					TilePlaceHolder source = grid.GetTilePlaceHolder(x + dx, y + 1);
 					// A tile that can still fall in its own column stays there.
-					if (source != null && source.tile != null && !source.isBuffer && !source.IsImmovable() && GetEmptyHolder(grid, x + dx, y) == null)
+					if (source != null && source.tile != null && !source.isBuffer && !source.IsImmovable() && !_movedTiles.Contains(source.tile) && GetEmptyHolder(grid, x + dx, y) == null)
 					{
 						MoveTile(source, target);
 						return true;
@@ -140,7 +144,7 @@ public class DropTilesState : FSMState<TilePuzzleController, TilePuzzleTransitio
 	/// The nearest movable tile above (x, y) that can fall to it. isOpenToTop tells that the column
 	/// above is empty up to the top of the board, so the cell is refilled.
 	/// </summary>
-	private static TilePlaceHolder FindTileAbove(PuzzleGrid grid, int x, int y, out bool isOpenToTop)
+	private TilePlaceHolder FindTileAbove(PuzzleGrid grid, int x, int y, out bool isOpenToTop)
 	{
 		isOpenToTop = false;
 		for (int above = y + 1; above < grid.rows; above++)
@@ -160,7 +164,7 @@ public class DropTilesState : FSMState<TilePuzzleController, TilePuzzleTransitio
 			}
 			if (holder.tile != null && !holder.isBuffer)
 			{
-				return holder;
+				return _movedTiles.Contains(holder.tile) ? null : holder;
 			}
 		}
 		isOpenToTop = true;
@@ -177,10 +181,11 @@ public class DropTilesState : FSMState<TilePuzzleController, TilePuzzleTransitio
 		return holder;
 	}
 
-	private static void MoveTile(TilePlaceHolder source, TilePlaceHolder target)
+	private void MoveTile(TilePlaceHolder source, TilePlaceHolder target)
 	{
 		Tile tile = source.UnSetTile();
 		target.SetTile(tile);
+		_movedTiles.Add(tile);
 		Animate(tile, target);
 	}
 

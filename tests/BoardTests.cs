@@ -167,6 +167,41 @@ public class BoardTests : System.IDisposable
 	}
 
 	[Fact]
+	public void TilesSlideIntoCellsUnderAStuckTileMovingOncePerDrop()
+	{
+		TilePuzzleController controller = CreateBoard();
+		Paint(controller,
+			"GCBRGCBR",
+			"RGCBRGCB",
+			"BRGCBRGC",
+			"GCBRGCBR",
+			"RGCBRGCB",
+			"BRGCBRGC",
+			"GCBRGCBR",
+			"RGCBRGCB");
+		PuzzleGrid grid = controller.puzzleGrid;
+		for (int x = 0; x < 8; x++)
+		{
+			grid.GetTilePlaceHolder(x, 7).IsChained = true;
+		}
+		// A chained tile at d5 stands over two emptied cells.
+		grid.GetTilePlaceHolder(3, 4).IsChained = true;
+		Object.DestroyImmediate(grid.GetTilePlaceHolder(3, 3).UnSetTile().gameObject);
+		Object.DestroyImmediate(grid.GetTilePlaceHolder(3, 2).UnSetTile().gameObject);
+		Tile leftSlider = grid.GetTilePlaceHolder(2, 3).tile;
+		Tile rightSlider = grid.GetTilePlaceHolder(4, 4).tile;
+		Tile leftFaller = grid.GetTilePlaceHolder(2, 5).tile;
+
+		DropTilesState dropTilesState = new DropTilesState();
+		dropTilesState.owner = controller;
+		dropTilesState.OnEnter();
+
+		Assert.Same(leftSlider, grid.GetTilePlaceHolder(3, 2).tile);
+		Assert.Same(leftFaller, grid.GetTilePlaceHolder(2, 4).tile);
+		Assert.Same(rightSlider, grid.GetTilePlaceHolder(3, 3).tile);
+	}
+
+	[Fact]
 	public void MovesConstraintUsesAMovePerSwapDownToZero()
 	{
 		PlayerLoop.Reset();
