@@ -112,7 +112,6 @@ public static class BootScene
 		var sale = Screen("SaleOffer", ui, typeof(Dialog), typeof(SaleOfferDialog)).GetComponent<SaleOfferDialog>();
 		sale.bundle = Comp<BuyBundleItem>("Bundle", sale.transform, typeof(BoxCollider));
 		sale.bundle.dialog = sale.GetComponent<Dialog>();
-		Comp<ViewSaleOfferButton>("SaleOfferButton", menu.mainMenuScreen.transform, typeof(BoxCollider));
 		Screen("InfoBar", ui, typeof(InfoBar));
 		menu.enableOnStart = new GameObject[0];
 		menu.storyBoardPrefab = Prefab<StoryBoard>("StoryBoard").transform;
@@ -211,6 +210,9 @@ public static class BootScene
 		var view = Obj("Map1", null, typeof(CurrentMapViewManager)).GetComponent<CurrentMapViewManager>();
 		view.currentLevelGlowTransform = Obj("CurrentLevelGlow", view.transform, typeof(FadeWidgetsController)).transform;
 		view.avatarPrefab = Prefab<AvatarRepresentation>("Avatar");
+		// The offers' buttons with their countdowns; each hides itself when its offer is not running.
+		Comp<ViewSaleOfferButton>("SaleOfferButton", view.transform, typeof(BoxCollider));
+		Comp<FreeHeartsButton>("FreeHeartsButton", view.transform);
 		Obj("Atlas", view.transform, typeof(AtlasTextureManager));
 		int levels = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources"), "level_*.bytes").Length;
 		view.islandSelectors = Enumerable.Range(1, (levels + 4) / 5).Select(i =>

@@ -84,6 +84,30 @@ public class ShopJobsTests : GameTest
 		Store.Clear();
 	}
 
+	// A running sale opens its dialog when the map shows; its bundle is bought for coins.
+	[Fact]
+	public void ASaleOfferSellsItsBundleForCoins()
+	{
+		Boot();
+		Play("wait 6");
+		LeanplumWrapper.Instance.SaleOffer.ParseFromLeanplum(new Dictionary<string, object>
+		{
+			{ "items", "joker,findLongestWord" }, { "itemCounts", "3,2" }, { "price", 15 }, { "ends", Ends }, { "durationHours", 24 },
+		});
+		int jokers = Count(TypocalyptoInventoryItem.joker), longest = Count(TypocalyptoInventoryItem.findLongestWord);
+
+		Play("MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2");
+		Assert.True(Shown("SaleOffer"));
+		Assert.True(Shown("SaleOfferButton"));
+		Assert.Equal("15", Text("SaleOffer/Bundle/priceLabel"));
+
+		Play("SaleOffer/Bundle OnBuyClickedMsg", "wait 1");
+		Assert.False(Shown("SaleOffer"));
+		Assert.Equal(5, VirtualCurrency.Amount);
+		Assert.Equal(jokers + 3, Count(TypocalyptoInventoryItem.joker));
+		Assert.Equal(longest + 2, Count(TypocalyptoInventoryItem.findLongestWord));
+	}
+
 	[Fact]
 	public void OutOfMovesTheOfferSellsExtraMovesForCoinsAndPlayGoesOn()
 	{
@@ -141,6 +165,28 @@ public class ShopJobsTests : GameTest
 		Play("AdsManager OnShowOfferWallButtonMsg", "wait 2");
 		Assert.Equal(70, VirtualCurrency.Amount);
 		Assert.True(Shown("ModalDialog"));
+	}
+
+	// A player past the first levels and session, on every second win, sees an interstitial on
+	// the map after the win.
+	[Fact]
+	public void AfterAWinTheMapShowsAnInterstitial()
+	{
+		Boot();
+		Play(ToLevel1);
+		AVPrefs.SetInt("numOfLevelsCompleted", 4);
+		AVPrefs.SetInt("session_id", 2);
+		StatsManager.TotalWins = 1;
+		int shown = 0;
+		SupersonicEvents.onInterstitialShowSuccessEvent += () => shown++;
+
+		Play("drag f7 0 -40", "wait 3", "a3 OnPress true", "a2 OnPress true", "c1 OnPress true", "ProcessWord OnProcessWordMsg", "wait 3",
+			"e6 OnPress true", "d6 OnPress true", "h5 OnPress true", "ProcessWord OnProcessWordMsg", "wait 30");
+		Assert.Equal(0, shown);
+		Play("GameOver OnNextClickedMsg", "wait 5");
+
+		Assert.Equal(MenuManager.MenuState.ViewingMap, MenuManager.Instance.CurrentState);
+		Assert.Equal(1, shown);
 	}
 
 	// A power-up the videos may pay for: the buy dialog offers a video until the 20-minute cap.
