@@ -67,7 +67,7 @@ public static class BootScene
 		Obj("BoardDoor", graphics.transform, typeof(BoardDoor));
 		Obj("ProcessWord", graphics.transform, typeof(BoxCollider), typeof(ProcessWordButton));
 		Transform hud = Obj("Hud", graphics.transform).transform;
-		Obj("Score", hud, typeof(ScoreObjectiveHudItem));
+		var hudScore = Comp<ScoreObjectiveHudItem>("Score", hud);
 		launcher.objectiveHudItems = Hud(hud);
 		launcher.objectivesReminder = Comp<ObjectivesReminder>("ObjectivesReminder", graphics.transform);
 		launcher.objectivesReminder.objectiveSummaryScore = Comp<ObjectiveSummaryScore>("Score", launcher.objectivesReminder.transform);
@@ -78,28 +78,40 @@ public static class BootScene
 		// The screens MenuManager shows.
 		var menu = Obj("MenuManager", null, typeof(MenuManager), typeof(VersionChecker), typeof(MapViewManager)).GetComponent<MenuManager>();
 		menu.mainMenuScreen = Obj("MainMenu", ui);
+		Button("PauseButton", hud, 1, menu.gameObject, "OnPauseButtonClickedMsg").AddComponent<PauseButton>();
 		menu.gameGraphics = graphics;
 		menu.settingsScreen = Screen("Settings", ui, typeof(SettingsDialog));
+		var settings = menu.settingsScreen.GetComponent<SettingsDialog>();
+		settings.languages = Comp<UIPopupList>("Language", settings.transform, typeof(BoxCollider));
+		settings.languages.items.AddRange(new[] { "English", "French", "Italian", "German", "Spanish", "Portuguese", "Russian" });
+		settings.languages.onChange.Add(new EventDelegate(settings.ChangeLanguageMsg));
+		Obj("Sound", settings.transform, typeof(BoxCollider), typeof(SoundToggle));
 		menu.facebookRequestsScreen = Screen("FacebookRequests", ui);
 		menu.levelInfoScreen = Screen("LevelInfo", ui, typeof(Dialog), typeof(LevelInfo));
 		menu.levelInfoScreen.GetComponent<LevelInfo>().objectives = Rows<ObjectiveSummaryItem>(menu.levelInfoScreen.transform);
+		Button("Close", menu.levelInfoScreen.transform, 2, menu.levelInfoScreen.gameObject, "ClosedByPlayerMsg");
 		// The game-start power-ups on offer, picked before Play.
 		Comp<GameStartPowerUp>("Gem", menu.levelInfoScreen.transform, typeof(BoxCollider)).inventoryItem = TypocalyptoInventoryItem.beginWithGem;
 		Comp<GameStartPowerUp>("Bomb", menu.levelInfoScreen.transform, typeof(BoxCollider)).inventoryItem = TypocalyptoInventoryItem.beginWithBomb;
 		Obj("MovesOrBlockers", menu.levelInfoScreen.transform, typeof(BoxCollider), typeof(GameStartPowerUpAdditionalMovesOrRemoveBlockers));
 		menu.pausedScreen = Screen("Paused", ui, typeof(Dialog), typeof(PauseMenu));
 		var pause = menu.pausedScreen.GetComponent<PauseMenu>();
-		pause.objectiveHudItems = Hud(pause.transform);
+		// The counters are read from the game's heads-up display.
+		pause.objectiveHudItems = launcher.objectiveHudItems;
 		pause.objectiveSummaries = Rows<ObjectiveSummaryItem>(pause.transform);
-		pause.objectiveScoreHudItem = Comp<ScoreObjectiveHudItem>("ScoreHud", pause.transform);
+		pause.objectiveScoreHudItem = hudScore;
 		pause.objectiveSummaryScore = Comp<ObjectiveSummaryScore>("Score", pause.transform);
+		var resume = Button("Resume", pause.transform, 2, menu.gameObject, "OnContinueButtonClickedMsg").AddComponent<UIButtonMessage>();
+		resume.target = pause.gameObject;
+		resume.functionName = "OnResumePlayingButtonMsg";
 		menu.gameOverScreen = Screen("GameOver", ui, typeof(GameOverSummary));
 		menu.gameOverScreen.GetComponent<GameOverSummary>().objectives = Rows<ObjectiveGameOverItem>(menu.gameOverScreen.transform);
 		menu.noMoreLivesDialog = Screen("NoMoreLives", ui, typeof(Dialog), typeof(NoMoreLivesDialog));
 		menu.charactersDialog = Screen("Characters", ui);
 		menu.useSHDDialog = Screen("UseSHD", ui);
 		menu.selectOpponentDialog = Screen("SelectOpponent", ui, typeof(SelectOpponentList)).GetComponent<SelectOpponentList>();
-		Screen("ModalDialog", ui, typeof(ModalDialog));
+		var modal = Screen("ModalDialog", ui, typeof(ModalDialog)).GetComponent<ModalDialog>();
+		modal.cancelButton = Button("Cancel", modal.transform, 3, modal.gameObject, "OnCancelClickedMsg");
 		Screen("OfferToContinue", ui, typeof(Dialog), typeof(OfferToContinuePlayingDialog));
 		Screen("InfoBar", ui, typeof(InfoBar));
 		menu.enableOnStart = new GameObject[0];
@@ -109,9 +121,22 @@ public static class BootScene
 		map.pinchPan = Comp<PinchPan>("PinchPan", ui);
 		map.pinchPan.pivot = Obj("Pivot", map.pinchPan.transform).transform;
 		map.closeButton = Screen("MapCloseButton", ui);
+		Button("Back", map.closeButton.transform, 1, menu.gameObject, "OnBackButtonClickedMsg");
 		foreach (Transform root in new[] { ui, menu.transform })
 			Art(root.gameObject);
 		graphics.SetActive(false);
+	}
+
+	// A button sending its message to the target; the Android back key clicks the nearest one
+	// (higher layers lie nearer the camera).
+	static GameObject Button(string name, Transform parent, float layer, GameObject target, string message)
+	{
+		GameObject go = Obj(name, parent, typeof(BoxCollider), typeof(UIButtonMessage), typeof(AndroidBackButton));
+		go.transform.localPosition = new Vector3(0f, 0f, -layer);
+		var send = go.GetComponent<UIButtonMessage>();
+		send.target = target;
+		send.functionName = message;
+		return go;
 	}
 
 	static PoolObject TilePrefab(TileColor color, TileMode mode, Type type)

@@ -487,8 +487,8 @@ public class MenuManager : MonoBehaviour
 
 	void OnEnteringPaused()
 	{
-		settingsScreen.Show();
 		GameInput.IsGamePaused = true;
+		settingsScreen.Show();
 		pausedScreen.Show();
 	}
 	
