@@ -65,7 +65,16 @@ public static class BootScene
 		words.tilePrefab = Prefab<LetterTileInProgress>("LetterTileInProgress");
 		words.invalidWordsWarningDialog = Screen("InvalidWordsWarning", ui, typeof(Dialog));
 		Obj("BoardDoor", graphics.transform, typeof(BoardDoor));
-		Obj("ProcessWord", graphics.transform, typeof(BoxCollider), typeof(ProcessWordButton));
+		GameObject processWord = Obj("ProcessWord", graphics.transform, typeof(BoxCollider), typeof(ProcessWordButton));
+		// The level tutorials: the speech bubble, the hand and the skip button.
+		var bubble = Comp<TutorialSpeechBubble>("SpeechBubble", graphics.transform);
+		bubble.continueButton = Button("Continue", bubble.transform, bubble.gameObject, "OnContinueButtonClickedMsg");
+		Obj("HandPointer", graphics.transform, typeof(UISprite), typeof(TutorialHandPointer));
+		Obj("SkipTutorial", graphics.transform, typeof(BoxCollider), typeof(SkipTutorialButton));
+		GameObject.Find("TutorialManager").GetComponent<TutorialManager>().tutorials = new[] { Level2Tutorial(processWord.transform) };
+		var hints = Comp<HintDialogsManager>("HintDialogs", ui);
+		hints.matchThreeHint = Screen("MatchThreeHint", ui, typeof(Dialog));
+		Back("Close", hints.matchThreeHint.transform, 2, hints.matchThreeHint.gameObject, "ClosedByPlayerMsg");
 		Transform hud = Obj("Hud", graphics.transform).transform;
 		var hudScore = Comp<ScoreObjectiveHudItem>("Score", hud);
 		launcher.objectiveHudItems = Hud(hud);
@@ -78,7 +87,7 @@ public static class BootScene
 		// The screens MenuManager shows.
 		var menu = Obj("MenuManager", null, typeof(MenuManager), typeof(VersionChecker), typeof(MapViewManager)).GetComponent<MenuManager>();
 		menu.mainMenuScreen = Obj("MainMenu", ui);
-		Button("PauseButton", hud, 1, menu.gameObject, "OnPauseButtonClickedMsg").AddComponent<PauseButton>();
+		Back("PauseButton", hud, 1, menu.gameObject, "OnPauseButtonClickedMsg").AddComponent<PauseButton>();
 		menu.gameGraphics = graphics;
 		menu.settingsScreen = Screen("Settings", ui, typeof(SettingsDialog));
 		var settings = menu.settingsScreen.GetComponent<SettingsDialog>();
@@ -89,11 +98,21 @@ public static class BootScene
 		menu.facebookRequestsScreen = Screen("FacebookRequests", ui);
 		menu.levelInfoScreen = Screen("LevelInfo", ui, typeof(Dialog), typeof(LevelInfo));
 		menu.levelInfoScreen.GetComponent<LevelInfo>().objectives = Rows<ObjectiveSummaryItem>(menu.levelInfoScreen.transform);
-		Button("Close", menu.levelInfoScreen.transform, 2, menu.levelInfoScreen.gameObject, "ClosedByPlayerMsg");
+		Back("Close", menu.levelInfoScreen.transform, 2, menu.levelInfoScreen.gameObject, "ClosedByPlayerMsg");
 		// The game-start power-ups on offer, picked before Play.
 		Comp<GameStartPowerUp>("Gem", menu.levelInfoScreen.transform, typeof(BoxCollider)).inventoryItem = TypocalyptoInventoryItem.beginWithGem;
 		Comp<GameStartPowerUp>("Bomb", menu.levelInfoScreen.transform, typeof(BoxCollider)).inventoryItem = TypocalyptoInventoryItem.beginWithBomb;
-		Obj("MovesOrBlockers", menu.levelInfoScreen.transform, typeof(BoxCollider), typeof(GameStartPowerUpAdditionalMovesOrRemoveBlockers));
+		Comp<GameStartPowerUp>("MovesOrBlockers", menu.levelInfoScreen.transform, typeof(BoxCollider), typeof(GameStartPowerUpAdditionalMovesOrRemoveBlockers)).unlockAtLevelNumber = 2;
+		// Its tutorial, on the level where one unlocks.
+		var infoTutorial = Comp<LevelInfoTutorial>("LevelInfoTutorial", ui);
+		infoTutorial.levelInfo = menu.levelInfoScreen.gameObject;
+		infoTutorial.powerUps = menu.levelInfoScreen.GetComponentsInChildren<GameStartPowerUp>(true);
+		infoTutorial.beginWithGemPowerUp = infoTutorial.powerUps[0];
+		infoTutorial.beginWithBombPowerUp = infoTutorial.powerUps[1];
+		infoTutorial.beginWithRemoveBlockersOrExtraMovesPowerUp = infoTutorial.powerUps[2];
+		infoTutorial.highlighter = Comp<UIElementTransition>("highlighter", infoTutorial.transform);
+		infoTutorial.speechBubble = Comp<LevelInfoTutorialSpeechBubble>("SpeechBubble", infoTutorial.transform);
+		infoTutorial.speechBubble.continueButton = Button("Continue", infoTutorial.speechBubble.transform, infoTutorial.gameObject, "OnClickedContinueButtonMsg");
 		menu.pausedScreen = Screen("Paused", ui, typeof(Dialog), typeof(PauseMenu));
 		var pause = menu.pausedScreen.GetComponent<PauseMenu>();
 		// The counters are read from the game's heads-up display.
@@ -101,7 +120,7 @@ public static class BootScene
 		pause.objectiveSummaries = Rows<ObjectiveSummaryItem>(pause.transform);
 		pause.objectiveScoreHudItem = hudScore;
 		pause.objectiveSummaryScore = Comp<ObjectiveSummaryScore>("Score", pause.transform);
-		var resume = Button("Resume", pause.transform, 2, menu.gameObject, "OnContinueButtonClickedMsg").AddComponent<UIButtonMessage>();
+		var resume = Back("Resume", pause.transform, 2, menu.gameObject, "OnContinueButtonClickedMsg").AddComponent<UIButtonMessage>();
 		resume.target = pause.gameObject;
 		resume.functionName = "OnResumePlayingButtonMsg";
 		menu.gameOverScreen = Screen("GameOver", ui, typeof(GameOverSummary));
@@ -111,7 +130,7 @@ public static class BootScene
 		menu.useSHDDialog = Screen("UseSHD", ui);
 		menu.selectOpponentDialog = Screen("SelectOpponent", ui, typeof(SelectOpponentList)).GetComponent<SelectOpponentList>();
 		var modal = Screen("ModalDialog", ui, typeof(ModalDialog)).GetComponent<ModalDialog>();
-		modal.cancelButton = Button("Cancel", modal.transform, 3, modal.gameObject, "OnCancelClickedMsg");
+		modal.cancelButton = Back("Cancel", modal.transform, 3, modal.gameObject, "OnCancelClickedMsg");
 		Screen("OfferToContinue", ui, typeof(Dialog), typeof(OfferToContinuePlayingDialog));
 		Screen("InfoBar", ui, typeof(InfoBar));
 		menu.enableOnStart = new GameObject[0];
@@ -121,23 +140,50 @@ public static class BootScene
 		map.pinchPan = Comp<PinchPan>("PinchPan", ui);
 		map.pinchPan.pivot = Obj("Pivot", map.pinchPan.transform).transform;
 		map.closeButton = Screen("MapCloseButton", ui);
-		Button("Back", map.closeButton.transform, 1, menu.gameObject, "OnBackButtonClickedMsg");
+		Back("Back", map.closeButton.transform, 1, menu.gameObject, "OnBackButtonClickedMsg");
 		foreach (Transform root in new[] { ui, menu.transform })
 			Art(root.gameObject);
 		graphics.SetActive(false);
 	}
 
-	// A button sending its message to the target; the Android back key clicks the nearest one
-	// (higher layers lie nearer the camera).
-	static GameObject Button(string name, Transform parent, float layer, GameObject target, string message)
+	// A button sending its message to the target.
+	static GameObject Button(string name, Transform parent, GameObject target, string message)
 	{
-		GameObject go = Obj(name, parent, typeof(BoxCollider), typeof(UIButtonMessage), typeof(AndroidBackButton));
-		go.transform.localPosition = new Vector3(0f, 0f, -layer);
+		GameObject go = Obj(name, parent, typeof(BoxCollider), typeof(UIButtonMessage));
 		var send = go.GetComponent<UIButtonMessage>();
 		send.target = target;
 		send.functionName = message;
 		return go;
 	}
+
+	// A button the Android back key clicks when it is the nearest (higher layers lie nearer the camera).
+	static GameObject Back(string name, Transform parent, float layer, GameObject target, string message)
+	{
+		GameObject go = Button(name, parent, target, message);
+		go.AddComponent<AndroidBackButton>();
+		go.transform.localPosition = new Vector3(0f, 0f, -layer);
+		return go;
+	}
+
+	static GridVector[] Cells(params string[] names) => names.Select(n => new GridVector(n[0] - 'a', n[1] - '1')).ToArray();
+
+	// Level 2's tutorial: swap g2 left for three blues in row 2, spell the letters they turn into,
+	// press the word button, then read on.
+	static LevelTutorial Level2Tutorial(Transform processWord) => new LevelTutorial
+	{
+		levelIndex = 1,
+		steps = new[]
+		{
+			new TutorialStep { textKey = "tutorial.swap", actionType = TutorialStep.ActionType.Swipe, swipeFrom = Cells("g2")[0], swipeTo = Cells("f2")[0],
+				highlightTiles = Cells("d2", "e2", "f2", "g2"), handPosition = TutorialStep.HandPosition.FromBottomRight },
+			new TutorialStep { textKey = "tutorial.spell", actionType = TutorialStep.ActionType.SelectLetters, exactWord = "cat", highlightTiles = Cells("d2", "e2", "f2") },
+			new TutorialStep { textKey = "tutorial.process", actionType = TutorialStep.ActionType.PointToGameObject, toBePointed = processWord },
+			new TutorialStep { textKey = "tutorial.objectives", actionType = TutorialStep.ActionType.MessageOnly, enableContinueButton = true },
+		},
+		startWithTiles = new TilePositionAndType[0],
+		mustHavePowerUps = new TypocalyptoInventoryItem[0],
+		characterBufferOverrides = new[] { new LevelTutorial.CharactersBufferOverride { language = "English", buffer = "cat" } },
+	};
 
 	static PoolObject TilePrefab(TileColor color, TileMode mode, Type type)
 	{
