@@ -33,7 +33,7 @@ public static class BootScene
 			typeof(AnalyticsHelper), typeof(LeanplumWrapper), typeof(Mixpanel), typeof(GameDatabaseManager), typeof(DailyMessagesManager),
 			typeof(WordMatcher), typeof(InventoryManager), typeof(ImageManager), typeof(LocalNotificationsManager), typeof(MatchableWrapper),
 			typeof(AchievementsHelper), typeof(FXUtils), typeof(DecipherTutorial), typeof(EndlessModeTutorial), typeof(GameBlocker),
-			typeof(InGameCharacterController), typeof(FacebookStoreManager) })
+			typeof(InGameCharacterController), typeof(FacebookStoreManager), typeof(DebugViewManager) })
 			Art(Obj(t.Name, null, t));
 
 		Transform ui = Obj("UI Root", null, typeof(UIRoot)).transform;

@@ -24,7 +24,7 @@ namespace UnityEngine
 
 		public static bool Button(string text, params GUILayoutOption[] options)
 		{
-			if (text != _pressed || !GUI.enabled) return false;
+			if (text.Trim() != _pressed || !GUI.enabled) return false;
 			_pressed = null;
 			return true;
 		}

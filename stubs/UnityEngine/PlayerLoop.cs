@@ -1,7 +1,7 @@
 // Stand-in only (no engine counterpart): the host's player loop. It keeps the scene's objects, runs
 // frames (messages, coroutines, Invoke, deferred Destroy, scene loads) on simulated time, and reads
 // the player's commands: `<object> <message> [argument]`, `wait <seconds>`, `key <KeyCode>`,
-// `drag <object> <dx> <dy>`, `show [object]`, `pause`, `resume`.
+// `drag <object> <dx> <dy>`, `show [object]`, `pause`, `resume`, `gui <button text>`.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -487,6 +487,7 @@ namespace UnityEngine
 			ForEach("Update", mb => mb._started);
 			ResumeCoroutines(false);
 			ForEach("LateUpdate", mb => mb._started);
+			ForEach("OnGUI", mb => mb._started);
 			ResumeCoroutines(true);
 			while (_destroys.Count > 0)
 			{
@@ -546,6 +547,11 @@ namespace UnityEngine
 				{
 					case "wait":
 						Wait(float.Parse(p[1], CultureInfo.InvariantCulture));
+						return;
+					case "gui":
+						GUILayout.Press(line.Substring(4).Trim());
+						RunFrame();
+						GUILayout.Press(null);
 						return;
 					case "key":
 						Input.PressKey(Enum.Parse<KeyCode>(p[1], true));
