@@ -71,7 +71,7 @@ public static class BootScene
 		bubble.continueButton = Button("Continue", bubble.transform, bubble.gameObject, "OnContinueButtonClickedMsg");
 		Obj("HandPointer", graphics.transform, typeof(UISprite), typeof(TutorialHandPointer));
 		Obj("SkipTutorial", graphics.transform, typeof(BoxCollider), typeof(SkipTutorialButton));
-		GameObject.Find("TutorialManager").GetComponent<TutorialManager>().tutorials = new[] { Level2Tutorial(processWord.transform) };
+		Tutorials(GameObject.Find("TutorialManager").GetComponent<TutorialManager>(), processWord.transform);
 		var hints = Comp<HintDialogsManager>("HintDialogs", ui);
 		hints.matchThreeHint = Screen("MatchThreeHint", ui, typeof(Dialog));
 		Back("Close", hints.matchThreeHint.transform, 2, hints.matchThreeHint.gameObject, "ClosedByPlayerMsg");
@@ -167,23 +167,31 @@ public static class BootScene
 
 	static GridVector[] Cells(params string[] names) => names.Select(n => new GridVector(n[0] - 'a', n[1] - '1')).ToArray();
 
-	// Level 2's tutorial: swap g2 left for three blues in row 2, spell the letters they turn into,
-	// press the word button, then read on.
-	static LevelTutorial Level2Tutorial(Transform processWord) => new LevelTutorial
+	// A level tutorial: its steps, and the letters its first matches turn into.
+	static LevelTutorial Tutorial(string letters, params TutorialStep[] steps) => new LevelTutorial
 	{
-		levelIndex = 1,
-		steps = new[]
-		{
+		steps = steps,
+		startWithTiles = new TilePositionAndType[0],
+		mustHavePowerUps = new TypocalyptoInventoryItem[0],
+		characterBufferOverrides = new[] { new LevelTutorial.CharactersBufferOverride { language = "English", buffer = letters } },
+	};
+
+	static TutorialStep Message(string key) =>
+		new TutorialStep { textKey = key, actionType = TutorialStep.ActionType.MessageOnly, enableContinueButton = true };
+
+	// Level 2's tutorial: swap g2 left for three blues in row 2, spell the letters they turn into,
+	// press the word button, then read on. From level 11 the tip to ask friends for help.
+	static void Tutorials(TutorialManager manager, Transform processWord)
+	{
+		manager.tutorials = new[] { Tutorial("cat",
 			new TutorialStep { textKey = "tutorial.swap", actionType = TutorialStep.ActionType.Swipe, swipeFrom = Cells("g2")[0], swipeTo = Cells("f2")[0],
 				highlightTiles = Cells("d2", "e2", "f2", "g2"), handPosition = TutorialStep.HandPosition.FromBottomRight },
 			new TutorialStep { textKey = "tutorial.spell", actionType = TutorialStep.ActionType.SelectLetters, exactWord = "cat", highlightTiles = Cells("d2", "e2", "f2") },
 			new TutorialStep { textKey = "tutorial.process", actionType = TutorialStep.ActionType.PointToGameObject, toBePointed = processWord },
-			new TutorialStep { textKey = "tutorial.objectives", actionType = TutorialStep.ActionType.MessageOnly, enableContinueButton = true },
-		},
-		startWithTiles = new TilePositionAndType[0],
-		mustHavePowerUps = new TypocalyptoInventoryItem[0],
-		characterBufferOverrides = new[] { new LevelTutorial.CharactersBufferOverride { language = "English", buffer = "cat" } },
-	};
+			Message("tutorial.objectives")) };
+		manager.tutorials[0].levelIndex = 1;
+		manager.askForHelpFromFriendsTutorial = Tutorial("", Message("tutorial.askFriendsForHelp"));
+	}
 
 	static PoolObject TilePrefab(TileColor color, TileMode mode, Type type)
 	{
