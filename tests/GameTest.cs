@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 
@@ -16,6 +17,8 @@ public abstract class GameTest : IDisposable
 		// The ad events are static: a destroyed AdsManager's handlers would answer the next test's ads.
 		foreach (var handlers in typeof(SupersonicEvents).GetFields())
 			handlers.SetValue(null, null);
+		typeof(DebugViewManager).GetField(nameof(DebugViewManager.OnDebugView), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		DebugViewManager.isShowingDebug = false;
 	}
 
 	// A fresh game on a fresh data folder, from the start's scene, once the dictionary is read.
