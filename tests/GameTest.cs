@@ -16,6 +16,9 @@ public abstract class GameTest : IDisposable
 		typeof(StatsManager).TypeInitializer.Invoke(null, null);
 		typeof(DebugViewManager).GetField(nameof(DebugViewManager.OnDebugView), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		DebugViewManager.isShowingDebug = false;
+		// The ad events are static: a destroyed AdsManager's handlers would answer the next test's ads.
+		foreach (var handlers in typeof(SupersonicEvents).GetFields())
+			handlers.SetValue(null, null);
 	}
 
 	// A fresh game on a fresh data folder, from the start's scene, once the dictionary is read.
