@@ -46,6 +46,11 @@ public static class BootScene
 		Obj("Board", graphics.transform, typeof(BoardView));
 		var endless = Obj("EndlessModeManager", ui, typeof(EndlessModeManager), typeof(LevelLauncher));
 		var launcher = endless.GetComponent<LevelLauncher>();
+		// The round's verdict: both words side by side, their scores compared.
+		var compare = Comp<EndlessModeScoreCompareDialog>("EndlessCompare", ui, typeof(UIPanel));
+		var em = endless.GetComponent<EndlessModeManager>();
+		em.phoenixCompareLettersAnchor = compare.phoenixLettersAnchor = Obj("phoenixLetters", compare.transform).transform;
+		em.playerCompareLettersAnchor = compare.playersLettersAnchor = Obj("playerLetters", compare.transform).transform;
 		launcher.boardAnchor = anchor;
 		launcher.puzzlePrefab = Prefab<TilePuzzleController>("TilePuzzleController", typeof(MovesConstraint));
 		launcher.puzzlePrefab.tileHolderPrefab = Prefab<TilePlaceHolder>("TilePlaceHolder", typeof(BoxCollider));
