@@ -74,6 +74,14 @@ public static class BootScene
 		Transform hud = Obj("Hud", graphics.transform).transform;
 		Obj("Score", hud, typeof(ScoreObjectiveHudItem));
 		launcher.objectiveHudItems = Hud(hud);
+		// The duel: the opponent's banner and race on the heads-up display, the anagram to decipher.
+		var duel = GameObject.Find("MultiplayerManager").GetComponent<MultiplayerManager>();
+		duel.multiplayerStateHUD = Comp<MultiplayerStateHUD>("MultiplayerHud", graphics.transform);
+		duel.hudItems = launcher.objectiveHudItems;
+		duel.scoreHudItem = hud.Find("Score").GetComponent<ScoreObjectiveHudItem>();
+		var anagram = Comp<AnagramUI>("Anagram", graphics.transform, typeof(ScreenBase));
+		anagram.boardDoor = GameObject.Find("BoardDoor").GetComponent<BoardDoor>();
+		anagram.anagramLetterTilePrefab = Prefab<AnagramLetterTile>("AnagramLetter", typeof(BoxCollider));
 		launcher.objectivesReminder = Comp<ObjectivesReminder>("ObjectivesReminder", graphics.transform);
 		launcher.objectivesReminder.objectiveSummaryScore = Comp<ObjectiveSummaryScore>("Score", launcher.objectivesReminder.transform);
 		launcher.objectivesReminder.objectiveSummaries = Rows<ObjectiveSummaryItem>(launcher.objectivesReminder.transform);
@@ -100,10 +108,25 @@ public static class BootScene
 		pause.objectiveSummaryScore = Comp<ObjectiveSummaryScore>("Score", pause.transform);
 		menu.gameOverScreen = Screen("GameOver", ui, typeof(GameOverSummary));
 		menu.gameOverScreen.GetComponent<GameOverSummary>().objectives = Rows<ObjectiveGameOverItem>(menu.gameOverScreen.transform);
+		// A duel's summary: both sides' score and objectives, and the duel offer to collect on the map.
+		var summary = menu.gameOverScreen.GetComponent<GameOverSummary>();
+		summary.multiplayerObjectivesSection = Obj("DuelObjectives", summary.transform);
+		summary.multiplayerObjectives = Rows<MultiplayerObjectiveGameOverItem>(summary.multiplayerObjectivesSection.transform);
+		summary.character = Comp<Character>("character", summary.multiplayerObjectivesSection.transform);
+		summary.opponentCharacter = Comp<Character>("opponentCharacter", summary.multiplayerObjectivesSection.transform);
+		summary.multiplayerScoreObjective = Obj("DuelScore", summary.multiplayerObjectivesSection.transform, typeof(MultiplayerScoreObjectiveGameOverItem));
+		GameObject collect = Obj("CollectDuelOffer", ui);
+		collect.SetActive(false);
+		summary.multiplayerCollectSpecialOfferDialog = collect.AddComponent<MultiplayerCollectSpecialOfferDialog>();
+		collect.AddComponent<ScreenBase>();
+		Art(collect);
+		collect.SetActive(true);
 		menu.noMoreLivesDialog = Screen("NoMoreLives", ui, typeof(Dialog), typeof(NoMoreLivesDialog));
 		menu.charactersDialog = Screen("Characters", ui);
 		menu.useSHDDialog = Screen("UseSHD", ui);
 		menu.selectOpponentDialog = Screen("SelectOpponent", ui, typeof(SelectOpponentList)).GetComponent<SelectOpponentList>();
+		menu.selectOpponentDialog.specialOfferDialog = Screen("DuelOffer", ui, typeof(MultiplayerSpecialOfferDialog)).GetComponent<MultiplayerSpecialOfferDialog>();
+		duel.allowPowerupsToggle.gameObject.AddComponent<BoxCollider>();
 		Screen("ModalDialog", ui, typeof(ModalDialog));
 		Screen("OfferToContinue", ui, typeof(Dialog), typeof(OfferToContinuePlayingDialog));
 		Screen("InfoBar", ui, typeof(InfoBar));

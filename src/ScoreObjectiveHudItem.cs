@@ -30,7 +30,7 @@ public class ScoreObjectiveHudItem : MonoBehaviour
 
 	public bool HasOtherPlayerCompletedObjective()
 	{
-		LevelTemplate level = TilePuzzleController.Instance.CurrentLevel;
+		LevelTemplate level = TilePuzzleController.Instance != null ? TilePuzzleController.Instance.CurrentLevel : null;
 		return level != null && _opponentScore >= level.bronzeThreshold;
 	}
 
