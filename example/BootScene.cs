@@ -52,10 +52,13 @@ public static class BootScene
 		launcher.placeHolderPrefabs = new PlaceHolder[]
 		{
 			Prefab<TilePlaceHolder>(nameof(PlaceHolderType.InteractableTile), typeof(BoxCollider)),
-			Prefab<BlockerPlaceHolder>(nameof(PlaceHolderType.Blocker), typeof(BoxCollider)),
+			Blocker(),
 			Prefab<InvisibleBlockerPlaceHolder>(nameof(PlaceHolderType.InvisibleBlocker), typeof(BoxCollider)),
 			Prefab<PassThroughPlaceHolder>(nameof(PlaceHolderType.PassThrough), typeof(BoxCollider)),
 		};
+		// Each cell prefab is of the type it is named after.
+		foreach (PlaceHolder p in launcher.placeHolderPrefabs)
+			p._holderType = Enum.Parse<PlaceHolderType>(p.name);
 		var tiles = Obj("TilePrefabsManager", null, typeof(TilePrefabsManager)).GetComponent<TilePrefabsManager>();
 		// A prefab per colour and mode, named "<colour>_<mode>"; the gem (super bomb) has no colour.
 		tiles.prefabs = (from c in Enumerable.Range(0, 6).Cast<TileColor>()
@@ -66,6 +69,20 @@ public static class BootScene
 		words.invalidWordsWarningDialog = Screen("InvalidWordsWarning", ui, typeof(Dialog));
 		Obj("BoardDoor", graphics.transform, typeof(BoardDoor));
 		Obj("ProcessWord", graphics.transform, typeof(BoxCollider), typeof(ProcessWordButton));
+		// The level's in-game power-ups, a slot each, and the help bar of the one in use.
+		for (int i = 0; i < 4; i++)
+		{
+			var slot = Comp<InGamePowerUp>("PowerUp" + i, graphics.transform, typeof(BoxCollider));
+			slot.powerUpIndex = i;
+			slot.tilePlaceHolder = Comp<TilePlaceHolder>("LetterSlot", slot.transform, typeof(BoxCollider));
+			slot.letterTilePrefab = (Tile)tiles.prefabs[0];
+			slot.attentionHighlight = Obj("attentionHighlight", slot.transform, typeof(TweenAlpha));
+			slot.replenishedSparkles = Comp<NGUIParticleSystem>("replenishedSparkles", slot.transform);
+		}
+		Obj("PowerUpHelp", ui, typeof(InGamePowerUpHelp));
+		// The joker's letters to pick from.
+		Obj("JokerLetters", ui, typeof(ScreenBase), typeof(LetterForJokerSelector)).GetComponent<LetterForJokerSelector>().letterPrefab =
+			Prefab<PoolObject>("LetterForJoker", typeof(LetterForJoker), typeof(BoxCollider));
 		Transform hud = Obj("Hud", graphics.transform).transform;
 		Obj("Score", hud, typeof(ScoreObjectiveHudItem));
 		launcher.objectiveHudItems = Hud(hud);
@@ -114,6 +131,14 @@ public static class BootScene
 		graphics.SetActive(false);
 	}
 
+	// A blocker shows its tiers left on a child label.
+	static BlockerPlaceHolder Blocker()
+	{
+		var blocker = Prefab<BlockerPlaceHolder>(nameof(PlaceHolderType.Blocker), typeof(BoxCollider));
+		Obj("tiersLeft", blocker.transform, typeof(UILabel));
+		return blocker;
+	}
+
 	static PoolObject TilePrefab(TileColor color, TileMode mode, Type type)
 	{
 		Tile tile = Prefab<Tile>(color + "_" + mode, type);
@@ -139,6 +164,9 @@ public static class BootScene
 		{
 			T row = Comp<T>("Objective" + i, parent);
 			row.mask = Comp<CharacterMaskSetter>("mask", row.transform);
+			// An icon for each colour, indexed by the objective's colour.
+			row.streamTileIcons = Enumerable.Range(0, 6).Select(c => Obj("stream" + (TileColor)c, row.transform)).ToArray();
+			row.bombTileIcons = Enumerable.Range(0, 6).Select(c => Obj("bomb" + (TileColor)c, row.transform)).ToArray();
 			return row;
 		}).ToArray();
 

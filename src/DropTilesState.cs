@@ -174,7 +174,7 @@ public class DropTilesState : FSMState<TilePuzzleController, TilePuzzleTransitio
 	private static TilePlaceHolder GetEmptyHolder(PuzzleGrid grid, int x, int y)
 	{
 		TilePlaceHolder holder = grid.GetTilePlaceHolder(x, y);
-		if (holder == null || holder.isBuffer || holder.tile != null || holder.IsImmovable())
+		if (holder == null || holder.isBuffer || holder.tile != null || (holder.IsImmovable() && !holder.IsChained))
 		{
 			return null;
 		}

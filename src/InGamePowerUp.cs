@@ -329,6 +329,12 @@ public class InGamePowerUp : MonoBehaviour
 		// several jokers can be stacked into one word.
 		if (_currentStep > 0 || _numOfJokersBeingUsed > 0)
 		{
+			// A tap on the filled letter slot puts its letter into the word or takes it out.
+			if (_inventoryItem == TypocalyptoInventoryItem.letterSlotPowerUp && _currentStep >= 2)
+			{
+				HandleLetterSlotPowerUp();
+				return;
+			}
 			if (_inventoryItem != TypocalyptoInventoryItem.joker)
 			{
 				return;
@@ -722,7 +728,7 @@ public class InGamePowerUp : MonoBehaviour
 
 	private void OnTileSelectedForLetterSlotPowerUp(Notification note)
 	{
-		Tile newTile = (Tile)note.data;
+		Tile newTile = ((TilePlaceHolder)note.data).tile;
 		if (newTile.IsLetter)
 		{
 			_letterTile.gameObject.SetActive(true);
@@ -872,7 +878,7 @@ public class InGamePowerUp : MonoBehaviour
 
 	private void OnTileSelectedForRemove3RowsOrColumnsPowerUp(Notification note)
 	{
-		_startTileWhenSwipingForRemove3RowsOrColumnsPowerUp = (Tile)note.data;
+		_startTileWhenSwipingForRemove3RowsOrColumnsPowerUp = ((TilePlaceHolder)note.data).tile;
 		GameInput.isSelectingTileForPowerUp = false;
 	}
 
@@ -949,13 +955,13 @@ public class InGamePowerUp : MonoBehaviour
 	{
 		if (_currentStep == 1)
 		{
-			_firstTileToSwitch = (Tile)note.data;
+			_firstTileToSwitch = ((TilePlaceHolder)note.data).tile;
 			_currentStep = 2;
 			ShowHelpForStep(_currentStep);
 		}
 		else
 		{
-			Tile tile = (Tile)note.data;
+			Tile tile = ((TilePlaceHolder)note.data).tile;
 			// Tapping the first tile again is ignored, and the power-up keeps waiting for a
 			// different tile.
 			if (_firstTileToSwitch == tile)
