@@ -18,23 +18,18 @@ public class BoardJobsTests : GameTest
 			.Concat(onLevelInfo).Concat(new[] { "LevelInfo OnPlayClickedMsg", "wait 2", "StoryBoard(Clone) OnClick", "wait 8" }).ToArray();
 	}
 
+	// Level 3: four reds in column g make a striped tile; matched, it turns its row into letters.
 	[Fact]
-	public void FourInARowMakesAStripedTileAndAGemSwappedTurnsItsColourIntoLetters()
+	public void FourInARowMakesAStripedTileThatClearsItsRowWhenMatched()
 	{
 		Boot();
-		Play(ToLevel(2));
-		Assert.Equal(TileMode.SuperBomb, TileAt("h7").tileMode);
-		string[] reds = Tiles.Where(t => !t.IsLetter && t.tileColor == TileColor.Red).Select(t => t.currentHolder.name).ToArray();
+		Play(ToLevel(3), new[] { "drag f3 40 0", "wait 4" });
+		Assert.Equal(TileMode.Striped, TileAt("g3").tileMode);
+		Assert.Equal(TileColor.Red, TileAt("g3").tileColor);
 
-		Assert.NotEmpty(reds);
-		Play("drag h7 0 40", "wait 4");
+		Play("drag f4 0 -40", "wait 4");
 
-		Assert.All(reds.Where(c => c != "h8"), c => Assert.True(TileAt(c).IsLetter, c));
-
-		Play("drag d3 40 0", "wait 4");
-
-		Assert.Equal(TileMode.Striped, TileAt("e3").tileMode);
-		Assert.Equal(TileColor.Blue, TileAt("e3").tileColor);
+		Assert.All(new[] { "d3", "e3", "f3", "g3", "h3" }, c => Assert.True(TileAt(c).IsLetter, c));
 	}
 
 	[Fact]
@@ -62,10 +57,10 @@ public class BoardJobsTests : GameTest
 	public void GameStartPowerUpsPickedOnLevelInfoAreOnTheBoardWhenPlayStarts()
 	{
 		Boot();
-		Play(ToLevel(1, "LevelInfo/Gem OnClick", "LevelInfo/Bomb OnClick", "LevelInfo/MovesOrBlockers OnClick"));
+		Play(ToLevel(3, "LevelInfo/Gem OnClick", "LevelInfo/Bomb OnClick", "LevelInfo/MovesOrBlockers OnClick"));
 
 		Assert.Single(Tiles, t => t.tileMode == TileMode.SuperBomb);
-		Assert.Equal(2, Tiles.Count(t => t.tileMode == TileMode.Bomb));
+		Assert.Single(Tiles, t => t.tileMode == TileMode.Bomb);
 		Assert.Equal(LevelLauncher.Instance.CurrentLevel.numOfMoves + GameplaySettings.Instance.continueGameExtraMoves, MovesConstraint.Instance.MovesLeft);
 		Assert.All(new[] { TypocalyptoInventoryItem.beginWithGem, TypocalyptoInventoryItem.beginWithBomb, TypocalyptoInventoryItem.beginWithAdditionalMoves },
 			i => Assert.Equal(0, Stock.GetItemCount(i)));
