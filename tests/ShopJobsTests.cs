@@ -108,6 +108,26 @@ public class ShopJobsTests : GameTest
 		Assert.Equal(longest + 2, Count(TypocalyptoInventoryItem.findLongestWord));
 	}
 
+	// The Facebook store creates its payment on the payments server first; offline, nothing is
+	// paid or credited.
+	[Fact]
+	public void AFacebookPurchaseEndsUnpaidAtThePaymentsServer()
+	{
+		Boot();
+		Play(ToMap);
+		FacebookHelper.Instance.LogIn();
+		Play("wait 2");
+		int paid = 0;
+		NotificationCenter.AddListener(note => paid++, NotificationType.PurchaseSuccessful);
+
+		FacebookStoreManager.Instance.Purchase("coins", 100);
+		Play("wait 2");
+
+		Assert.Contains(WWW.Requests, r => r.url.EndsWith("CreatePayment.php"));
+		Assert.Equal(0, paid);
+		Assert.Equal(20, VirtualCurrency.Amount);
+	}
+
 	[Fact]
 	public void OutOfMovesTheOfferSellsExtraMovesForCoinsAndPlayGoesOn()
 	{
