@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using static Make;
@@ -105,6 +106,24 @@ public static class BootScene
 		menu.enableOnStart = new GameObject[0];
 		menu.storyBoardPrefab = Prefab<StoryBoard>("StoryBoard").transform;
 		menu.storyBoard2Prefab = Prefab<StoryBoard>("StoryBoard2").transform;
+		// The daily dialogs, in the order they are offered, and the other promotional and social dialogs.
+		var dailies = (DailyMessagesManager)UnityEngine.Object.FindObjectOfType(typeof(DailyMessagesManager));
+		dailies.dailyDialogs = new DailyDialogBase[] { Dlg<FreeHeartsDialog>("FreeHearts", ui), Dlg<HolidayGiftDialog>("HolidayGift", ui),
+			Dlg<IAPSaleDialog>("IAPSale", ui), Dlg<MessageCenterDialog>("MessageCenter", ui), Dlg<FacebookFriendsSelectorDialog>("FriendsSelector", ui) };
+		dailies.dailyDialogs[4].GetComponent<FacebookFriendsSelectorDialog>().friendInviteItemPrefab = Prefab<FriendInviteItem>("FriendInviteItem", typeof(UIDragScrollView));
+		foreach (Type t in new[] { typeof(FreePowerUpForRetentionDialog), typeof(FollowUsDialog), typeof(RegisterEmailDialog), typeof(FacebookCommentBanner),
+			typeof(LeaderboardActionsPopup), typeof(ShareLongestWordsDialog), typeof(ShareScreenshotDialog) })
+			Dlg(t.Name.Replace("Dialog", ""), ui, t);
+		Dlg<ReportInvalidWordsDialog>("ReportInvalidWords", ui).invalidWordItemPrefab = Prefab<InvalidWordItem>("InvalidWordItem", typeof(UIDragScrollView));
+		foreach (var friends in new SelectableFriendsRowDialogBase[] { Dlg<FriendsBeatenDialog>("FriendsBeaten", ui), Dlg<FriendsJoinedDialog>("FriendsJoined", ui) })
+			friends.friendItemPrefab = Prefab<SelectableFriendItem>("SelectableFriendItem");
+		var rate = Comp<RateGameManager>("RateGameManager", null);
+		rate.likeGameDialog = Screen("LikeGame", ui, typeof(Dialog));
+		rate.rateGameDialog = Screen("RateGame", ui, typeof(Dialog));
+		var review = Comp<ReviewInvalidWordsButton>("ReviewInvalidWords", menu.mainMenuScreen.transform, typeof(BoxCollider));
+		review.count = Comp<LabelWithScalingBackground>("count", review.transform);
+		Obj("Achievements", menu.mainMenuScreen.transform, typeof(BoxCollider), typeof(AchievementsButton));
+		Obj("LoginOrGuest", menu.mainMenuScreen.transform, typeof(LoginToFacebookOrPlayAsGuestDialog));
 		var map = menu.GetComponent<MapViewManager>();
 		map.pinchPan = Comp<PinchPan>("PinchPan", ui);
 		map.pinchPan.pivot = Obj("Pivot", map.pinchPan.transform).transform;
@@ -113,6 +132,19 @@ public static class BootScene
 			Art(root.gameObject);
 		graphics.SetActive(false);
 	}
+
+	// A dialog screen; its code may look for a scroll view among its children on Awake. One that
+	// listens from Awake hides itself there; the others start hidden.
+	static Component Dlg(string name, Transform parent, Type type)
+	{
+		GameObject go = Obj(name, parent, typeof(ScreenBase), typeof(Dialog));
+		Obj("Scroll", go.transform, typeof(UIScrollView));
+		Component c = go.AddComponent(type);
+		go.SetActive(type.GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null);
+		return c;
+	}
+
+	static T Dlg<T>(string name, Transform parent) where T : Component => (T)Dlg(name, parent, typeof(T));
 
 	static PoolObject TilePrefab(TileColor color, TileMode mode, Type type)
 	{

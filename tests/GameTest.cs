@@ -15,10 +15,12 @@ public abstract class GameTest : IDisposable
 		typeof(StatsManager).TypeInitializer.Invoke(null, null);
 	}
 
-	// A fresh game on a fresh data folder, from the start's scene, once the dictionary is read.
-	protected void Boot()
+	// A fresh game on a fresh data folder (or, on a restart, the last one), from the start's scene,
+	// once the dictionary is read.
+	protected void Boot(bool restart = false)
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("prefs").FullName);
+		if (!restart)
+			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("prefs").FullName);
 		Dispose();
 		BootScene.Load();
 		PlayerLoop.RunFrame();

@@ -37,6 +37,9 @@ public class UIScrollView : MonoBehaviour
 	private void MoveRelative(Vector3 offset)
 	{
 		transform.localPosition += offset;
+		// A dialog may reset its view from its own OnEnable, before this object's Awake.
+		if (_panel == null)
+			_panel = GetComponent<UIPanel>();
 		_panel.clipOffset -= new Vector2(offset.x, offset.y);
 	}
 }

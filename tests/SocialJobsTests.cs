@@ -1,0 +1,66 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Jobs 15-23 of JOBS.md (dialogs, Facebook, remote config, reported words, notifications,
+// achievements, level updates, art) from the start's scene, and the rules they rest on.
+public class SocialJobsTests : GameTest
+{
+	static readonly string[] ToMap = { "wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2" };
+
+	[Fact]
+	public void RemindersAreScheduledOnPauseAndCancelledOnResume()
+	{
+		Boot();
+		Play(ToMap);
+		ELANManager.Scheduled.Clear();
+
+		Play("pause", "wait 1");
+
+		Assert.Equal(new[] { "reminder.comeback", "reminder.dailyReward" }, ELANManager.Scheduled.Select(n => n.message));
+		Assert.All(ELANManager.Scheduled, n => Assert.True(n.FireDate > DateTime.Now));
+
+		Play("resume", "wait 1");
+
+		Assert.Empty(ELANManager.Scheduled);
+	}
+
+	// Level 1 (seeded): the swap f7 down, then "obf" (d6 f6 e6), which the dictionary lacks.
+	static readonly string[] RejectedWordInLevel1 =
+	{
+		"wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2", "Node1 OnClick", "wait 1", "LevelInfo OnPlayClickedMsg", "wait 2",
+		"StoryBoard(Clone) OnClick", "wait 8", "drag f7 0 -40", "wait 3", "d6 OnPress true", "f6 OnPress true", "e6 OnPress true",
+		"ProcessWord OnProcessWordMsg", "wait 3",
+	};
+
+	[Fact]
+	public void ARejectedWordIsTalliedAndItsReportFailingOfflineKeepsIt()
+	{
+		Boot();
+		Play(RejectedWordInLevel1);
+		Play("MenuManager OnPauseButtonClickedMsg", "wait 1", "MenuManager OnExitToMainMenuButtonClickedMsg", "wait 5");
+		Assert.Equal("1", Text("ReviewInvalidWords/count/label"));
+
+		Play("ReviewInvalidWords OnClick", "wait 1", "InvalidWordItem(Clone) OnClick", "ReportInvalidWords OnReportButtonClickedMsg", "wait 2");
+
+		var report = WWW.Requests.Last();
+		Assert.EndsWith("ReportWords.php", report.url);
+		Assert.Contains("words=obf%2C", System.Text.Encoding.UTF8.GetString(report.form.data));
+		Assert.Equal(new[] { "obf" }, InvalidWordsManager.Instance.GetInvalidWordsSortedByFrequency());
+		Assert.Empty(InvalidWordsManager.Instance.GetReportedWords());
+	}
+
+	[Fact]
+	public void ReportedWordsTheDictionaryHoldsOnTheNextStartAreCredited()
+	{
+		Boot();
+		InvalidWordsManager.Instance.MarkAsReported(new[] { "lie", "obf" });
+
+		Boot(restart: true);
+		Play("wait 1");
+
+		Assert.Equal(1, InvalidWordsManager.Instance.NumAcceptedWords);
+		Assert.Equal(new[] { "obf" }, InvalidWordsManager.Instance.GetReportedWords());
+	}
+}
