@@ -190,6 +190,7 @@ public static class BootScene
 		var view = Obj("Map1", null, typeof(CurrentMapViewManager)).GetComponent<CurrentMapViewManager>();
 		view.currentLevelGlowTransform = Obj("CurrentLevelGlow", view.transform, typeof(FadeWidgetsController)).transform;
 		view.avatarPrefab = Prefab<AvatarRepresentation>("Avatar");
+		view.workInProgressNode = Comp<WorkInProgressClick>("WorkInProgress", view.transform);
 		Obj("Atlas", view.transform, typeof(AtlasTextureManager));
 		int levels = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources"), "level_*.bytes").Length;
 		view.islandSelectors = Enumerable.Range(1, (levels + 4) / 5).Select(i =>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 
@@ -13,6 +14,8 @@ public abstract class GameTest : IDisposable
 		PlayerLoop.Reset();
 		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
 		typeof(StatsManager).TypeInitializer.Invoke(null, null);
+		typeof(GameConstants).TypeInitializer.Invoke(null, null);
+		typeof(LevelsManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 	}
 
 	// A fresh game on a fresh data folder (or, on a restart, the last one), from the start's scene,

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -62,5 +63,38 @@ public class SocialJobsTests : GameTest
 
 		Assert.Equal(1, InvalidWordsManager.Instance.NumAcceptedWords);
 		Assert.Equal(new[] { "obf" }, InvalidWordsManager.Instance.GetReportedWords());
+	}
+
+	// A levels package as the server sends it: compressed, a count, then each level's index and data.
+	static byte[] LevelsPackage(params int[] indices)
+	{
+		byte[] level1 = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Resources", "level_1.bytes"));
+		var package = new MemoryStream();
+		var writer = new BinaryWriter(package);
+		writer.Write(indices.Length);
+		foreach (int index in indices)
+		{
+			writer.Write(index);
+			writer.Write(level1);
+		}
+		return LZCompression.compress(package.ToArray(), 9);
+	}
+
+	// The download itself goes to a fixed server (offline here); its bytes are handed over as the
+	// download step does. Level 2 is replaced by level 1's data and an island's worth of levels added.
+	[Fact]
+	public void ADownloadedLevelsPackageReplacesLevelsAndAnnouncesTheNewOnes()
+	{
+		Boot();
+		Play(ToMap);
+		Assert.Equal(1500, LevelsManager.GetLevel(1).bronzeThreshold);
+
+		LevelsManager.Instance.UpdateFrom(LevelsPackage(new[] { 1 }.Concat(Enumerable.Range(15, 15)).ToArray()));
+		Play("wait 2");
+
+		Assert.Equal(1000, LevelsManager.GetLevel(1).bronzeThreshold);
+		Assert.Equal(1000, LevelsManager.GetLevel(29).bronzeThreshold);
+		Assert.Equal(30, GameConstants.NUM_OF_LEVELS);
+		Assert.Equal("levelsAdded.title", Text("ModalDialog/titleLabel"));
 	}
 }
