@@ -110,6 +110,11 @@ public static class BootScene
 		var dailies = (DailyMessagesManager)UnityEngine.Object.FindObjectOfType(typeof(DailyMessagesManager));
 		dailies.dailyDialogs = new DailyDialogBase[] { Dlg<FreeHeartsDialog>("FreeHearts", ui), Dlg<HolidayGiftDialog>("HolidayGift", ui),
 			Dlg<IAPSaleDialog>("IAPSale", ui), Dlg<MessageCenterDialog>("MessageCenter", ui), Dlg<FacebookFriendsSelectorDialog>("FriendsSelector", ui) };
+		var inbox = dailies.dailyDialogs[3].gameObject.AddComponent<FacebookRequestsList>();
+		inbox.lifeRequestItemPrefab = Prefab<LifeRequestItem>("LifeRequestItem");
+		inbox.lifeGivenItemPrefab = Prefab<LifeGivenItem>("LifeGivenItem");
+		inbox.ticketRequestItemPrefab = Prefab<TicketRequestItem>("TicketRequestItem");
+		inbox.ticketGiftItemPrefab = Prefab<TicketGiftItem>("TicketGiftItem");
 		dailies.dailyDialogs[4].GetComponent<FacebookFriendsSelectorDialog>().friendInviteItemPrefab = Prefab<FriendInviteItem>("FriendInviteItem", typeof(UIDragScrollView));
 		foreach (Type t in new[] { typeof(FreePowerUpForRetentionDialog), typeof(FollowUsDialog), typeof(RegisterEmailDialog), typeof(FacebookCommentBanner),
 			typeof(LeaderboardActionsPopup), typeof(ShareLongestWordsDialog), typeof(ShareScreenshotDialog) })

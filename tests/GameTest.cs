@@ -15,7 +15,10 @@ public abstract class GameTest : IDisposable
 		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
 		typeof(StatsManager).TypeInitializer.Invoke(null, null);
 		typeof(GameConstants).TypeInitializer.Invoke(null, null);
-		typeof(LevelsManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		foreach (Type t in new[] { typeof(LevelsManager), typeof(MessageCenter), typeof(InvalidWordsManager) })
+			t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Facebook.Unity.FB.LogOut();
+		Facebook.Unity.LocalGraph.Clear();
 	}
 
 	// A fresh game on a fresh data folder (or, on a restart, the last one), from the start's scene,

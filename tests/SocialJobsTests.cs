@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Facebook.Unity;
 using UnityEngine;
 using Xunit;
 
@@ -9,6 +10,38 @@ using Xunit;
 public class SocialJobsTests : GameTest
 {
 	static readonly string[] ToMap = { "wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2" };
+
+	// Ann plays and has sent a life; Bob does not play yet.
+	static void Friends()
+	{
+		LocalGraph.AddFriend("2001", "Ann");
+		LocalGraph.AddFriend("2002", "Bob", usesApp: false);
+		LocalGraph.AddRequest("2001", "A life for you", "type=lifegift");
+	}
+
+	[Fact]
+	public void OnANewDayTheInboxThenTheFriendsToInviteShowInTurnAndNotAgainThatDay()
+	{
+		Boot();
+		Friends();
+		Play(ToMap);
+		Play("FacebookHelper LogIn", "wait 3");
+		AVPrefs.SetString(DailyMessagesManager.LAST_TIME_GAME_OPENED_KEY, "2020-1-1");
+
+		Play("pause", "wait 1", "resume", "wait 3");
+
+		Assert.Equal("Ann", Text("MessageCenter/itemsParent/LifeGivenItem(Clone)/nameLabel"));
+		Assert.False(Shown("FriendsSelector"));
+
+		Play("MessageCenter ClosedByPlayerMsg", "wait 3");
+
+		Assert.Equal("Bob", Text("FriendsSelector/anchor/FriendInviteItem(Clone)/friendName"));
+
+		Play("FriendsSelector ClosedByPlayerMsg", "wait 3", "pause", "wait 1", "resume", "wait 3");
+
+		Assert.False(Shown("MessageCenter"));
+		Assert.False(Shown("FriendsSelector"));
+	}
 
 	[Fact]
 	public void RemindersAreScheduledOnPauseAndCancelledOnResume()
