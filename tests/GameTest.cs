@@ -19,6 +19,11 @@ public abstract class GameTest : IDisposable
 			t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		Facebook.Unity.FB.LogOut();
 		Facebook.Unity.LocalGraph.Clear();
+		typeof(DebugViewManager).GetField(nameof(DebugViewManager.OnDebugView), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		DebugViewManager.isShowingDebug = false;
+		// The ad events are static: a destroyed AdsManager's handlers would answer the next test's ads.
+		foreach (var handlers in typeof(SupersonicEvents).GetFields())
+			handlers.SetValue(null, null);
 	}
 
 	// A fresh game on a fresh data folder (or, on a restart, the last one), from the start's scene,
