@@ -43,6 +43,29 @@ public class SocialJobsTests : GameTest
 		Assert.False(Shown("FriendsSelector"));
 	}
 
+	// Logged in, the player asks every friend for lives; Ann, a level ahead on the saved map, stands
+	// there with her picture from the image cache (Facebook's picture server is out of reach).
+	[Fact]
+	public void LoggedInTheFriendsStandOnTheMapAndAreAskedForLives()
+	{
+		Boot();
+		Friends();
+		AVPrefs.SetString("CachedMapState", "{\"myScores\":[100000],\"friends\":[{\"id\":\"77\",\"facebookId\":\"2001\",\"level\":1}]}");
+		string cache = Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "imageCache")).FullName;
+		File.WriteAllBytes(Path.Combine(cache, "https_graph.facebook.com_2001_picture_width=128_height=128.png"), new Texture2D(32, 16).EncodeToPNG());
+
+		Play(ToMap);
+		Play("FacebookHelper LogIn", "wait 3", "MenuManager OnRequestLivesButtonClickedMsg", "wait 2");
+
+		Assert.True(FacebookHelper.Instance.IsLoggedIn());
+		Assert.Equal("type=lifedemand", LocalGraph.SentRequests.Single()["data"]);
+		Assert.Equal(new object[] { "2001", "2002" }, LocalGraph.SentRequests.Single()["to"]);
+		Assert.Equal("facebook.lifeRequest.success.title", Text("ModalDialog/titleLabel"));
+		var avatars = UnityEngine.Object.FindObjectsOfType(typeof(AvatarRepresentation)).Cast<AvatarRepresentation>().ToList();
+		Assert.Equal(2, avatars.Count);
+		Assert.Contains(avatars, a => a.picture.mainTexture != null && a.picture.mainTexture.width == 32);
+	}
+
 	[Fact]
 	public void RemindersAreScheduledOnPauseAndCancelledOnResume()
 	{
