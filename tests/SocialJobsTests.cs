@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Facebook.Unity;
+using Prime31;
 using UnityEngine;
 using Xunit;
 
@@ -83,20 +84,23 @@ public class SocialJobsTests : GameTest
 		Assert.Empty(ELANManager.Scheduled);
 	}
 
-	// Level 1 (seeded): the swap f7 down, then "obf" (d6 f6 e6), which the dictionary lacks.
-	static readonly string[] RejectedWordInLevel1 =
+	// Level 1 (seeded) after the swap f7 down: "lie" (a3 a2 c1) is a word, "obf" (d6 f6 e6) is not.
+	static readonly string[] Level1 =
 	{
 		"wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2", "Node1 OnClick", "wait 1", "LevelInfo OnPlayClickedMsg", "wait 2",
-		"StoryBoard(Clone) OnClick", "wait 8", "drag f7 0 -40", "wait 3", "d6 OnPress true", "f6 OnPress true", "e6 OnPress true",
-		"ProcessWord OnProcessWordMsg", "wait 3",
+		"StoryBoard(Clone) OnClick", "wait 8", "drag f7 0 -40", "wait 3",
 	};
+
+	static string[] Word(params string[] cells) =>
+		cells.Select(c => c + " OnPress true").Append("ProcessWord OnProcessWordMsg").Append("wait 3").ToArray();
+
+	static readonly string[] ToMainMenu = { "MenuManager OnPauseButtonClickedMsg", "wait 1", "MenuManager OnExitToMainMenuButtonClickedMsg", "wait 5" };
 
 	[Fact]
 	public void ARejectedWordIsTalliedAndItsReportFailingOfflineKeepsIt()
 	{
 		Boot();
-		Play(RejectedWordInLevel1);
-		Play("MenuManager OnPauseButtonClickedMsg", "wait 1", "MenuManager OnExitToMainMenuButtonClickedMsg", "wait 5");
+		Play(Level1, Word("d6", "f6", "e6"), ToMainMenu);
 		Assert.Equal("1", Text("ReviewInvalidWords/count/label"));
 
 		Play("ReviewInvalidWords OnClick", "wait 1", "InvalidWordItem(Clone) OnClick", "ReportInvalidWords OnReportButtonClickedMsg", "wait 2");
@@ -152,5 +156,25 @@ public class SocialJobsTests : GameTest
 		Assert.Equal(1000, LevelsManager.GetLevel(29).bronzeThreshold);
 		Assert.Equal(30, GameConstants.NUM_OF_LEVELS);
 		Assert.Equal("levelsAdded.title", Text("ModalDialog/titleLabel"));
+	}
+
+	// Play Games' sign-in fails here: a word still counts toward its achievement, and the button's
+	// sign-in attempt ends without the achievements screen.
+	[Fact]
+	public void AWordCountsTowardItsAchievementAndTheButtonNeedsASignIn()
+	{
+		Boot();
+		PlayGameServices.AchievementSteps.TryGetValue("WORD_COURAGE_ACHIEVEMENT_ID", out int steps);
+		int screens = PlayGameServices.AchievementScreensShown;
+
+		Play(Level1, Word("a3", "a2", "c1"));
+
+		Assert.Equal(steps + 1, PlayGameServices.AchievementSteps["WORD_COURAGE_ACHIEVEMENT_ID"]);
+
+		Play(ToMainMenu);
+		Play("Achievements OnClick", "wait 1");
+
+		Assert.Equal(screens, PlayGameServices.AchievementScreensShown);
+		Assert.DoesNotContain(GPGManager.authenticationFailedEvent.GetInvocationList(), d => d.Target is AchievementsButton);
 	}
 }
