@@ -177,4 +177,31 @@ public class SocialJobsTests : GameTest
 		Assert.Equal(screens, PlayGameServices.AchievementScreensShown);
 		Assert.DoesNotContain(GPGManager.authenticationFailedEvent.GetInvocationList(), d => d.Target is AchievementsButton);
 	}
+
+	static string[] CachedMixpanelEvents() =>
+		AVPrefs.GetString("MixpanelCachedEventIds", "").Split(',', StringSplitOptions.RemoveEmptyEntries).Distinct()
+			.Select(id => AVPrefs.GetString("MixpanelCachedEvent" + id, "")).ToArray();
+
+	// Offline (the IP lookup fails), Mixpanel's events and profile updates wait in the cache, kept
+	// across a restart; Adjust and Leanplum record the launch and the start's attributes.
+	[Fact]
+	public void OfflineTheAnalyticsEventsAreCachedAndTheLaunchIsTracked()
+	{
+		Boot();
+		com.adjust.sdk.Adjust.TrackedEvents.Clear();
+		Play(ToMap);
+		Play("Node1 OnClick", "wait 1", "LevelInfo OnPlayClickedMsg", "wait 2");
+
+		Assert.Contains(CachedMixpanelEvents(), e => e.StartsWith("track,{\"event\":\"Tap Play\""));
+		Assert.Contains(CachedMixpanelEvents(), e => e.StartsWith("engage,{"));
+		Assert.Equal("True", com.adjust.sdk.Adjust.TrackedEvents.Single(e => e.EventToken == "app_launch").CallbackParameters["is_first_launch"]);
+		Assert.True(LeanplumSDK.Leanplum.UserAttributes.ContainsKey("total_unique_levels_played"));
+		int cached = CachedMixpanelEvents().Length;
+
+		Boot(restart: true);
+		Play("wait 6");
+
+		Assert.True(CachedMixpanelEvents().Length > cached);
+		Assert.Contains(CachedMixpanelEvents(), e => e.StartsWith("track,{\"event\":\"Tap Play\""));
+	}
 }
