@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -15,6 +16,7 @@ public abstract class GameTest : IDisposable
 		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
 		typeof(StatsManager).TypeInitializer.Invoke(null, null);
 		typeof(GameConstants).TypeInitializer.Invoke(null, null);
+		typeof(Mixpanel).TypeInitializer.Invoke(null, null);
 		foreach (Type t in new[] { typeof(LevelsManager), typeof(MessageCenter), typeof(InvalidWordsManager) })
 			t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		Facebook.Unity.FB.LogOut();
@@ -49,4 +51,23 @@ public abstract class GameTest : IDisposable
 
 	protected static bool Shown(string path) => GameObject.Find(path) != null;
 	protected static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
+
+	// A run of the start in its own process on that data folder, with the player's commands; its output.
+	protected static string Run(string data, params string[] commands)
+	{
+		var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"))
+		{
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+		};
+		start.Environment["PERSISTENT_DATA_PATH"] = data;
+		using Process game = Process.Start(start);
+		// The player types once the game is up and its dictionary read (on a thread of its own).
+		Thread.Sleep(1000);
+		game.StandardInput.Write(string.Join("\n", commands) + "\n");
+		game.StandardInput.Close();
+		string output = game.StandardOutput.ReadToEnd();
+		game.WaitForExit();
+		return output;
+	}
 }

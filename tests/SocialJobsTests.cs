@@ -182,8 +182,8 @@ public class SocialJobsTests : GameTest
 		AVPrefs.GetString("MixpanelCachedEventIds", "").Split(',', StringSplitOptions.RemoveEmptyEntries).Distinct()
 			.Select(id => AVPrefs.GetString("MixpanelCachedEvent" + id, "")).ToArray();
 
-	// Offline (the IP lookup fails), Mixpanel's events and profile updates wait in the cache, kept
-	// across a restart; Adjust and Leanplum record the launch and the start's attributes.
+	// Offline (the IP lookup fails), Mixpanel's events and profile updates wait in the cache; Adjust
+	// and Leanplum record the launch and the start's attributes.
 	[Fact]
 	public void OfflineTheAnalyticsEventsAreCachedAndTheLaunchIsTracked()
 	{
@@ -196,12 +196,20 @@ public class SocialJobsTests : GameTest
 		Assert.Contains(CachedMixpanelEvents(), e => e.StartsWith("engage,{"));
 		Assert.Equal("True", com.adjust.sdk.Adjust.TrackedEvents.Single(e => e.EventToken == "app_launch").CallbackParameters["is_first_launch"]);
 		Assert.True(LeanplumSDK.Leanplum.UserAttributes.ContainsKey("total_unique_levels_played"));
-		int cached = CachedMixpanelEvents().Length;
+	}
 
-		Boot(restart: true);
-		Play("wait 6");
+	// The next start caches its own updates before reading the saved cache: the events waiting
+	// from the last session stay listed.
+	[Fact]
+	public void CachedAnalyticsEventsOutliveARestart()
+	{
+		string data = Directory.CreateTempSubdirectory("prefs").FullName;
+		Run(data, ToMap.Concat(new[] { "Node1 OnClick", "wait 1", "LevelInfo OnPlayClickedMsg", "wait 2" }).ToArray());
+		Run(data, "wait 6");
 
-		Assert.True(CachedMixpanelEvents().Length > cached);
-		Assert.Contains(CachedMixpanelEvents(), e => e.StartsWith("track,{\"event\":\"Tap Play\""));
+		var prefs = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(data, "PlayerPrefs.json"))).RootElement;
+		string Pref(string key) => prefs.GetProperty(key)[1].GetString();
+		Assert.Contains(Pref("MixpanelCachedEventIds").Split(',', StringSplitOptions.RemoveEmptyEntries),
+			id => Pref("MixpanelCachedEvent" + id).StartsWith("track,{\"event\":\"Tap Play\""));
 	}
 }
