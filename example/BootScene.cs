@@ -36,8 +36,16 @@ public static class BootScene
 			typeof(AnalyticsHelper), typeof(LeanplumWrapper), typeof(Mixpanel), typeof(GameDatabaseManager), typeof(DailyMessagesManager),
 			typeof(WordMatcher), typeof(InventoryManager), typeof(ImageManager), typeof(LocalNotificationsManager), typeof(MatchableWrapper),
 			typeof(AchievementsHelper), typeof(FXUtils), typeof(DecipherTutorial), typeof(EndlessModeTutorial), typeof(GameBlocker),
-			typeof(InGameCharacterController), typeof(FacebookStoreManager), typeof(DebugViewManager) })
+			typeof(InGameCharacterController), typeof(FacebookStoreManager), typeof(DebugViewManager),
+			typeof(SHDLoader), typeof(AssetBundleDownloadManager) })
 			Art(Obj(t.Name, null, t));
+
+		// The HD/SHD art switch; no atlas art ships, so it has no atlases to switch.
+		GameObject art = Obj("ResolutionSwitchController", null);
+		art.SetActive(false);
+		art.AddComponent<ResolutionSwitchController>().referenceAtlases = new UIAtlas[0];
+		Art(art);
+		art.SetActive(true);
 
 		Transform ui = Obj("UI Root", null, typeof(UIRoot)).transform;
 		Camera cam = Comp<Camera>("Camera", ui, typeof(UICamera));

@@ -212,4 +212,19 @@ public class SocialJobsTests : GameTest
 		Assert.Contains(Pref("MixpanelCachedEventIds").Split(',', StringSplitOptions.RemoveEmptyEntries),
 			id => Pref("MixpanelCachedEvent" + id).StartsWith("track,{\"event\":\"Tap Play\""));
 	}
+
+	// An Android build keeps HD art whatever the screen: no SHD bundle is fetched, none offered.
+	[Fact]
+	public void AnAndroidBuildKeepsHDArtAndFetchesNoSHDBundles()
+	{
+		QualitySettings.SetQualityLevel(2);
+		Boot();
+
+		Play(ToMap);
+
+		Assert.True(ResolutionSwitchController.IsHD);
+		Assert.Equal(1, QualitySettings.GetQualityLevel());
+		Assert.DoesNotContain(WWW.Requests, r => r.url.Contains("AssetBundles"));
+		Assert.False(Shown("UseSHD"));
+	}
 }
