@@ -185,7 +185,8 @@ public static class BootScene
 		dailies.dailyDialogs[4].GetComponent<FacebookFriendsSelectorDialog>().friendInviteItemPrefab = Prefab<FriendInviteItem>("FriendInviteItem", typeof(UIDragScrollView));
 		foreach (Type t in new[] { typeof(FreePowerUpForRetentionDialog), typeof(FollowUsDialog), typeof(RegisterEmailDialog), typeof(FacebookCommentBanner),
 			typeof(LeaderboardActionsPopup), typeof(ShareLongestWordsDialog), typeof(ShareScreenshotDialog) })
-			Dlg(t.Name.Replace("Dialog", ""), ui, t);
+			if (Dlg(t.Name.Replace("Dialog", ""), ui, t) is FreePowerUpForRetentionDialog retention)
+				retention.character = Comp<Character>("character", retention.transform);
 		Dlg<ReportInvalidWordsDialog>("ReportInvalidWords", ui).invalidWordItemPrefab = Prefab<InvalidWordItem>("InvalidWordItem", typeof(UIDragScrollView));
 		foreach (var friends in new SelectableFriendsRowDialogBase[] { Dlg<FriendsBeatenDialog>("FriendsBeaten", ui), Dlg<FriendsJoinedDialog>("FriendsJoined", ui) })
 			friends.friendItemPrefab = Prefab<SelectableFriendItem>("SelectableFriendItem");

@@ -44,6 +44,36 @@ public class SocialJobsTests : GameTest
 		Assert.False(Shown("FriendsSelector"));
 	}
 
+	// The retention service's advice (it is out of reach here, so the test posts its answer) offers a
+	// free power-up; the e-mail sign-up pays 10 coins for a real address, none for the placeholder.
+	[Fact]
+	public void AFreePowerUpIsTakenAndARegisteredEmailPaysTenCoins()
+	{
+		Boot();
+		Play(ToMap);
+		int gems = InventoryManager.Instance.GetItemCount(TypocalyptoInventoryItem.beginWithGem);
+		NotificationCenter.Post(NotificationType.GiveFreeBonusFromMatchable, "bonus_beginWithGem_2");
+		Play("wait 1", "FreePowerUpForRetention OnAcceptClickedMsg", "FreePowerUpForRetention ClosedByPlayerMsg", "wait 1");
+
+		Assert.Equal(gems + 2, InventoryManager.Instance.GetItemCount(TypocalyptoInventoryItem.beginWithGem));
+
+		int coins = VirtualCurrency.Amount;
+		NotificationCenter.Post(NotificationType.TriggerRegisterEmailPopup);
+		Play("wait 1");
+		UILabel email = GameObject.Find("RegisterEmail/emailField").GetComponent<UILabel>();
+		email.text = RegisterEmailDialog.DEFAULT_EMAIL;
+		Play("RegisterEmail OnSignupButtonClickedMsg", "wait 1", "ModalDialog OnOkClickedMsg", "wait 1");
+
+		Assert.Equal(coins, VirtualCurrency.Amount);
+
+		email.text = "ann@example.com";
+		Play("RegisterEmail OnSignupButtonClickedMsg", "wait 1");
+
+		Assert.Equal(coins + 10, VirtualCurrency.Amount);
+		Assert.Equal("ann@example.com", SocialManager.Instance.Email);
+		Assert.False(Shown("RegisterEmail"));
+	}
+
 	// Logged in, the player asks every friend for lives; Ann, a level ahead on the saved map, stands
 	// there with her picture from the image cache (Facebook's picture server is out of reach).
 	[Fact]
