@@ -97,6 +97,23 @@ public class SocialJobsTests : GameTest
 		Assert.Contains(avatars, a => a.picture.mainTexture != null && a.picture.mainTexture.width == 32);
 	}
 
+	// The game's server is out of reach: a logged-in win's score is kept to be pushed later, and the
+	// Facebook leaderboard (read only after the server takes the score) is not asked.
+	[Fact]
+	public void LoggedInAWinsScoreIsKeptOfflineForTheServer()
+	{
+		Boot();
+		Friends();
+		Play(ToMap);
+		Play("FacebookHelper LogIn", "wait 3");
+
+		Play(FromMapToLevel1, Word("a3", "a2", "c1"), Word("e6", "d6", "h5"), new[] { "wait 30" });
+
+		Assert.Equal(MenuManager.MenuState.GameOver, MenuManager.Instance.CurrentState);
+		Assert.Equal(StatsManager.GetScore(), AVPrefs.GetInt("OfflineScore_0", 0));
+		Assert.Contains(WWW.Requests, r => r.url.EndsWith("ReportScore.php"));
+	}
+
 	[Fact]
 	public void RemindersAreScheduledOnPauseAndCancelledOnResume()
 	{
@@ -115,11 +132,12 @@ public class SocialJobsTests : GameTest
 	}
 
 	// Level 1 (seeded) after the swap f7 down: "lie" (a3 a2 c1) is a word, "obf" (d6 f6 e6) is not.
-	static readonly string[] Level1 =
+	static readonly string[] FromMapToLevel1 =
 	{
-		"wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2", "Node1 OnClick", "wait 1", "LevelInfo OnPlayClickedMsg", "wait 2",
-		"StoryBoard(Clone) OnClick", "wait 8", "drag f7 0 -40", "wait 3",
+		"Node1 OnClick", "wait 1", "LevelInfo OnPlayClickedMsg", "wait 2", "StoryBoard(Clone) OnClick", "wait 8", "drag f7 0 -40", "wait 3",
 	};
+
+	static readonly string[] Level1 = ToMap.Concat(FromMapToLevel1).ToArray();
 
 	static string[] Word(params string[] cells) =>
 		cells.Select(c => c + " OnPress true").Append("ProcessWord OnProcessWordMsg").Append("wait 3").ToArray();
