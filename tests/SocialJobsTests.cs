@@ -38,7 +38,12 @@ public class SocialJobsTests : GameTest
 
 		Assert.Equal("Bob", Text("FriendsSelector/anchor/FriendInviteItem(Clone)/friendName"));
 
-		Play("FriendsSelector ClosedByPlayerMsg", "wait 3", "pause", "wait 1", "resume", "wait 3");
+		Play("FriendsSelector SendRequestsMsg", "wait 3");
+
+		Assert.Equal("invite", LocalGraph.SentRequests.Single()["data"]);
+		Assert.Equal("2002", AVPrefs.GetString("FbInviteExcludeIds", ""));
+
+		Play("ModalDialog OnOkClickedMsg", "wait 1", "pause", "wait 1", "resume", "wait 3");
 
 		Assert.False(Shown("MessageCenter"));
 		Assert.False(Shown("FriendsSelector"));
