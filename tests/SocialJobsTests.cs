@@ -33,6 +33,13 @@ public class SocialJobsTests : GameTest
 
 		Assert.Equal("Ann", Text("MessageCenter/itemsParent/LifeGivenItem(Clone)/nameLabel"));
 		Assert.False(Shown("FriendsSelector"));
+		int lives = InventoryManager.Instance.GetItemCount(TypocalyptoInventoryItem.lives);
+
+		Play("LifeGivenItem(Clone) OnAcceptMsg", "wait 2");
+
+		Assert.Equal(lives + 1, InventoryManager.Instance.GetItemCount(TypocalyptoInventoryItem.lives));
+		Assert.Equal(0, MessageCenter.Instance.PendingRequests);
+		Assert.False(Shown("LifeGivenItem(Clone)"));
 
 		Play("MessageCenter ClosedByPlayerMsg", "wait 3");
 
