@@ -65,4 +65,107 @@ public class BoardJobsTests : GameTest
 		Assert.All(new[] { TypocalyptoInventoryItem.beginWithGem, TypocalyptoInventoryItem.beginWithBomb, TypocalyptoInventoryItem.beginWithAdditionalMoves },
 			i => Assert.Equal(0, Stock.GetItemCount(i)));
 	}
+
+	// Level 3: a crossing of two threes makes a bomb; five in a row make a gem, and a gem swapped
+	// turns every tile of the other's colour into a letter.
+	[Fact]
+	public void ACrossingMakesABombAndFiveInARowAGemThatTurnsAColourIntoLetters()
+	{
+		Boot();
+		Play(ToLevel(3), new[] { "drag g3 0 40", "wait 4" });
+		Assert.Equal(TileMode.Bomb, TileAt("g3").tileMode);
+
+		// b1, c1, e1, f1 and d2 pink: d2 swapped down makes five in row 1.
+		foreach (string c in new[] { "b1", "c1", "e1", "f1", "d2" })
+			GameObject.Find(c).GetComponent<TilePlaceHolder>().ChangeTileTo(TileColor.Pink, TileMode.Normal);
+		Play("drag d2 0 -40", "wait 4");
+		Assert.Equal(TileMode.SuperBomb, TileAt("d1").tileMode);
+		TileColor color = TileAt("d2").tileColor;
+		string[] same = Tiles.Where(t => !t.IsLetter && t.tileColor == color && t.tileMode == TileMode.Normal).Select(t => t.currentHolder.name).ToArray();
+
+		Play("drag d1 0 40", "wait 4");
+
+		// The gem leaves column d, whose tiles fall a cell.
+		Assert.All(same.Where(c => c[0] != 'd'), c => Assert.True(TileAt(c).IsLetter, c));
+	}
+
+	// Level 9's blockers have two tiers: the remove-blockers start power-up takes one from each, a
+	// match beside g1 the other, and the cell is then an open one.
+	[Fact]
+	public void BlockersLoseATierToTheStartPowerUpAndToAMatchBeside()
+	{
+		Boot();
+		Play(ToLevel(9, "LevelInfo/MovesOrBlockers OnClick"));
+		var g1 = (BlockerPlaceHolder)GameObject.Find("g1").GetComponent<TilePlaceHolder>();
+		Assert.Equal(1, g1.TiersLeft);
+		Assert.Equal(0, Stock.GetItemCount(TypocalyptoInventoryItem.beginWithRemoveAllBlockers));
+
+		Play("drag c1 40 0", "wait 4");
+
+		Assert.Equal(PlaceHolderType.InteractableTile, g1.HolderType);
+		Assert.Equal(PlaceHolderType.Blocker, GameObject.Find("a1").GetComponent<PlaceHolder>().HolderType);
+	}
+
+	// Level 10's letters are timed: once their time is up, the next move turns them into blockers,
+	// unless the freeze power-up stopped their clocks.
+	[Fact]
+	public void TimedLettersTurnIntoBlockersUnlessFrozen()
+	{
+		foreach (bool frozen in new[] { false, true })
+		{
+			Boot();
+			Play(ToLevel(10).Take(5).ToArray());
+			LevelLauncher.Instance.CurrentLevel.inGamePowerUps = new[] { TypocalyptoInventoryItem.freezeTimedLettersPowerUp };
+			Play(ToLevel(10).Skip(5).ToArray());
+			string[] letters = Tiles.Where(t => t.IsLetter).Select(t => t.currentHolder.name).ToArray();
+			if (frozen)
+				Play("PowerUp0 OnClick", "PowerUpHelp OnConfirmClickedMsg");
+
+			Play("wait 25", "drag b6 40 0", "wait 4");
+
+			Assert.All(letters, c => Assert.Equal(frozen ? PlaceHolderType.InteractableTile : PlaceHolderType.Blocker, GameObject.Find(c).GetComponent<PlaceHolder>().HolderType));
+			Dispose();
+		}
+	}
+
+	// Out of stock, a power-up's tap opens the buy dialog; bought with coins, the tap goes on.
+	[Fact]
+	public void AnInGamePowerUpOutOfStockIsBoughtWithCoinsAndThenUsed()
+	{
+		Boot();
+		Play(ToLevel(3));
+		var item = TypocalyptoInventoryItem.removeSingleTilePowerUp;
+		while (Stock.GetItemCount(item) > 0)
+			Stock.Consume(item);
+		int price = GameplaySettings.Instance.GetPowerUpSetting(item).cost * LeanplumWrapper.Instance.PowerUpStackSize;
+		VirtualCurrency.IncrementBy(price);
+		int coins = VirtualCurrency.Amount;
+
+		Play("PowerUp0 OnClick", "wait 1", "NeedsToBuyPowerUp OnBuyClickedMsg", "wait 1", "c4 OnPress true", "PowerUpHelp OnConfirmClickedMsg", "wait 3");
+
+		Assert.Equal(coins - price, VirtualCurrency.Amount);
+		Assert.Equal(LeanplumWrapper.Instance.PowerUpStackSize - 1, Stock.GetItemCount(item));
+	}
+
+	// The other power-ups, in the slots of a level that offers them (level 5, its board known).
+	[Fact]
+	public void PowerUpsPlaceSpecialTilesSwitchTwoTilesAndRaiseLetterMultipliers()
+	{
+		Boot();
+		Play(ToLevel(5).Take(5).ToArray());
+		LevelLauncher.Instance.CurrentLevel.inGamePowerUps = new[] { TypocalyptoInventoryItem.placeStripedTilePowerUp, TypocalyptoInventoryItem.placeGemPowerUp,
+			TypocalyptoInventoryItem.switchTilesPowerUp, TypocalyptoInventoryItem.increaseMultipliersPowerUp };
+		Play(ToLevel(5).Skip(5).ToArray());
+		TileColor a8 = TileAt("a8").tileColor, b8 = TileAt("b8").tileColor;
+		Tile letter = Tiles.First(t => t.IsLetter);
+		int multiplier = letter.Multiplier;
+
+		Play("PowerUp0 OnClick", "f6 OnPress true", "PowerUpHelp OnConfirmClickedMsg", "wait 2", "PowerUp1 OnClick", "c6 OnPress true", "PowerUpHelp OnConfirmClickedMsg", "wait 2",
+			"PowerUp2 OnClick", "a8 OnPress true", "b8 OnPress true", "wait 2", "PowerUp3 OnClick", "PowerUpHelp OnConfirmClickedMsg", "wait 2");
+
+		Assert.Equal(TileMode.Striped, TileAt("f6").tileMode);
+		Assert.Equal(TileMode.SuperBomb, TileAt("c6").tileMode);
+		Assert.Equal((b8, a8), (TileAt("a8").tileColor, TileAt("b8").tileColor));
+		Assert.Equal(multiplier + 1, letter.Multiplier);
+	}
 }
