@@ -168,4 +168,48 @@ public class BoardJobsTests : GameTest
 		Assert.Equal((b8, a8), (TileAt("a8").tileColor, TileAt("b8").tileColor));
 		Assert.Equal(multiplier + 1, letter.Multiplier);
 	}
+
+	static void Paint(string cell, TileColor color) => GameObject.Find(cell).GetComponent<TilePlaceHolder>().ChangeTileTo(color, TileMode.Normal);
+
+	// Level 6's middle cells are chained: a chained tile does not swap, and a match through it
+	// turns it into a letter and breaks its chain, leaving its neighbour's.
+	[Fact]
+	public void AChainedTileStaysInPlaceUntilAMatchThroughItBreaksItsChain()
+	{
+		Boot();
+		Play(ToLevel(6));
+		Tile chained = TileAt("e5");
+		Play("drag e4 0 40", "wait 2");
+		Assert.Same(chained, TileAt("e5"));
+
+		// b5 and c4 green: c4 swapped up makes three greens with the chained d5.
+		Paint("b5", TileColor.Green);
+		Paint("c4", TileColor.Green);
+		Play("drag c4 0 40", "wait 4");
+
+		var d5 = GameObject.Find("d5").GetComponent<TilePlaceHolder>();
+		Assert.True(d5.tile.IsLetter);
+		Assert.False(d5.IsChained);
+		Assert.True(GameObject.Find("e5").GetComponent<TilePlaceHolder>().IsChained);
+	}
+
+	// A board painted in two-by-two blocks of four colours has no move: after the next drop the
+	// tiles are shuffled until one is.
+	[Fact]
+	public void WithNoMoveLeftTheTilesAreShuffledUntilThereIsOne()
+	{
+		Boot();
+		Play(ToLevel(7));
+		for (int y = 0; y < 8; y++)
+			for (int x = 0; x < 8; x++)
+				Paint((char)('a' + x) + (y + 1).ToString(), (TileColor)(x % 2 + 2 * (y % 2)));
+		Assert.False(TilePuzzleController.Instance.tileMatcher.HasHints());
+
+		Play("PowerUp0 OnClick", "h8 OnPress true", "PowerUpHelp OnConfirmClickedMsg", "wait 1");
+		Assert.Equal(TilePuzzleStateID.ShuffleTiles, TilePuzzleController.Instance.CurrentStateID);
+
+		Play("wait 4");
+		Assert.Equal(TilePuzzleStateID.Idle, TilePuzzleController.Instance.CurrentStateID);
+		Assert.True(TilePuzzleController.Instance.tileMatcher.HasHints());
+	}
 }
