@@ -169,7 +169,7 @@ public class BoardJobsTests : GameTest
 		Assert.Equal(multiplier + 1, letter.Multiplier);
 	}
 
-	static void Paint(string cell, TileColor color) => GameObject.Find(cell).GetComponent<TilePlaceHolder>().ChangeTileTo(color, TileMode.Normal);
+	static void Paint(string cell, TileColor color, TileMode mode = TileMode.Normal) => GameObject.Find(cell).GetComponent<TilePlaceHolder>().ChangeTileTo(color, mode);
 
 	// Level 6's middle cells are chained: a chained tile does not swap, and a match through it
 	// turns it into a letter and breaks its chain, leaving its neighbour's.
@@ -211,5 +211,27 @@ public class BoardJobsTests : GameTest
 		Play("wait 4");
 		Assert.Equal(TilePuzzleStateID.Idle, TilePuzzleController.Instance.CurrentStateID);
 		Assert.True(TilePuzzleController.Instance.tileMatcher.HasHints());
+	}
+
+	// Two special tiles swapped fire together: a striped and a bomb clear three rows and three
+	// columns (level 5's blockers in row 4 with them), two striped ones a row and a column.
+	[Fact]
+	public void TwoSpecialTilesSwappedFireTogetherAsACombo()
+	{
+		Boot();
+		Play(ToLevel(5));
+		Paint("b6", TileColor.Yellow, TileMode.Striped);
+		Paint("b5", TileColor.Blue, TileMode.Bomb);
+
+		Play("drag b6 0 -40", "wait 5");
+
+		Assert.Equal(1, StatsManager.GetStatsFor(StatType.StreamBombCombo));
+		Assert.All(new[] { "c4", "d4", "e4" }, c => Assert.Equal(PlaceHolderType.InteractableTile, GameObject.Find(c).GetComponent<PlaceHolder>().HolderType));
+
+		Paint("h8", TileColor.Red, TileMode.Striped);
+		Paint("h7", TileColor.Green, TileMode.Striped);
+		Play("drag h8 0 -40", "wait 5");
+
+		Assert.Equal(1, StatsManager.GetStatsFor(StatType.DoubleStreamCombo));
 	}
 }
