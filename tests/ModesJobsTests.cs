@@ -48,4 +48,71 @@ public class ModesJobsTests : GameTest
 		Assert.Equal("3", Text("GameOver/endlessModeRoundCountLabel"));
 		Assert.Equal(3, StatsManager.GetBestScoreForLeaderBoard(EndlessModeManager.ENDLESS_LEADERBOARD_ID));
 	}
+
+	static MultiplayerManager Duel => MultiplayerManager.Instance;
+
+	[Fact]
+	public void ADuelAgainstTheBotSendsAndDeciphersWordsUntilTheObjectivesAreMetThenARematch()
+	{
+		Boot();
+		FiveLevelsDone();
+		AVPrefs.SetInt("HasAlreadySeenDecipherTutorial", 1);
+		AVPrefs.SetInt("HasAlreadySeenDecipherWordPartTutorial", 1);
+		string anagram = null;
+		NotificationCenter.AddListener(note => anagram = (string)note.data, NotificationType.ReceivedAnagram);
+		Play("wait 6", "MenuManager OnMultiplayerButtonClickedMsg", "wait 1");
+		Assert.True(Shown("SelectOpponent"));
+
+		// Level 1 against the bot; "lie" is sent to it.
+		Play("SelectOpponent OnPlayWithBotMsg", "wait 2", "LevelInfo OnPlayClickedMsg", "wait 10", "drag f7 0 -40", "wait 3",
+			"a3 OnPress true", "a2 OnPress true", "c1 OnPress true", "ProcessWord OnSendWordMsg", "wait 1");
+		Assert.Equal("multiplayer.hud.opponentDeciphering", Text("MultiplayerHud/stateLabel"));
+		Play("wait 10");
+		Assert.Equal("multiplayer.hud.opponentTurn", Text("MultiplayerHud/stateLabel"));
+
+		// The bot's word arrives shuffled; its letters tapped in order decipher it.
+		for (int i = 0; i < 60 && anagram == null; i++)
+			Play("wait 1");
+		var tiles = GameObject.Find("Anagram").GetComponentsInChildren<AnagramLetterTile>().ToList();
+		Assert.Equal(anagram.OrderBy(c => c), tiles.Select(t => t.Letter).OrderBy(c => c));
+		foreach (char c in anagram)
+		{
+			AnagramLetterTile tile = tiles.First(t => t.Letter == c);
+			tiles.Remove(tile);
+			Play(tile.name + " OnClick");
+		}
+		Play("wait 2");
+		Assert.False(Shown("Anagram"));
+		Assert.Equal(MultiplayerManager.MultiplayerGameState.PlayingAndMyTurnToSendWord, Duel.CurrentState);
+
+		// "foe" meets the objective first: the duel is won.
+		Play(Word("e6", "d6", "h5"), new[] { "wait 30" });
+		Assert.True(Duel.LocalPlayerHasWon);
+		Assert.True(Shown("GameOver/buttonsForWonMultiplayerLevel"));
+	}
+
+	[Fact]
+	public void TheBotWinsOnceItHasEveryObjectiveAndTheScoreAndReplayIsARematch()
+	{
+		Boot();
+		FiveLevelsDone();
+		AVPrefs.SetInt("HasAlreadySeenDecipherTutorial", 1);
+		AVPrefs.SetInt("HasAlreadySeenDecipherWordPartTutorial", 1);
+		Play("wait 6", "MenuManager OnMultiplayerButtonClickedMsg", "wait 1", "SelectOpponent OnPlayWithBotMsg", "wait 2", "LevelInfo OnPlayClickedMsg", "wait 10");
+
+		for (int i = 0; i < 120 && MenuManager.Instance.CurrentState == MenuManager.MenuState.Playing; i++)
+			Play("wait 1");
+		Play("wait 5");
+
+		LevelTemplate level = LevelLauncher.Instance.CurrentLevel;
+		Assert.True(Duel.OpponentScore >= level.bronzeThreshold);
+		Assert.Equal(level.objectives[0].targetValue, Duel.GetOpponentObjectiveActualValue(0));
+		Assert.False(Duel.LocalPlayerHasWon);
+		Assert.True(Shown("GameOver/buttonsForLostMultiplayerLevel"));
+		Assert.False(Shown("ModalDialog"));
+
+		Play("GameOver OnReplayClickedMsg", "wait 3");
+		Assert.True(Shown("LevelInfo"));
+		Assert.Equal(MultiplayerManager.BOT_ID, Duel.OpponentFacebookId);
+	}
 }
