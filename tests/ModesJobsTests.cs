@@ -115,4 +115,18 @@ public class ModesJobsTests : GameTest
 		Assert.True(Shown("LevelInfo"));
 		Assert.Equal(MultiplayerManager.BOT_ID, Duel.OpponentFacebookId);
 	}
+
+	// The duel server answers as offline: a random opponent is never found and the bot steps in.
+	[Fact]
+	public void ARandomOpponentWithTheServerOfflineBecomesTheBot()
+	{
+		Boot();
+		FiveLevelsDone();
+		Play("wait 6", "MenuManager OnMultiplayerButtonClickedMsg", "wait 1", "SelectOpponent OnRandomOpponentMsg", "wait 3");
+
+		Assert.False(Shown("SelectOpponent"));
+		Assert.True(Shown("LevelInfo"));
+		Assert.True(GameObject.Find("LevelInfo").GetComponent<LevelInfo>().IsForMultiplayerGame);
+		Assert.Equal(MultiplayerManager.BOT_ID, Duel.OpponentFacebookId);
+	}
 }
