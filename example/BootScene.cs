@@ -12,6 +12,7 @@ using static Make;
 public static class BootScene
 {
 	public const int Index = 1;
+	static ScreenBase _weeklyDialog;
 
 	public static void Register()
 	{
@@ -166,13 +167,17 @@ public static class BootScene
 		summary.character = Comp<Character>("character", summary.multiplayerObjectivesSection.transform);
 		summary.opponentCharacter = Comp<Character>("opponentCharacter", summary.multiplayerObjectivesSection.transform);
 		summary.multiplayerScoreObjective = Obj("DuelScore", summary.multiplayerObjectivesSection.transform, typeof(MultiplayerScoreObjectiveGameOverItem));
-		GameObject collect = Obj("CollectDuelOffer", ui);
-		collect.SetActive(false);
-		summary.multiplayerCollectSpecialOfferDialog = collect.AddComponent<MultiplayerCollectSpecialOfferDialog>();
-		collect.AddComponent<ScreenBase>();
-		Art(collect);
-		collect.SetActive(true);
+		summary.multiplayerCollectSpecialOfferDialog = Wired<MultiplayerCollectSpecialOfferDialog>("CollectDuelOffer", ui, c => c.gameObject.AddComponent<ScreenBase>());
 		menu.gameOverScreen.GetComponent<GameOverSummary>().openChestDialog = Chest(ui);
+		// The weekly challenge: its dialog (the prize chest once the target is reached) and its in-game counter.
+		var weekly = Screen("WeeklyChallenge", ui, typeof(Dialog), typeof(WeeklyChallengeDialog)).GetComponent<WeeklyChallengeDialog>();
+		weekly.chestDialog = summary.openChestDialog;
+		weekly.character = Comp<CharacterMaskSetter>("character", weekly.transform);
+		weekly.prizesDialog = Screen("WeeklyPrizes", ui, typeof(Dialog), typeof(WeeklyChallengePrizesDialog));
+		weekly.prizesDialog.GetComponent<WeeklyChallengePrizesDialog>().character = Comp<CharacterMaskSetter>("character", weekly.prizesDialog.transform);
+		Back("Close", weekly.transform, 2, weekly.gameObject, "OnCloseButtonMsg");
+		_weeklyDialog = weekly.GetComponent<ScreenBase>();
+		Wired<WeeklyChallengeInGameState>("WeeklyInGame", graphics.transform, w => w.graphics = Comp<ScreenBase>("graphics", w.transform).gameObject);
 		menu.noMoreLivesDialog = Screen("NoMoreLives", ui, typeof(Dialog), typeof(NoMoreLivesDialog));
 		menu.charactersDialog = Screen("Characters", ui);
 		menu.useSHDDialog = Screen("UseSHD", ui);
@@ -255,6 +260,19 @@ public static class BootScene
 			Message("tutorial.objectives")) };
 		manager.tutorials[0].levelIndex = 1;
 		manager.askForHelpFromFriendsTutorial = Tutorial("", Message("tutorial.askFriendsForHelp"));
+	}
+
+	// A component whose Awake or OnEnable reads its references: added while its object is inactive,
+	// wired, then woken as a loaded scene would.
+	static T Wired<T>(string name, Transform parent, Action<T> wire) where T : Component
+	{
+		GameObject go = Obj(name, parent);
+		go.SetActive(false);
+		T c = go.AddComponent<T>();
+		wire(c);
+		Art(go);
+		go.SetActive(true);
+		return c;
 	}
 
 	static PoolObject TilePrefab(TileColor color, TileMode mode, Type type)
@@ -357,6 +375,11 @@ public static class BootScene
 			return island;
 		}).ToArray();
 		var nodes = Enumerable.Range(0, levels).Select(n => Comp<LevelNode>("Node" + (n + 1), view.islandSelectors[n / 5].nodesCluster.transform)).ToList();
+		Wired<WeeklyChallengeMapState>("WeeklyChallengeHud", view.transform, w =>
+		{
+			w.weeklyChallengeDialog = _weeklyDialog;
+			w.character = Comp<CharacterMaskSetter>("character", w.transform);
+		});
 		Art(view.gameObject);
 		nodes.ForEach(n => Array.ForEach(n.stars, s => s.SetActive(false)));
 	}

@@ -129,4 +129,37 @@ public class ModesJobsTests : GameTest
 		Assert.True(GameObject.Find("LevelInfo").GetComponent<LevelInfo>().IsForMultiplayerGame);
 		Assert.Equal(MultiplayerManager.BOT_ID, Duel.OpponentFacebookId);
 	}
+
+	static WeeklyChallengeData Weekly => LeanplumWrapper.Instance.WeeklyChallenge;
+
+	static int Inventory() => System.Enum.GetValues<TypocalyptoInventoryItem>().Sum(i => GenericInventoryManager<TypocalyptoInventoryItem>.Instance.GetItemCount(i));
+
+	// The week's letter and its golden tiles counted on the map; the target reached (through the
+	// debug panel's cheat) opens the prize chest once, and then the challenge is over for the week.
+	[Fact]
+	public void TheWeeklyChallengeShowsItsCountOnTheMapAndItsChestOpensOnceTheTargetIsReached()
+	{
+		Boot();
+		FiveLevelsDone();
+		AVPrefs.SetInt("session_id", 3);
+		Play("wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 3");
+		string letter = Weekly.Letter.ToString().ToUpper();
+		Assert.Equal(letter, Text("WeeklyChallengeHud/letter"));
+		Assert.Equal("0/" + Weekly.WordsToForm, Text("WeeklyChallengeHud/counter"));
+		Assert.True(Shown("WeeklyChallenge"));
+		Assert.False(Shown("WeeklyChallenge/collectButton"));
+
+		Play("WeeklyChallenge/Close OnClick", "wait 2", "gui Debug", "gui Complete Weekly Challenge (In-Game)", "gui Close", "WeeklyChallengeHud OnClick", "wait 2");
+		Assert.Equal(Weekly.WordsToForm + "/" + Weekly.WordsToForm, Text("WeeklyChallenge/counter"));
+		int items = Inventory();
+
+		Play("WeeklyChallenge OnCollectButtonMsg", "wait 10");
+		Assert.Equal("openChestDialog.title.weeklyChallenge", Text("OpenChest/title"));
+		Assert.True(Inventory() > items);
+		Assert.True(Weekly.HasAlreadyWonWeeklyChallenge);
+
+		Play("OpenChest OnChestClosedMsg", "OpenChest ClosedByPlayerMsg", "wait 3");
+		Assert.False(Shown("OpenChest"));
+		Assert.False(Weekly.IsLetterGolden(Weekly.Letter));
+	}
 }
