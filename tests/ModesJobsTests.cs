@@ -17,6 +17,7 @@ public class ModesJobsTests : GameTest
 	{
 		AVPrefs.SetInt("numOfLevelsCompleted", 5);
 		AVPrefs.SetInt("WonLevel", 4);
+		AVPrefs.SetString("CachedMapState", "{\"myScores\":[9000,9000,9000,9000,9000],\"friends\":[]}");
 	}
 
 	[Fact]
@@ -144,6 +145,7 @@ public class ModesJobsTests : GameTest
 		AVPrefs.SetInt("session_id", 3);
 		Play("wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 3");
 		string letter = Weekly.Letter.ToString().ToUpper();
+		Assert.True(Shown("WeeklyChallengeHud/graphics"));
 		Assert.Equal(letter, Text("WeeklyChallengeHud/letter"));
 		Assert.Equal("0/" + Weekly.WordsToForm, Text("WeeklyChallengeHud/counter"));
 		Assert.True(Shown("WeeklyChallenge"));
@@ -160,6 +162,7 @@ public class ModesJobsTests : GameTest
 
 		Play("OpenChest OnChestClosedMsg", "OpenChest ClosedByPlayerMsg", "wait 3");
 		Assert.False(Shown("OpenChest"));
+		Assert.False(Shown("WeeklyChallengeHud/graphics"));
 		Assert.False(Weekly.IsLetterGolden(Weekly.Letter));
 	}
 }
