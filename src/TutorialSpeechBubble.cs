@@ -48,7 +48,9 @@ public class TutorialSpeechBubble : MonoBehaviour
 			continueButton.SetActive(false);
 		}
 		StopAllCoroutines();
-		StartCoroutine(TypeTextCoroutine(Localization.Get(step.textKey), step.enableContinueButton));
+		// A message alone is read on with the button, unless the step hides it.
+		bool showContinueButton = step.enableContinueButton || (step.actionType == TutorialStep.ActionType.MessageOnly && !step.doNotShowOkButton);
+		StartCoroutine(TypeTextCoroutine(Localization.Get(step.textKey), showContinueButton));
 	}
 
 	private IEnumerator TypeTextCoroutine(string text, bool showContinueButton)

@@ -24,7 +24,6 @@ public class ModesJobsTests : GameTest
 	public void EndlessModeOpensAfterFiveLevelsAndPlaysRoundsAgainstThePhoenixUntilTheBridgeIsGone()
 	{
 		Boot();
-		AVPrefs.SetInt("HasAlreadySeenEndlessModeTutorial", 1);
 		Play("wait 6", "MenuManager OnEndlessModeButtonClickedMsg", "wait 1");
 		Assert.Equal("playSubMenu.endless", Text("ModalDialog/titleLabel"));
 		Assert.False(Endless.IsPlayingEndlessMode);
@@ -33,6 +32,12 @@ public class ModesJobsTests : GameTest
 		Play("ModalDialog OnOkClickedMsg", "MenuManager OnEndlessModeButtonClickedMsg", "wait 2", "LevelInfo OnPlayClickedMsg", "wait 10");
 		Assert.True(Endless.IsPlayingEndlessMode);
 		Assert.Equal(2, Endless.LivesLeft);
+
+		// Its tutorial: the Phoenix's six messages, each read on with the speech bubble's button.
+		Assert.Equal("endlessMode.tutorial.text1", Text("SpeechBubble/label"));
+		Play(Enumerable.Repeat(new[] { "SpeechBubble/Continue OnClick", "wait 2" }, 6).SelectMany(c => c).ToArray());
+		Assert.False(EndlessModeTutorial.Instance.IsInTutorial);
+		Assert.False(Shown("EndlessModeTutorial/phoenixGodSprite"));
 
 		// "lip" (1000) loses to the Phoenix's "ilk" (1400): the bridge loses a life.
 		Play(new[] { "drag g4 40 0", "wait 3" }, Word("f8", "g8", "e8"), new[] { "wait 16" });
