@@ -111,6 +111,7 @@ public static class BootScene
 		var anagram = Comp<AnagramUI>("Anagram", graphics.transform, typeof(ScreenBase));
 		anagram.boardDoor = GameObject.Find("BoardDoor").GetComponent<BoardDoor>();
 		anagram.anagramLetterTilePrefab = Prefab<AnagramLetterTile>("AnagramLetter", typeof(BoxCollider));
+		Comp<AnagramTimedPass>("Pass", anagram.transform, typeof(UISprite), typeof(BoxCollider)).anagramUI = anagram;
 		launcher.objectivesReminder = Comp<ObjectivesReminder>("ObjectivesReminder", graphics.transform);
 		launcher.objectivesReminder.objectiveSummaryScore = Comp<ObjectiveSummaryScore>("Score", launcher.objectivesReminder.transform);
 		launcher.objectivesReminder.objectiveSummaries = Rows<ObjectiveSummaryItem>(launcher.objectivesReminder.transform);

@@ -50,7 +50,7 @@ public class TutorialSpeechBubble : MonoBehaviour
 		StopAllCoroutines();
 		// A message alone is read on with the button, unless the step hides it.
 		bool showContinueButton = step.enableContinueButton || (step.actionType == TutorialStep.ActionType.MessageOnly && !step.doNotShowOkButton);
-		StartCoroutine(TypeTextCoroutine(Localization.Get(step.textKey), showContinueButton));
+		StartCoroutine(TypeTextCoroutine(step.textKey == null ? string.Empty : Localization.Get(step.textKey), showContinueButton));
 	}
 
 	private IEnumerator TypeTextCoroutine(string text, bool showContinueButton)

@@ -170,4 +170,36 @@ public class ModesJobsTests : GameTest
 		Assert.False(Shown("WeeklyChallengeHud/graphics"));
 		Assert.False(Weekly.IsLetterGolden(Weekly.Letter));
 	}
+
+	static string[] Continue => new[] { "SpeechBubble/Continue OnClick", "wait 2" };
+
+	// The decipher tutorial of a first duel: the bot waits while its first part runs; a word is
+	// built and sent, then read on; the bot's anagram brings the second part, which grants an
+	// unlock-anagram power-up and ends once the anagram is passed (allowed after 40 s).
+	[Fact]
+	public void TheDecipherTutorialGuidesAFirstDuelThroughSendingAndDeciphering()
+	{
+		Boot();
+		FiveLevelsDone();
+		Play("wait 6", "MenuManager OnMultiplayerButtonClickedMsg", "wait 1", "SelectOpponent OnPlayWithBotMsg", "wait 2", "LevelInfo OnPlayClickedMsg", "wait 10");
+		Assert.Equal("multiplayer.decipherTutorial.text1", Text("SpeechBubble/label"));
+		Play("wait 20");
+		Assert.Equal(0, Duel.OpponentScore);
+
+		Play(Continue, new[] { "drag f7 0 -40", "wait 3", "a3 OnPress true", "a2 OnPress true", "c1 OnPress true", "wait 2" });
+		Assert.Equal("multiplayer.decipherTutorial.text2", Text("SpeechBubble/label"));
+		Play(new[] { "ProcessWord OnSendWordMsg", "wait 2" }, Continue, Continue);
+		Assert.True(DecipherTutorial.Instance.HasAlreadySeenNormalGameplayPart);
+
+		for (int i = 0; i < 90 && !Shown("Anagram"); i++)
+			Play("wait 1");
+		Play(new[] { "wait 2" }, Continue, Continue);
+		Assert.Equal("multiplayer.decipherTutorial.decipherOpponentWord.text3", Text("SpeechBubble/label"));
+		Assert.Equal(1, GenericInventoryManager<TypocalyptoInventoryItem>.Instance.GetItemCount(TypocalyptoInventoryItem.unlockAnagram));
+
+		Play("wait 40", "Anagram/Pass OnClick", "wait 5");
+		Assert.Equal(MultiplayerManager.MultiplayerGameState.PlayingAndMyTurnToSendWord, Duel.CurrentState);
+		Play(Continue);
+		Assert.False(DecipherTutorial.Instance.IsInTutorial);
+	}
 }
