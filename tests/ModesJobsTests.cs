@@ -202,4 +202,22 @@ public class ModesJobsTests : GameTest
 		Play(Continue);
 		Assert.False(DecipherTutorial.Instance.IsInTutorial);
 	}
+
+	// A friend shown offline in the opponent list (the list's item calls PlayMultiplayerWithFriend)
+	// is challenged through a Facebook request instead of a Photon room.
+	[Fact]
+	public void AnOfflineFriendIsChallengedThroughAFacebookRequest()
+	{
+		Boot();
+		FiveLevelsDone();
+		Play("wait 6", "FacebookHelper LogIn", "wait 3", "MenuManager OnMultiplayerButtonClickedMsg", "wait 1");
+		Duel.PlayMultiplayerWithFriend(new MultiplayerManager.FriendOnlineStatusJsonDataStructure { id = "7", facebookId = "1007", isOnline = false, language = "English" });
+		Play("wait 2", "LevelInfo OnPlayClickedMsg", "wait 1");
+		Assert.Equal("multiplayer.sendInviteToOffLinePlayer.title", Text("ModalDialog/titleLabel"));
+
+		Play("ModalDialog OnOkClickedMsg", "wait 2");
+		Assert.Equal("multiplayer.inviteSent.title", Text("ModalDialog/titleLabel"));
+		Assert.StartsWith("type=multiplayer,", (string)Facebook.Unity.LocalGraph.SentRequests.Last()["data"]);
+		Assert.False(Duel.IsPlayingAMultiplayerGame);
+	}
 }
