@@ -13,6 +13,7 @@ using static Make;
 public static class BootScene
 {
 	public const int Index = 1;
+	static ScreenBase _weeklyDialog;
 
 	public static void Register()
 	{
@@ -57,6 +58,11 @@ public static class BootScene
 		Obj("Board", graphics.transform, typeof(BoardView));
 		var endless = Obj("EndlessModeManager", ui, typeof(EndlessModeManager), typeof(LevelLauncher));
 		var launcher = endless.GetComponent<LevelLauncher>();
+		// The round's verdict: both words side by side, their scores compared.
+		var compare = Comp<EndlessModeScoreCompareDialog>("EndlessCompare", ui, typeof(UIPanel));
+		var em = endless.GetComponent<EndlessModeManager>();
+		em.phoenixCompareLettersAnchor = compare.phoenixLettersAnchor = Obj("phoenixLetters", compare.transform).transform;
+		em.playerCompareLettersAnchor = compare.playersLettersAnchor = Obj("playerLetters", compare.transform).transform;
 		launcher.boardAnchor = anchor;
 		launcher.puzzlePrefab = Prefab<TilePuzzleController>("TilePuzzleController", typeof(MovesConstraint));
 		launcher.puzzlePrefab.tileHolderPrefab = Prefab<TilePlaceHolder>("TilePlaceHolder", typeof(BoxCollider));
@@ -106,6 +112,15 @@ public static class BootScene
 		Transform hud = Obj("Hud", graphics.transform).transform;
 		var hudScore = Comp<ScoreObjectiveHudItem>("Score", hud);
 		launcher.objectiveHudItems = Hud(hud);
+		// The duel: the opponent's banner and race on the heads-up display, the anagram to decipher.
+		var duel = GameObject.Find("MultiplayerManager").GetComponent<MultiplayerManager>();
+		duel.multiplayerStateHUD = Comp<MultiplayerStateHUD>("MultiplayerHud", graphics.transform);
+		duel.hudItems = launcher.objectiveHudItems;
+		duel.scoreHudItem = hud.Find("Score").GetComponent<ScoreObjectiveHudItem>();
+		var anagram = Comp<AnagramUI>("Anagram", graphics.transform, typeof(ScreenBase));
+		anagram.boardDoor = GameObject.Find("BoardDoor").GetComponent<BoardDoor>();
+		anagram.anagramLetterTilePrefab = Prefab<AnagramLetterTile>("AnagramLetter", typeof(BoxCollider));
+		Comp<AnagramTimedPass>("Pass", anagram.transform, typeof(UISprite), typeof(BoxCollider)).anagramUI = anagram;
 		launcher.objectivesReminder = Comp<ObjectivesReminder>("ObjectivesReminder", graphics.transform);
 		launcher.objectivesReminder.objectiveSummaryScore = Comp<ObjectiveSummaryScore>("Score", launcher.objectivesReminder.transform);
 		launcher.objectivesReminder.objectiveSummaries = Rows<ObjectiveSummaryItem>(launcher.objectivesReminder.transform);
@@ -155,11 +170,30 @@ public static class BootScene
 		resume.functionName = "OnResumePlayingButtonMsg";
 		menu.gameOverScreen = Screen("GameOver", ui, typeof(GameOverSummary));
 		menu.gameOverScreen.GetComponent<GameOverSummary>().objectives = Rows<ObjectiveGameOverItem>(menu.gameOverScreen.transform);
+		// A duel's summary: both sides' score and objectives, and the duel offer to collect on the map.
+		var summary = menu.gameOverScreen.GetComponent<GameOverSummary>();
+		summary.multiplayerObjectivesSection = Obj("DuelObjectives", summary.transform);
+		summary.multiplayerObjectives = Rows<MultiplayerObjectiveGameOverItem>(summary.multiplayerObjectivesSection.transform);
+		summary.character = Comp<Character>("character", summary.multiplayerObjectivesSection.transform);
+		summary.opponentCharacter = Comp<Character>("opponentCharacter", summary.multiplayerObjectivesSection.transform);
+		summary.multiplayerScoreObjective = Obj("DuelScore", summary.multiplayerObjectivesSection.transform, typeof(MultiplayerScoreObjectiveGameOverItem));
+		summary.multiplayerCollectSpecialOfferDialog = Wired<MultiplayerCollectSpecialOfferDialog>("CollectDuelOffer", ui, c => c.gameObject.AddComponent<ScreenBase>());
 		menu.gameOverScreen.GetComponent<GameOverSummary>().openChestDialog = Chest(ui);
+		// The weekly challenge: its dialog (the prize chest once the target is reached) and its in-game counter.
+		var weekly = Screen("WeeklyChallenge", ui, typeof(Dialog), typeof(WeeklyChallengeDialog)).GetComponent<WeeklyChallengeDialog>();
+		weekly.chestDialog = summary.openChestDialog;
+		weekly.character = Comp<CharacterMaskSetter>("character", weekly.transform);
+		weekly.prizesDialog = Screen("WeeklyPrizes", ui, typeof(Dialog), typeof(WeeklyChallengePrizesDialog));
+		weekly.prizesDialog.GetComponent<WeeklyChallengePrizesDialog>().character = Comp<CharacterMaskSetter>("character", weekly.prizesDialog.transform);
+		Back("Close", weekly.transform, 2, weekly.gameObject, "OnCloseButtonMsg");
+		_weeklyDialog = weekly.GetComponent<ScreenBase>();
+		Wired<WeeklyChallengeInGameState>("WeeklyInGame", graphics.transform, w => w.graphics = Comp<ScreenBase>("graphics", w.transform).gameObject);
 		menu.noMoreLivesDialog = Screen("NoMoreLives", ui, typeof(Dialog), typeof(NoMoreLivesDialog));
 		menu.charactersDialog = Screen("Characters", ui);
 		menu.useSHDDialog = Screen("UseSHD", ui);
 		menu.selectOpponentDialog = Screen("SelectOpponent", ui, typeof(SelectOpponentList)).GetComponent<SelectOpponentList>();
+		menu.selectOpponentDialog.specialOfferDialog = Screen("DuelOffer", ui, typeof(MultiplayerSpecialOfferDialog)).GetComponent<MultiplayerSpecialOfferDialog>();
+		duel.allowPowerupsToggle = Comp<UIToggle>("AllowPowerups", menu.levelInfoScreen.transform, typeof(BoxCollider));
 		var modal = Screen("ModalDialog", ui, typeof(ModalDialog)).GetComponent<ModalDialog>();
 		modal.cancelButton = Back("Cancel", modal.transform, 3, modal.gameObject, "OnCancelClickedMsg");
 		Screen("OfferToContinue", ui, typeof(Dialog), typeof(OfferToContinuePlayingDialog));
@@ -275,6 +309,19 @@ public static class BootScene
 		manager.askForHelpFromFriendsTutorial = Tutorial("", Message("tutorial.askFriendsForHelp"));
 	}
 
+	// A component whose Awake or OnEnable reads its references: added while its object is inactive,
+	// wired, then woken as a loaded scene would.
+	static T Wired<T>(string name, Transform parent, Action<T> wire) where T : Component
+	{
+		GameObject go = Obj(name, parent);
+		go.SetActive(false);
+		T c = go.AddComponent<T>();
+		wire(c);
+		Art(go);
+		go.SetActive(true);
+		return c;
+	}
+
 	static PoolObject TilePrefab(TileColor color, TileMode mode, Type type)
 	{
 		Tile tile = Prefab<Tile>(color + "_" + mode, type);
@@ -376,6 +423,11 @@ public static class BootScene
 			return island;
 		}).ToArray();
 		var nodes = Enumerable.Range(0, levels).Select(n => Comp<LevelNode>("Node" + (n + 1), view.islandSelectors[n / 5].nodesCluster.transform)).ToList();
+		Wired<WeeklyChallengeMapState>("WeeklyChallengeHud", view.transform, w =>
+		{
+			w.weeklyChallengeDialog = _weeklyDialog;
+			w.character = Comp<CharacterMaskSetter>("character", w.transform);
+		});
 		Art(view.gameObject);
 		nodes.ForEach(n => Array.ForEach(n.stars, s => s.SetActive(false)));
 	}

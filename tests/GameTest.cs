@@ -21,6 +21,7 @@ public abstract class GameTest : IDisposable
 			t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		Facebook.Unity.FB.LogOut();
 		Facebook.Unity.LocalGraph.Clear();
+		typeof(GameInput).TypeInitializer.Invoke(null, null);
 		typeof(DebugViewManager).GetField(nameof(DebugViewManager.OnDebugView), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		DebugViewManager.isShowingDebug = false;
 		// The ad events are static: a destroyed AdsManager's handlers would answer the next test's ads.
