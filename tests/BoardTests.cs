@@ -58,6 +58,26 @@ public class BoardTests : System.IDisposable
 	/// <summary>
 	/// Fills the board from a picture, top row first: a letter per colour (B R G C Y P).
 	/// </summary>
+	// A board with no three in a row whose chained top row keeps new tiles out.
+	private TilePuzzleController CreateClosedBoard()
+	{
+		TilePuzzleController controller = CreateBoard();
+		Paint(controller,
+			"GCBRGCBR",
+			"RGCBRGCB",
+			"BRGCBRGC",
+			"GCBRGCBR",
+			"RGCBRGCB",
+			"BRGCBRGC",
+			"GCBRGCBR",
+			"RGCBRGCB");
+		for (int x = 0; x < 8; x++)
+		{
+			controller.puzzleGrid.GetTilePlaceHolder(x, 7).IsChained = true;
+		}
+		return controller;
+	}
+
 	private static void Paint(TilePuzzleController controller, params string[] rows)
 	{
 		for (int r = 0; r < rows.Length; r++)
@@ -136,22 +156,8 @@ public class BoardTests : System.IDisposable
 	[Fact]
 	public void DroppedTilesFallIntoTheEmptiedCellBelowThem()
 	{
-		TilePuzzleController controller = CreateBoard();
-		Paint(controller,
-			"GCBRGCBR",
-			"RGCBRGCB",
-			"BRGCBRGC",
-			"GCBRGCBR",
-			"RGCBRGCB",
-			"BRGCBRGC",
-			"GCBRGCBR",
-			"RGCBRGCB");
+		TilePuzzleController controller = CreateClosedBoard();
 		PuzzleGrid grid = controller.puzzleGrid;
-		// A chained top row keeps new tiles out.
-		for (int x = 0; x < 8; x++)
-		{
-			grid.GetTilePlaceHolder(x, 7).IsChained = true;
-		}
 		Tile fallingTile = grid.GetTilePlaceHolder(2, 1).tile;
 		Object.DestroyImmediate(grid.GetTilePlaceHolder(2, 0).UnSetTile().gameObject);
 
@@ -169,21 +175,8 @@ public class BoardTests : System.IDisposable
 	[Fact]
 	public void TilesSlideIntoCellsUnderAStuckTileMovingOncePerDrop()
 	{
-		TilePuzzleController controller = CreateBoard();
-		Paint(controller,
-			"GCBRGCBR",
-			"RGCBRGCB",
-			"BRGCBRGC",
-			"GCBRGCBR",
-			"RGCBRGCB",
-			"BRGCBRGC",
-			"GCBRGCBR",
-			"RGCBRGCB");
+		TilePuzzleController controller = CreateClosedBoard();
 		PuzzleGrid grid = controller.puzzleGrid;
-		for (int x = 0; x < 8; x++)
-		{
-			grid.GetTilePlaceHolder(x, 7).IsChained = true;
-		}
 		// A chained tile at d5 stands over two emptied cells.
 		grid.GetTilePlaceHolder(3, 4).IsChained = true;
 		Object.DestroyImmediate(grid.GetTilePlaceHolder(3, 3).UnSetTile().gameObject);
