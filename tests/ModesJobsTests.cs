@@ -55,6 +55,25 @@ public class ModesJobsTests : GameTest
 		Assert.Equal(3, StatsManager.GetBestScoreForLeaderBoard(EndlessModeManager.ENDLESS_LEADERBOARD_ID));
 	}
 
+	// The continue offer taken for coins puts the bridge back at full lives, and the rounds go on.
+	[Fact]
+	public void TheContinueOfferTakenRestoresTheBridge()
+	{
+		Boot();
+		FiveLevelsDone();
+		AVPrefs.SetInt("HasAlreadySeenEndlessModeTutorial", 1);
+		Play("wait 6", "MenuManager OnEndlessModeButtonClickedMsg", "wait 2", "LevelInfo OnPlayClickedMsg", "wait 10", "drag g4 40 0", "wait 3");
+		Play(Word("f8", "g8", "e8"), new[] { "wait 16" }, Word("g5", "b7", "g4"), new[] { "wait 15" });
+		VirtualCurrency.IncrementBy(100);
+		int coins = VirtualCurrency.Amount;
+
+		Play("OfferToContinue OnAcceptedOfferMsg", "wait 20");
+
+		Assert.Equal(2, Endless.LivesLeft);
+		Assert.True(VirtualCurrency.Amount < coins);
+		Assert.Equal(MenuManager.MenuState.Playing, MenuManager.Instance.CurrentState);
+	}
+
 	static MultiplayerManager Duel => MultiplayerManager.Instance;
 
 	[Fact]
