@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Billing;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -36,8 +37,16 @@ public static class BootScene
 			typeof(AnalyticsHelper), typeof(LeanplumWrapper), typeof(Mixpanel), typeof(GameDatabaseManager), typeof(DailyMessagesManager),
 			typeof(WordMatcher), typeof(InventoryManager), typeof(ImageManager), typeof(LocalNotificationsManager), typeof(MatchableWrapper),
 			typeof(AchievementsHelper), typeof(FXUtils), typeof(DecipherTutorial), typeof(EndlessModeTutorial), typeof(GameBlocker),
-			typeof(InGameCharacterController), typeof(FacebookStoreManager), typeof(DebugViewManager) })
+			typeof(InGameCharacterController), typeof(FacebookStoreManager), typeof(DebugViewManager),
+			typeof(SHDLoader), typeof(AssetBundleDownloadManager) })
 			Art(Obj(t.Name, null, t));
+
+		// The HD/SHD art switch; no atlas art ships, so it has no atlases to switch.
+		GameObject art = Obj("ResolutionSwitchController", null);
+		art.SetActive(false);
+		art.AddComponent<ResolutionSwitchController>().referenceAtlases = new UIAtlas[0];
+		Art(art);
+		art.SetActive(true);
 
 		Transform ui = Obj("UI Root", null, typeof(UIRoot)).transform;
 		Camera cam = Comp<Camera>("Camera", ui, typeof(UICamera));
@@ -198,6 +207,30 @@ public static class BootScene
 		menu.enableOnStart = new GameObject[0];
 		menu.storyBoardPrefab = Prefab<StoryBoard>("StoryBoard").transform;
 		menu.storyBoard2Prefab = Prefab<StoryBoard>("StoryBoard2").transform;
+		// The daily dialogs, in the order they are offered, and the other promotional and social dialogs.
+		var dailies = (DailyMessagesManager)UnityEngine.Object.FindObjectOfType(typeof(DailyMessagesManager));
+		dailies.dailyDialogs = new DailyDialogBase[] { Dlg<FreeHeartsDialog>("FreeHearts", ui), Dlg<HolidayGiftDialog>("HolidayGift", ui),
+			Dlg<IAPSaleDialog>("IAPSale", ui), Dlg<MessageCenterDialog>("MessageCenter", ui), Dlg<FacebookFriendsSelectorDialog>("FriendsSelector", ui) };
+		var inbox = dailies.dailyDialogs[3].gameObject.AddComponent<FacebookRequestsList>();
+		inbox.lifeRequestItemPrefab = Prefab<LifeRequestItem>("LifeRequestItem");
+		inbox.lifeGivenItemPrefab = Prefab<LifeGivenItem>("LifeGivenItem");
+		inbox.ticketRequestItemPrefab = Prefab<TicketRequestItem>("TicketRequestItem");
+		inbox.ticketGiftItemPrefab = Prefab<TicketGiftItem>("TicketGiftItem");
+		dailies.dailyDialogs[4].GetComponent<FacebookFriendsSelectorDialog>().friendInviteItemPrefab = Prefab<FriendInviteItem>("FriendInviteItem", typeof(UIDragScrollView));
+		foreach (Type t in new[] { typeof(FreePowerUpForRetentionDialog), typeof(FollowUsDialog), typeof(RegisterEmailDialog), typeof(FacebookCommentBanner),
+			typeof(LeaderboardActionsPopup), typeof(ShareLongestWordsDialog), typeof(ShareScreenshotDialog) })
+			if (Dlg(t.Name.Replace("Dialog", ""), ui, t) is FreePowerUpForRetentionDialog retention)
+				retention.character = Comp<Character>("character", retention.transform);
+		Dlg<ReportInvalidWordsDialog>("ReportInvalidWords", ui).invalidWordItemPrefab = Prefab<InvalidWordItem>("InvalidWordItem", typeof(UIDragScrollView));
+		foreach (var friends in new SelectableFriendsRowDialogBase[] { Dlg<FriendsBeatenDialog>("FriendsBeaten", ui), Dlg<FriendsJoinedDialog>("FriendsJoined", ui) })
+			friends.friendItemPrefab = Prefab<SelectableFriendItem>("SelectableFriendItem");
+		var rate = Comp<RateGameManager>("RateGameManager", null);
+		rate.likeGameDialog = Screen("LikeGame", ui, typeof(Dialog));
+		rate.rateGameDialog = Screen("RateGame", ui, typeof(Dialog));
+		var review = Comp<ReviewInvalidWordsButton>("ReviewInvalidWords", menu.mainMenuScreen.transform, typeof(BoxCollider));
+		review.count = Comp<LabelWithScalingBackground>("count", review.transform);
+		Obj("Achievements", menu.mainMenuScreen.transform, typeof(BoxCollider), typeof(AchievementsButton));
+		Obj("LoginOrGuest", menu.mainMenuScreen.transform, typeof(LoginToFacebookOrPlayAsGuestDialog));
 		var map = menu.GetComponent<MapViewManager>();
 		map.pinchPan = Comp<PinchPan>("PinchPan", ui);
 		map.pinchPan.pivot = Obj("Pivot", map.pinchPan.transform).transform;
@@ -207,6 +240,19 @@ public static class BootScene
 			Art(root.gameObject);
 		graphics.SetActive(false);
 	}
+
+	// A dialog screen; its code may look for a scroll view among its children on Awake. One that
+	// listens from Awake hides itself there; the others start hidden.
+	static Component Dlg(string name, Transform parent, Type type)
+	{
+		GameObject go = Obj(name, parent, typeof(ScreenBase), typeof(Dialog));
+		Obj("Scroll", go.transform, typeof(UIScrollView));
+		Component c = go.AddComponent(type);
+		go.SetActive(type.GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null);
+		return c;
+	}
+
+	static T Dlg<T>(string name, Transform parent) where T : Component => (T)Dlg(name, parent, typeof(T));
 
 	// A blocker shows its tiers left on a child label.
 	static BlockerPlaceHolder Blocker()
@@ -364,6 +410,7 @@ public static class BootScene
 		var view = Obj("Map1", null, typeof(CurrentMapViewManager)).GetComponent<CurrentMapViewManager>();
 		view.currentLevelGlowTransform = Obj("CurrentLevelGlow", view.transform, typeof(FadeWidgetsController)).transform;
 		view.avatarPrefab = Prefab<AvatarRepresentation>("Avatar");
+		view.workInProgressNode = Comp<WorkInProgressClick>("WorkInProgress", view.transform);
 		// The offers' buttons with their countdowns; each hides itself when its offer is not running.
 		Comp<ViewSaleOfferButton>("SaleOfferButton", view.transform, typeof(BoxCollider));
 		Comp<FreeHeartsButton>("FreeHeartsButton", view.transform);

@@ -100,6 +100,20 @@ public class Mixpanel : MonoBehaviour
 
 	void Start()
 	{
+		string eventIds = AVPrefs.GetString("MixpanelCachedEventIds", string.Empty);
+		string[] eventIdsArray = eventIds.Split(new char[]{','});
+		for (int i = 0; i < eventIdsArray.Length; i++) 
+		{
+			if (!string.IsNullOrEmpty (eventIdsArray[i])) 
+			{
+				// Pieces are ids written by UpdateCachedEventIdsPlayerPrefs.
+				int eventId = int.Parse (eventIdsArray[i]);
+				_cachedEventIds.Add(eventId);
+			}
+		}
+		// Read before the updates below are cached, so they join the saved cache.
+		_nextIdForCachingEvents = AVPrefs.GetInt("MixpanelNextCachedEventId", 0);
+
 		string adID = AnalyticsHelper.GetAdvertisingIdentifier();
 		// Runs first, so its profile update carries only session fields. The full set is sent
 		// after the properties below are filled. At startup the address is unknown, so both
@@ -167,19 +181,6 @@ public class Mixpanel : MonoBehaviour
 		
 		UpdateProfile(ProfileOperation.set, SuperProperties);
 		
-		string eventIds = AVPrefs.GetString("MixpanelCachedEventIds", string.Empty);
-		string[] eventIdsArray = eventIds.Split(new char[]{','});
-		for (int i = 0; i < eventIdsArray.Length; i++) 
-		{
-			if (!string.IsNullOrEmpty (eventIdsArray[i])) 
-			{
-				// Pieces are ids written by UpdateCachedEventIdsPlayerPrefs.
-				int eventId = int.Parse (eventIdsArray[i]);
-				_cachedEventIds.Add(eventId);
-			}
-		}
-		_nextIdForCachingEvents = AVPrefs.GetInt("MixpanelNextCachedEventId", 0);
-
 		NotificationCenter.AddListener(OnConnectivityChange, NotificationType.ConnectivityChange);
 		NotificationCenter.AddListener(OnVirtualCurrencySpend, NotificationType.VirtualCurrencySpend);
 		NotificationCenter.AddListener(OnGameStart, NotificationType.GameStart);

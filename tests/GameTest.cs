@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -14,6 +15,12 @@ public abstract class GameTest : IDisposable
 		PlayerLoop.Reset();
 		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
 		typeof(StatsManager).TypeInitializer.Invoke(null, null);
+		typeof(GameConstants).TypeInitializer.Invoke(null, null);
+		typeof(Mixpanel).TypeInitializer.Invoke(null, null);
+		foreach (Type t in new[] { typeof(LevelsManager), typeof(MessageCenter), typeof(InvalidWordsManager) })
+			t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Facebook.Unity.FB.LogOut();
+		Facebook.Unity.LocalGraph.Clear();
 		typeof(GameInput).TypeInitializer.Invoke(null, null);
 		typeof(DebugViewManager).GetField(nameof(DebugViewManager.OnDebugView), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		DebugViewManager.isShowingDebug = false;
@@ -22,10 +29,12 @@ public abstract class GameTest : IDisposable
 			handlers.SetValue(null, null);
 	}
 
-	// A fresh game on a fresh data folder, from the start's scene, once the dictionary is read.
-	protected void Boot()
+	// A fresh game on a fresh data folder (or, on a restart, the last one), from the start's scene,
+	// once the dictionary is read.
+	protected void Boot(bool restart = false)
 	{
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("prefs").FullName);
+		if (!restart)
+			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("prefs").FullName);
 		Dispose();
 		BootScene.Load();
 		PlayerLoop.RunFrame();
@@ -43,4 +52,23 @@ public abstract class GameTest : IDisposable
 
 	protected static bool Shown(string path) => GameObject.Find(path) != null;
 	protected static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
+
+	// A run of the start in its own process on that data folder, with the player's commands; its output.
+	protected static string Run(string data, params string[] commands)
+	{
+		var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"))
+		{
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+		};
+		start.Environment["PERSISTENT_DATA_PATH"] = data;
+		using Process game = Process.Start(start);
+		// The player types once the game is up and its dictionary read (on a thread of its own).
+		Thread.Sleep(1000);
+		game.StandardInput.Write(string.Join("\n", commands) + "\n");
+		game.StandardInput.Close();
+		string output = game.StandardOutput.ReadToEnd();
+		game.WaitForExit();
+		return output;
+	}
 }
