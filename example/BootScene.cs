@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Billing;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -12,6 +13,7 @@ using static Make;
 public static class BootScene
 {
 	public const int Index = 1;
+	static ScreenBase _weeklyDialog;
 
 	public static void Register()
 	{
@@ -35,8 +37,16 @@ public static class BootScene
 			typeof(AnalyticsHelper), typeof(LeanplumWrapper), typeof(Mixpanel), typeof(GameDatabaseManager), typeof(DailyMessagesManager),
 			typeof(WordMatcher), typeof(InventoryManager), typeof(ImageManager), typeof(LocalNotificationsManager), typeof(MatchableWrapper),
 			typeof(AchievementsHelper), typeof(FXUtils), typeof(DecipherTutorial), typeof(EndlessModeTutorial), typeof(GameBlocker),
-			typeof(InGameCharacterController), typeof(FacebookStoreManager), typeof(DebugViewManager) })
+			typeof(InGameCharacterController), typeof(FacebookStoreManager), typeof(DebugViewManager),
+			typeof(SHDLoader), typeof(AssetBundleDownloadManager) })
 			Art(Obj(t.Name, null, t));
+
+		// The HD/SHD art switch; no atlas art ships, so it has no atlases to switch.
+		GameObject art = Obj("ResolutionSwitchController", null);
+		art.SetActive(false);
+		art.AddComponent<ResolutionSwitchController>().referenceAtlases = new UIAtlas[0];
+		Art(art);
+		art.SetActive(true);
 
 		Transform ui = Obj("UI Root", null, typeof(UIRoot)).transform;
 		Camera cam = Comp<Camera>("Camera", ui, typeof(UICamera));
@@ -110,6 +120,7 @@ public static class BootScene
 		var anagram = Comp<AnagramUI>("Anagram", graphics.transform, typeof(ScreenBase));
 		anagram.boardDoor = GameObject.Find("BoardDoor").GetComponent<BoardDoor>();
 		anagram.anagramLetterTilePrefab = Prefab<AnagramLetterTile>("AnagramLetter", typeof(BoxCollider));
+		Comp<AnagramTimedPass>("Pass", anagram.transform, typeof(UISprite), typeof(BoxCollider)).anagramUI = anagram;
 		launcher.objectivesReminder = Comp<ObjectivesReminder>("ObjectivesReminder", graphics.transform);
 		launcher.objectivesReminder.objectiveSummaryScore = Comp<ObjectiveSummaryScore>("Score", launcher.objectivesReminder.transform);
 		launcher.objectivesReminder.objectiveSummaries = Rows<ObjectiveSummaryItem>(launcher.objectivesReminder.transform);
@@ -159,7 +170,6 @@ public static class BootScene
 		resume.functionName = "OnResumePlayingButtonMsg";
 		menu.gameOverScreen = Screen("GameOver", ui, typeof(GameOverSummary));
 		menu.gameOverScreen.GetComponent<GameOverSummary>().objectives = Rows<ObjectiveGameOverItem>(menu.gameOverScreen.transform);
-		menu.gameOverScreen.GetComponent<GameOverSummary>().openChestDialog = Chest(ui);
 		// A duel's summary: both sides' score and objectives, and the duel offer to collect on the map.
 		var summary = menu.gameOverScreen.GetComponent<GameOverSummary>();
 		summary.multiplayerObjectivesSection = Obj("DuelObjectives", summary.transform);
@@ -167,20 +177,25 @@ public static class BootScene
 		summary.character = Comp<Character>("character", summary.multiplayerObjectivesSection.transform);
 		summary.opponentCharacter = Comp<Character>("opponentCharacter", summary.multiplayerObjectivesSection.transform);
 		summary.multiplayerScoreObjective = Obj("DuelScore", summary.multiplayerObjectivesSection.transform, typeof(MultiplayerScoreObjectiveGameOverItem));
-		GameObject collect = Obj("CollectDuelOffer", ui);
-		collect.SetActive(false);
-		summary.multiplayerCollectSpecialOfferDialog = collect.AddComponent<MultiplayerCollectSpecialOfferDialog>();
-		collect.AddComponent<ScreenBase>();
-		Art(collect);
-		collect.SetActive(true);
+		summary.multiplayerCollectSpecialOfferDialog = Wired<MultiplayerCollectSpecialOfferDialog>("CollectDuelOffer", ui, c => c.gameObject.AddComponent<ScreenBase>());
+		menu.gameOverScreen.GetComponent<GameOverSummary>().openChestDialog = Chest(ui);
+		// The weekly challenge: its dialog (the prize chest once the target is reached) and its in-game counter.
+		var weekly = Screen("WeeklyChallenge", ui, typeof(Dialog), typeof(WeeklyChallengeDialog)).GetComponent<WeeklyChallengeDialog>();
+		weekly.chestDialog = summary.openChestDialog;
+		weekly.character = Comp<CharacterMaskSetter>("character", weekly.transform);
+		weekly.prizesDialog = Screen("WeeklyPrizes", ui, typeof(Dialog), typeof(WeeklyChallengePrizesDialog));
+		weekly.prizesDialog.GetComponent<WeeklyChallengePrizesDialog>().character = Comp<CharacterMaskSetter>("character", weekly.prizesDialog.transform);
+		Back("Close", weekly.transform, 2, weekly.gameObject, "OnCloseButtonMsg");
+		_weeklyDialog = weekly.GetComponent<ScreenBase>();
+		Wired<WeeklyChallengeInGameState>("WeeklyInGame", graphics.transform, w => w.graphics = Comp<ScreenBase>("graphics", w.transform).gameObject);
 		menu.noMoreLivesDialog = Screen("NoMoreLives", ui, typeof(Dialog), typeof(NoMoreLivesDialog));
 		menu.charactersDialog = Screen("Characters", ui);
 		menu.useSHDDialog = Screen("UseSHD", ui);
 		menu.selectOpponentDialog = Screen("SelectOpponent", ui, typeof(SelectOpponentList)).GetComponent<SelectOpponentList>();
+		menu.selectOpponentDialog.specialOfferDialog = Screen("DuelOffer", ui, typeof(MultiplayerSpecialOfferDialog)).GetComponent<MultiplayerSpecialOfferDialog>();
+		duel.allowPowerupsToggle = Comp<UIToggle>("AllowPowerups", menu.levelInfoScreen.transform, typeof(BoxCollider));
 		var modal = Screen("ModalDialog", ui, typeof(ModalDialog)).GetComponent<ModalDialog>();
 		modal.cancelButton = Back("Cancel", modal.transform, 3, modal.gameObject, "OnCancelClickedMsg");
-		menu.selectOpponentDialog.specialOfferDialog = Screen("DuelOffer", ui, typeof(MultiplayerSpecialOfferDialog)).GetComponent<MultiplayerSpecialOfferDialog>();
-		duel.allowPowerupsToggle.gameObject.AddComponent<BoxCollider>();
 		Screen("OfferToContinue", ui, typeof(Dialog), typeof(OfferToContinuePlayingDialog));
 		CoinShop(ui);
 		var buy = Screen("NeedsToBuyPowerUp", ui, typeof(Dialog), typeof(NeedsToBuyPowerUpDialog)).GetComponent<NeedsToBuyPowerUpDialog>();
@@ -192,6 +207,30 @@ public static class BootScene
 		menu.enableOnStart = new GameObject[0];
 		menu.storyBoardPrefab = Prefab<StoryBoard>("StoryBoard").transform;
 		menu.storyBoard2Prefab = Prefab<StoryBoard>("StoryBoard2").transform;
+		// The daily dialogs, in the order they are offered, and the other promotional and social dialogs.
+		var dailies = (DailyMessagesManager)UnityEngine.Object.FindObjectOfType(typeof(DailyMessagesManager));
+		dailies.dailyDialogs = new DailyDialogBase[] { Dlg<FreeHeartsDialog>("FreeHearts", ui), Dlg<HolidayGiftDialog>("HolidayGift", ui),
+			Dlg<IAPSaleDialog>("IAPSale", ui), Dlg<MessageCenterDialog>("MessageCenter", ui), Dlg<FacebookFriendsSelectorDialog>("FriendsSelector", ui) };
+		var inbox = dailies.dailyDialogs[3].gameObject.AddComponent<FacebookRequestsList>();
+		inbox.lifeRequestItemPrefab = Prefab<LifeRequestItem>("LifeRequestItem");
+		inbox.lifeGivenItemPrefab = Prefab<LifeGivenItem>("LifeGivenItem");
+		inbox.ticketRequestItemPrefab = Prefab<TicketRequestItem>("TicketRequestItem");
+		inbox.ticketGiftItemPrefab = Prefab<TicketGiftItem>("TicketGiftItem");
+		dailies.dailyDialogs[4].GetComponent<FacebookFriendsSelectorDialog>().friendInviteItemPrefab = Prefab<FriendInviteItem>("FriendInviteItem", typeof(UIDragScrollView));
+		foreach (Type t in new[] { typeof(FreePowerUpForRetentionDialog), typeof(FollowUsDialog), typeof(RegisterEmailDialog), typeof(FacebookCommentBanner),
+			typeof(LeaderboardActionsPopup), typeof(ShareLongestWordsDialog), typeof(ShareScreenshotDialog) })
+			if (Dlg(t.Name.Replace("Dialog", ""), ui, t) is FreePowerUpForRetentionDialog retention)
+				retention.character = Comp<Character>("character", retention.transform);
+		Dlg<ReportInvalidWordsDialog>("ReportInvalidWords", ui).invalidWordItemPrefab = Prefab<InvalidWordItem>("InvalidWordItem", typeof(UIDragScrollView));
+		foreach (var friends in new SelectableFriendsRowDialogBase[] { Dlg<FriendsBeatenDialog>("FriendsBeaten", ui), Dlg<FriendsJoinedDialog>("FriendsJoined", ui) })
+			friends.friendItemPrefab = Prefab<SelectableFriendItem>("SelectableFriendItem");
+		var rate = Comp<RateGameManager>("RateGameManager", null);
+		rate.likeGameDialog = Screen("LikeGame", ui, typeof(Dialog));
+		rate.rateGameDialog = Screen("RateGame", ui, typeof(Dialog));
+		var review = Comp<ReviewInvalidWordsButton>("ReviewInvalidWords", menu.mainMenuScreen.transform, typeof(BoxCollider));
+		review.count = Comp<LabelWithScalingBackground>("count", review.transform);
+		Obj("Achievements", menu.mainMenuScreen.transform, typeof(BoxCollider), typeof(AchievementsButton));
+		Obj("LoginOrGuest", menu.mainMenuScreen.transform, typeof(LoginToFacebookOrPlayAsGuestDialog));
 		var map = menu.GetComponent<MapViewManager>();
 		map.pinchPan = Comp<PinchPan>("PinchPan", ui);
 		map.pinchPan.pivot = Obj("Pivot", map.pinchPan.transform).transform;
@@ -201,6 +240,19 @@ public static class BootScene
 			Art(root.gameObject);
 		graphics.SetActive(false);
 	}
+
+	// A dialog screen; its code may look for a scroll view among its children on Awake. One that
+	// listens from Awake hides itself there; the others start hidden.
+	static Component Dlg(string name, Transform parent, Type type)
+	{
+		GameObject go = Obj(name, parent, typeof(ScreenBase), typeof(Dialog));
+		Obj("Scroll", go.transform, typeof(UIScrollView));
+		Component c = go.AddComponent(type);
+		go.SetActive(type.GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null);
+		return c;
+	}
+
+	static T Dlg<T>(string name, Transform parent) where T : Component => (T)Dlg(name, parent, typeof(T));
 
 	// A blocker shows its tiers left on a child label.
 	static BlockerPlaceHolder Blocker()
@@ -255,6 +307,19 @@ public static class BootScene
 			Message("tutorial.objectives")) };
 		manager.tutorials[0].levelIndex = 1;
 		manager.askForHelpFromFriendsTutorial = Tutorial("", Message("tutorial.askFriendsForHelp"));
+	}
+
+	// A component whose Awake or OnEnable reads its references: added while its object is inactive,
+	// wired, then woken as a loaded scene would.
+	static T Wired<T>(string name, Transform parent, Action<T> wire) where T : Component
+	{
+		GameObject go = Obj(name, parent);
+		go.SetActive(false);
+		T c = go.AddComponent<T>();
+		wire(c);
+		Art(go);
+		go.SetActive(true);
+		return c;
 	}
 
 	static PoolObject TilePrefab(TileColor color, TileMode mode, Type type)
@@ -345,6 +410,7 @@ public static class BootScene
 		var view = Obj("Map1", null, typeof(CurrentMapViewManager)).GetComponent<CurrentMapViewManager>();
 		view.currentLevelGlowTransform = Obj("CurrentLevelGlow", view.transform, typeof(FadeWidgetsController)).transform;
 		view.avatarPrefab = Prefab<AvatarRepresentation>("Avatar");
+		view.workInProgressNode = Comp<WorkInProgressClick>("WorkInProgress", view.transform);
 		// The offers' buttons with their countdowns; each hides itself when its offer is not running.
 		Comp<ViewSaleOfferButton>("SaleOfferButton", view.transform, typeof(BoxCollider));
 		Comp<FreeHeartsButton>("FreeHeartsButton", view.transform);
@@ -357,6 +423,11 @@ public static class BootScene
 			return island;
 		}).ToArray();
 		var nodes = Enumerable.Range(0, levels).Select(n => Comp<LevelNode>("Node" + (n + 1), view.islandSelectors[n / 5].nodesCluster.transform)).ToList();
+		Wired<WeeklyChallengeMapState>("WeeklyChallengeHud", view.transform, w =>
+		{
+			w.weeklyChallengeDialog = _weeklyDialog;
+			w.character = Comp<CharacterMaskSetter>("character", w.transform);
+		});
 		Art(view.gameObject);
 		nodes.ForEach(n => Array.ForEach(n.stars, s => s.SetActive(false)));
 	}

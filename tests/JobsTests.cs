@@ -142,22 +142,4 @@ public class JobsTests : GameTest
 		Assert.Contains("Node3\n  numberLabel: \"3\"\n  lockedIcon", map);
 		Assert.DoesNotContain("Node2\n  numberLabel: \"2\"\n  lockedIcon", map);
 	}
-
-	static string Run(string data, params string[] commands)
-	{
-		var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"))
-		{
-			RedirectStandardInput = true,
-			RedirectStandardOutput = true,
-		};
-		start.Environment["PERSISTENT_DATA_PATH"] = data;
-		using Process game = Process.Start(start);
-		// The player types once the game is up and its dictionary read (on a thread of its own).
-		Thread.Sleep(1000);
-		game.StandardInput.Write(string.Join("\n", commands) + "\n");
-		game.StandardInput.Close();
-		string output = game.StandardOutput.ReadToEnd();
-		game.WaitForExit();
-		return output;
-	}
 }
