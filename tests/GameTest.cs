@@ -38,7 +38,7 @@ public abstract class GameTest : IDisposable
 		Dispose();
 		BootScene.Load();
 		PlayerLoop.RunFrame();
-		for (int i = 0; i < 500 && !WordMatcher.Instance.IsDictionaryLoaded; i++)
+		for (int i = 0; i < 6000 && !WordMatcher.Instance.IsDictionaryLoaded; i++)
 			Thread.Sleep(10);
 	}
 
