@@ -27,6 +27,11 @@ public abstract class GameTest : IDisposable
 		// The ad events are static: a destroyed AdsManager's handlers would answer the next test's ads.
 		foreach (var handlers in typeof(SupersonicEvents).GetFields())
 			handlers.SetValue(null, null);
+		// The game's objects that only the listeners held are unreachable now: their finalizers
+		// (DecipherBot, IAPOffersData, WeeklyChallengeData remove listeners) run here, not on the
+		// collector's thread while the next test adds listeners.
+		GC.Collect();
+		GC.WaitForPendingFinalizers();
 	}
 
 	// A fresh game on a fresh data folder (or, on a restart, the last one), from the start's scene,
