@@ -7,7 +7,6 @@ using Xunit;
 public class BoardJobsTests : GameTest
 {
 	static GenericInventoryManager<TypocalyptoInventoryItem> Stock => GenericInventoryManager<TypocalyptoInventoryItem>.Instance;
-	static Tile TileAt(string cell) => GameObject.Find(cell).GetComponent<TilePlaceHolder>().tile;
 	static Tile[] Tiles => TilePuzzleController.Instance.puzzleGrid.tilePlaceHolders.Where(h => h != null && h.tile != null && !h.isBuffer).Select(h => h.tile).ToArray();
 
 	// The map with the levels before this one won, the level's info, and Play up to a settled board.

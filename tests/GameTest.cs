@@ -55,6 +55,18 @@ public abstract class GameTest : IDisposable
 
 	protected static void Play(params string[] commands) => Play(new[] { commands });
 
+	// The main menu's Play: the map.
+	protected static readonly string[] ToMap = { "wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2" };
+
+	// The map, level 1's info, Play (a life), the storyboard skipped, then the board settles.
+	protected static readonly string[] ToLevel1 = ToMap.Concat(new[] { "Node1 OnClick", "wait 1", "LevelInfo OnPlayClickedMsg", "wait 2", "StoryBoard(Clone) OnClick", "wait 8" }).ToArray();
+
+	// Letters pressed in turn, then the word button.
+	protected static string[] Word(params string[] cells) =>
+		cells.Select(c => c + " OnPress true").Append("ProcessWord OnProcessWordMsg").Append("wait 3").ToArray();
+
+	protected static Tile TileAt(string cell) => GameObject.Find(cell).GetComponent<TilePlaceHolder>().tile;
+
 	protected static bool Shown(string path) => GameObject.Find(path) != null;
 	protected static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
 

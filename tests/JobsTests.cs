@@ -11,19 +11,8 @@ using Xunit;
 // f7 down makes three greens at d6-f6 into letters, and letters L, I, E stand at a3, a2, c1.
 public class JobsTests : GameTest
 {
-	// The map, level 1's info, Play (a life), the storyboard skipped, then the board settles.
-	static readonly string[] ToLevel1 =
-	{
-		"wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2", "Node1 OnClick", "wait 1",
-		"LevelInfo OnPlayClickedMsg", "wait 2", "StoryBoard(Clone) OnClick", "wait 8",
-	};
-
 	static readonly string[] Swap = { "drag f7 0 -40", "wait 3" };
 
-	static string[] Word(params string[] cells) =>
-		cells.Select(c => c + " OnPress true").Append("ProcessWord OnProcessWordMsg").Append("wait 3").ToArray();
-
-	static Tile TileAt(string cell) => GameObject.Find(cell).GetComponent<TilePlaceHolder>().tile;
 	static LevelObjective Objective => TilePuzzleController.Instance.Objectives[0];
 
 	[Fact]

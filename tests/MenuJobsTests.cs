@@ -7,13 +7,6 @@ using Xunit;
 // blues in row 2, which turn into C, A, T.
 public class MenuJobsTests : GameTest
 {
-	static readonly string[] ToLevel1 =
-	{
-		"wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2", "Node1 OnClick", "wait 1",
-		"LevelInfo OnPlayClickedMsg", "wait 2", "StoryBoard(Clone) OnClick", "wait 8",
-	};
-
-	static readonly string[] ToMap = { "wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2" };
 	static readonly string[] PlayLevel2 = { "LevelInfo OnPlayClickedMsg", "wait 8" };
 
 	static MenuManager.MenuState State => MenuManager.Instance.CurrentState;

@@ -7,9 +7,6 @@ using Xunit;
 // right makes letters K, Y, A, and "lip" stands at f8, g8, e8.
 public class ModesJobsTests : GameTest
 {
-	static string[] Word(params string[] cells) =>
-		cells.Select(c => c + " OnPress true").Append("ProcessWord OnProcessWordMsg").ToArray();
-
 	static EndlessModeManager Endless => EndlessModeManager.Instance;
 
 	// Five levels completed, as the game stores its progress.
@@ -40,12 +37,12 @@ public class ModesJobsTests : GameTest
 		Assert.False(Shown("EndlessModeTutorial/phoenixGodSprite"));
 
 		// "lip" (1000) loses to the Phoenix's "ilk" (1400): the bridge loses a life.
-		Play(new[] { "drag g4 40 0", "wait 3" }, Word("f8", "g8", "e8"), new[] { "wait 16" });
+		Play(new[] { "drag g4 40 0", "wait 3" }, Word("f8", "g8", "e8"), new[] { "wait 13" });
 		Assert.Equal(1, Endless.LivesLeft);
 		Assert.Equal(2, Endless.RoundNumber);
 
 		// "yea" (1200) loses to "fib" (1600): no life left, the continue offer shows and runs out.
-		Play(Word("g5", "b7", "g4"), new[] { "wait 15" });
+		Play(Word("g5", "b7", "g4"), new[] { "wait 12" });
 		Assert.Equal(0, Endless.LivesLeft);
 		Assert.True(Shown("OfferToContinue"));
 
@@ -63,7 +60,7 @@ public class ModesJobsTests : GameTest
 		FiveLevelsDone();
 		AVPrefs.SetInt("HasAlreadySeenEndlessModeTutorial", 1);
 		Play("wait 6", "MenuManager OnEndlessModeButtonClickedMsg", "wait 2", "LevelInfo OnPlayClickedMsg", "wait 10", "drag g4 40 0", "wait 3");
-		Play(Word("f8", "g8", "e8"), new[] { "wait 16" }, Word("g5", "b7", "g4"), new[] { "wait 15" });
+		Play(Word("f8", "g8", "e8"), new[] { "wait 13" }, Word("g5", "b7", "g4"), new[] { "wait 12" });
 		VirtualCurrency.IncrementBy(100);
 		int coins = VirtualCurrency.Amount;
 
@@ -111,7 +108,7 @@ public class ModesJobsTests : GameTest
 		Assert.Equal(MultiplayerManager.MultiplayerGameState.PlayingAndMyTurnToSendWord, Duel.CurrentState);
 
 		// "foe" meets the objective first: the duel is won.
-		Play(Word("e6", "d6", "h5"), new[] { "wait 30" });
+		Play(Word("e6", "d6", "h5"), new[] { "wait 27" });
 		Assert.True(Duel.LocalPlayerHasWon);
 		Assert.True(Shown("GameOver/buttonsForWonMultiplayerLevel"));
 	}

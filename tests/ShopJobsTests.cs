@@ -10,8 +10,6 @@ using Xunit;
 // coins, 5 lives and one of each game-start power-up.
 public class ShopJobsTests : GameTest
 {
-	static readonly string[] ToMap = { "wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2" };
-	static readonly string[] ToLevel1 = ToMap.Concat(new[] { "Node1 OnClick", "wait 1", "LevelInfo OnPlayClickedMsg", "wait 2", "StoryBoard(Clone) OnClick", "wait 8" }).ToArray();
 
 	static GenericInventoryManager<TypocalyptoInventoryItem> Inventory => GenericInventoryManager<TypocalyptoInventoryItem>.Instance;
 	static int Count(TypocalyptoInventoryItem item) => Inventory.GetItemCount(item);

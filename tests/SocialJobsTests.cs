@@ -10,7 +10,6 @@ using Xunit;
 // achievements, level updates, art) from the start's scene, and the rules they rest on.
 public class SocialJobsTests : GameTest
 {
-	static readonly string[] ToMap = { "wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 2" };
 
 	// Ann plays and has sent a life; Bob does not play yet.
 	static void Friends()
@@ -150,9 +149,6 @@ public class SocialJobsTests : GameTest
 	};
 
 	static readonly string[] Level1 = ToMap.Concat(FromMapToLevel1).ToArray();
-
-	static string[] Word(params string[] cells) =>
-		cells.Select(c => c + " OnPress true").Append("ProcessWord OnProcessWordMsg").Append("wait 3").ToArray();
 
 	static readonly string[] ToMainMenu = { "MenuManager OnPauseButtonClickedMsg", "wait 1", "MenuManager OnExitToMainMenuButtonClickedMsg", "wait 5" };
 
