@@ -525,7 +525,7 @@ namespace UnityEngine
 		// ---- Commands ----
 
 		// The game starts with a first frame (which completes a queued scene load), then takes the
-		// commands; the end of input quits.
+		// commands; the end of input quits, and the engine then writes the prefs.
 		public static void Run(TextReader input)
 		{
 			RunFrame();
@@ -533,6 +533,7 @@ namespace UnityEngine
 			while ((line = input.ReadLine()) != null)
 				Execute(line);
 			ForEach("OnApplicationQuit", mb => true, null);
+			PlayerPrefs.Save();
 		}
 
 		public static void Execute(string commandLine)

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.PlayerPrefs: typed key/value settings kept in a file under
-// Application.persistentDataPath, read on first use and written on each change, so a restart keeps them.
+// Application.persistentDataPath, read on first use and written by Save and when the game quits, so a
+// restart keeps them.
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -42,7 +43,6 @@ namespace UnityEngine
 		static void Set(string key, object value)
 		{
 			Prefs[key] = value;
-			Save();
 		}
 
 		public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
@@ -55,13 +55,12 @@ namespace UnityEngine
 
 		public static void DeleteKey(string key)
 		{
-			if (Prefs.Remove(key)) Save();
+			Prefs.Remove(key);
 		}
 
 		public static void DeleteAll()
 		{
 			Prefs.Clear();
-			Save();
 		}
 
 		public static void Save()
