@@ -51,7 +51,7 @@ public static class Make
 			for (Type t = c.GetType(); t != null && t.Assembly == Game; t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsNotSerialized || f.FieldType.IsValueType)
+					if (f.IsDefined(typeof(NonSerializedAttribute)) || f.FieldType.IsValueType)
 						continue;
 					object v = f.GetValue(c);
 					if (v is UnityEngine.Object o ? o != null : v != null)
@@ -83,7 +83,7 @@ public static class Make
 		}
 		if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 			return Activator.CreateInstance(type);
-		if (type.IsSerializable && type.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+		if (type.IsDefined(typeof(SerializableAttribute), false) && type.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
 			return Activator.CreateInstance(type);
 		return null;
 	}
