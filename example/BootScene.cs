@@ -38,7 +38,7 @@ public static class BootScene
 			typeof(WordMatcher), typeof(InventoryManager), typeof(ImageManager), typeof(LocalNotificationsManager), typeof(MatchableWrapper),
 			typeof(AchievementsHelper), typeof(FXUtils), typeof(DecipherTutorial), typeof(EndlessModeTutorial), typeof(GameBlocker),
 			typeof(InGameCharacterController), typeof(FacebookStoreManager), typeof(DebugViewManager),
-			typeof(SHDLoader), typeof(AssetBundleDownloadManager) })
+			typeof(SHDLoader), typeof(AssetBundleDownloadManager), typeof(LanguagePackManager) })
 			Art(Obj(t.Name, null, t));
 
 		// The HD/SHD art switch; no atlas art ships, so it has no atlases to switch.
