@@ -48,6 +48,7 @@ public class JobsTests : GameTest
 		int stars = (int)LevelLauncher.Instance.CurrentLevel.GetStarTypeFromScore(StatsManager.GetScore());
 		Assert.Equal(stars, Enumerable.Range(0, 3).Count(i => Shown("GameOver/stars" + i)));
 		Assert.True(stars > 0);
+		Assert.Equal("Score: " + StatsManager.GetScore(), Text("GameOver/scoreLabel"));
 
 		Play(new[] { "GameOver OnNextClickedMsg", "wait 5" });
 

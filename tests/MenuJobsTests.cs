@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -60,17 +61,35 @@ public class MenuJobsTests : GameTest
 		Assert.Equal(3, LiveManager.Instance.Lives);
 	}
 
+	// German is the chosen language (the settings show it back on the main menu); English ships, so
+	// picking it changes the language at once and every listener follows. French does not ship: its
+	// pack is asked of the content server, which answers as offline, and the language stays.
 	[Fact]
-	public void ANewLanguageIsRequestedOnlyWhenItDiffersFromTheCurrentOne()
+	public void APickedLanguageThatShipsReachesTheListenersAndOneThatDoesNotEndsOffline()
 	{
 		Boot();
-		Play("wait 6");
+		PlayerPrefs.SetString("Language", "German");
+		Play(ToMap, new[] { "key Escape", "wait 2" });
+		Assert.Equal(MenuManager.MenuState.MainMenu, State);
+		var dictionary = typeof(WordMatcher).GetField("_dictionary", BindingFlags.NonPublic | BindingFlags.Instance);
+		object before = dictionary.GetValue(WordMatcher.Instance);
 		var asked = new System.Collections.Generic.List<object>();
 		NotificationCenter.AddListener(note => asked.Add(note.data), NotificationType.DownloadLanguagePack);
 
-		Play("Settings/Language OnClick", "Settings/Language/Choices/English OnClick", "Settings/Language OnClick", "Settings/Language/Choices/French OnClick");
+		Play("Settings/Language OnClick", "Settings/Language/Choices/English OnClick", "wait 1");
 
-		Assert.Equal(new object[] { "French" }, asked);
+		Assert.Equal("English", Localization.language);
+		Assert.NotSame(before, dictionary.GetValue(WordMatcher.Instance));
+		Assert.Contains(WWW.Requests, r => r.url.EndsWith("UpdateLanguage.php"));
+		var mixpanel = (System.Collections.Generic.Dictionary<string, object>)typeof(Mixpanel).GetField("SuperProperties", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Assert.Equal("English", mixpanel["game_language"]);
+
+		Play("Settings/Language OnClick", "Settings/Language/Choices/English OnClick", "Settings/Language OnClick", "Settings/Language/Choices/French OnClick", "wait 1");
+
+		Assert.Equal(new object[] { "English", "French" }, asked);
+		Assert.Contains(WWW.Requests, r => r.url.EndsWith("LanguagePack_French"));
+		Assert.Equal("English", Localization.language);
+		Assert.False(Shown("BlockingThrobbler"));
 	}
 
 	[Fact]

@@ -88,7 +88,7 @@ public class ModesJobsTests : GameTest
 		// Level 1 against the bot; "lie" is sent to it.
 		Play("SelectOpponent OnPlayWithBotMsg", "wait 2", "LevelInfo OnPlayClickedMsg", "wait 10", "drag f7 0 -40", "wait 3",
 			"a3 OnPress true", "a2 OnPress true", "c1 OnPress true", "ProcessWord OnSendWordMsg", "wait 1");
-		Assert.Equal("multiplayer.hud.opponentDeciphering", Text("MultiplayerHud/stateLabel"));
+		Assert.Equal("Your opponent deciphers LIE", Text("MultiplayerHud/stateLabel"));
 		Play("wait 10");
 		Assert.Equal("multiplayer.hud.opponentTurn", Text("MultiplayerHud/stateLabel"));
 

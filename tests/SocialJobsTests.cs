@@ -211,7 +211,7 @@ public class SocialJobsTests : GameTest
 		Assert.Equal(1000, LevelsManager.GetLevel(1).bronzeThreshold);
 		Assert.Equal(1000, LevelsManager.GetLevel(29).bronzeThreshold);
 		Assert.Equal(30, GameConstants.NUM_OF_LEVELS);
-		Assert.Equal("levelsAdded.title", Text("ModalDialog/titleLabel"));
+		Assert.Equal("5 new levels!", Text("ModalDialog/titleLabel"));
 	}
 
 	// Play Games' sign-in fails here: a word still counts toward its achievement, and the button's
