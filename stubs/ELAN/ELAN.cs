@@ -1,8 +1,9 @@
 // Stands in for the ELAN local-notifications plugin for Android (ELANNotification, ELANManager),
 // with the members the game calls. Nothing reaches the device: sent notifications are kept in
-// ELANManager.Scheduled until cancelled.
+// ELANManager.Scheduled until cancelled; each one scheduled or cancelled is logged.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 public class ELANNotification
 {
@@ -32,6 +33,7 @@ public class ELANNotification
 	public void send()
 	{
 		ELANManager.Scheduled.Add(this);
+		Debug.Log("ELAN: notification " + ID + " scheduled for " + FireDate.ToString("yyyy-MM-dd HH:mm") + ": " + title + " / " + message);
 	}
 }
 
@@ -43,5 +45,6 @@ public static class ELANManager
 	public static void CancelLocalNotification(int id)
 	{
 		Scheduled.RemoveAll(n => n.ID == id);
+		Debug.Log("ELAN: notification " + id + " cancelled");
 	}
 }

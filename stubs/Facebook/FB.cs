@@ -107,7 +107,7 @@ namespace Facebook.Unity
 
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
 		{
-			StandInRunner.Later(() => Answer(callback, IsLoggedIn ? LocalGraph.Answer(query, method) : NotLoggedIn()));
+			StandInRunner.Later(() => Answer(callback, IsLoggedIn ? LocalGraph.Answer(query, method, formData) : NotLoggedIn()));
 		}
 
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, WWWForm formData)

@@ -1,8 +1,12 @@
 // Stand-in only (part of the Facebook SDK stand-in, Facebook.Unity): the in-memory table that
 // Graph calls, app requests and shares answer from, in place of Facebook's servers. It holds one
-// local player and starts with no friends, requests or posts; a test may add them.
+// local player and starts with no friends, requests, posts or scores, or with the rows of the JSON
+// file named by FACEBOOK_GRAPH: {"friends": [{"id", "name", "usesApp"}], "requests": [{"from",
+// "message", "data"}], "comments": [{"post", "from", "message"}], "scores": [{"id", "score"}]};
+// a test may add them.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace Facebook.Unity
@@ -24,10 +28,43 @@ namespace Facebook.Unity
 		private static readonly List<object> _requests = new List<object>();
 		// Comments by post id; every post the local player made has an entry.
 		private static readonly Dictionary<string, List<object>> _comments = new Dictionary<string, List<object>>();
+		// Each player's score in this app, by id.
+		private static readonly Dictionary<string, long> _scores = new Dictionary<string, long>();
 		private static long _lastId = 900000000000000;
 
 		/// <summary>The app requests the local player sent, oldest first.</summary>
 		public static readonly List<Dictionary<string, object>> SentRequests = new List<Dictionary<string, object>>();
+
+		static LocalGraph()
+		{
+			string file = Environment.GetEnvironmentVariable("FACEBOOK_GRAPH");
+			if (string.IsNullOrEmpty(file))
+			{
+				return;
+			}
+			Dictionary<string, object> graph = (Dictionary<string, object>)PlainJson.Parse(File.ReadAllText(file));
+			foreach (Dictionary<string, object> row in Rows(graph, "friends"))
+			{
+				AddFriend((string)row["id"], (string)row["name"], !row.ContainsKey("usesApp") || (bool)row["usesApp"]);
+			}
+			foreach (Dictionary<string, object> row in Rows(graph, "requests"))
+			{
+				AddRequest((string)row["from"], (string)row["message"], (string)row["data"]);
+			}
+			foreach (Dictionary<string, object> row in Rows(graph, "comments"))
+			{
+				AddComment((string)row["post"], (string)row["from"], (string)row["message"]);
+			}
+			foreach (Dictionary<string, object> row in Rows(graph, "scores"))
+			{
+				_scores[(string)row["id"]] = Convert.ToInt64(row["score"]);
+			}
+		}
+
+		private static IEnumerable<Dictionary<string, object>> Rows(Dictionary<string, object> graph, string table)
+		{
+			return graph.ContainsKey(table) ? ((List<object>)graph[table]).Cast<Dictionary<string, object>>() : Enumerable.Empty<Dictionary<string, object>>();
+		}
 
 		public static void AddFriend(string id, string name, bool usesApp = true)
 		{
@@ -59,10 +96,11 @@ namespace Facebook.Unity
 			_friends.Clear();
 			_requests.Clear();
 			_comments.Clear();
+			_scores.Clear();
 			SentRequests.Clear();
 		}
 
-		internal static Dictionary<string, object> Answer(string query, HttpMethod method)
+		internal static Dictionary<string, object> Answer(string query, HttpMethod method, IDictionary<string, string> form = null)
 		{
 			string[] parts = query.Split(new[] { '?' }, 2);
 			string path = parts[0].Trim('/');
@@ -80,6 +118,11 @@ namespace Facebook.Unity
 			{
 				string postId = NewPost();
 				return new Dictionary<string, object> { { "id", postId }, { "post_id", PlayerId + "_" + postId } };
+			}
+			if (method == HttpMethod.POST && path == "me/scores" && form != null && form.ContainsKey("score"))
+			{
+				_scores[PlayerId] = long.Parse(form["score"]);
+				return new Dictionary<string, object> { { "success", true } };
 			}
 			if (method == HttpMethod.DELETE)
 			{
@@ -100,6 +143,10 @@ namespace Facebook.Unity
 						return List(_friends.Where(f => !f.usesApp && !excludedIds.Contains(f.id)).Select(f => (object)Person(f.id)));
 					case "me/apprequests":
 						return List(_requests);
+					case "app/scores":
+						// The player's and the playing friends' scores, best first.
+						return List(_scores.Where(s => s.Key == PlayerId || _friends.Any(f => f.id == s.Key && f.usesApp)).OrderByDescending(s => s.Value)
+							.Select(s => (object)new Dictionary<string, object> { { "score", s.Value }, { "user", Person(s.Key) } }));
 				}
 				if (_friends.Any(f => f.id == path))
 				{

@@ -1,9 +1,13 @@
 // Stands in for the Leanplum SDK (LeanplumSDK), the game's remote config and event tracking, with
 // the members the game calls. No server is reached: Start raises VariablesChanged once, on a
-// later frame; every variable keeps the default the game defines; tracked events, purchases and
-// user attributes are recorded here.
+// later frame; every variable keeps the default the game defines, unless the JSON file named by
+// LEANPLUM_VARIABLES (variable name to value) gives it a value, as the service's answer would
+// (an object is merged into the default object); tracked events, purchases and user attributes
+// are recorded here.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 
 namespace LeanplumSDK
 {
@@ -16,6 +20,9 @@ namespace LeanplumSDK
 		public static readonly Dictionary<string, object> UserAttributes = new Dictionary<string, object>();
 
 		public static event Action VariablesChanged;
+
+		// The variables defined, by name (the last definition of a name).
+		internal static readonly Dictionary<string, Var> Defined = new Dictionary<string, Var>();
 
 		public static string AppVersion { get; private set; }
 		public static string UserId { get; private set; }
@@ -33,8 +40,17 @@ namespace LeanplumSDK
 		public static void Start(IDictionary<string, object> attributes)
 		{
 			SetUserAttributes(attributes);
+			string file = Environment.GetEnvironmentVariable("LEANPLUM_VARIABLES");
+			Dictionary<string, object> values = string.IsNullOrEmpty(file) ? new Dictionary<string, object>() : (Dictionary<string, object>)PlainJson.Parse(File.ReadAllText(file));
 			StandInRunner.Later(() =>
 			{
+				foreach (KeyValuePair<string, object> value in values)
+				{
+					if (Defined.ContainsKey(value.Key))
+					{
+						Defined[value.Key].Take(value.Value);
+					}
+				}
 				if (VariablesChanged != null)
 				{
 					VariablesChanged();
@@ -80,14 +96,35 @@ namespace LeanplumSDK
 		}
 	}
 
-	/// <summary>A remote variable; no server changes it here, so it keeps its default.</summary>
+	/// <summary>A remote variable: its default, or the value the variables file gives it.</summary>
 	public abstract class Var
 	{
 		public string Name { get; protected set; }
 
 		public static Var<T> Define<T>(string name, T defaultValue)
 		{
-			return new Var<T>(name, defaultValue);
+			Var<T> v = new Var<T>(name, defaultValue);
+			Leanplum.Defined[name] = v;
+			return v;
+		}
+
+		internal abstract void Take(object value);
+
+		// An object's keys are merged into the default object; any other value replaces it.
+		protected static object Merge(object current, object value)
+		{
+			Dictionary<string, object> defaults = current as Dictionary<string, object>;
+			Dictionary<string, object> diff = value as Dictionary<string, object>;
+			if (defaults == null || diff == null)
+			{
+				return value;
+			}
+			Dictionary<string, object> merged = new Dictionary<string, object>(defaults);
+			foreach (KeyValuePair<string, object> entry in diff)
+			{
+				merged[entry.Key] = merged.ContainsKey(entry.Key) ? Merge(merged[entry.Key], entry.Value) : entry.Value;
+			}
+			return merged;
 		}
 	}
 
@@ -99,6 +136,12 @@ namespace LeanplumSDK
 		{
 			Name = name;
 			Value = defaultValue;
+		}
+
+		internal override void Take(object value)
+		{
+			object merged = Merge(Value, value);
+			Value = merged is IConvertible ? (T)Convert.ChangeType(merged, typeof(T), CultureInfo.InvariantCulture) : (T)merged;
 		}
 
 		public static implicit operator T(Var<T> v)

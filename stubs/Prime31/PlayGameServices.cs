@@ -1,8 +1,9 @@
 // Stands in for Prime31's Google Play Games plugin (PlayGameServices, GPGManager), with the
 // members the game calls. There are no Play services here: every sign-in fails on a later frame
-// through GPGManager.authenticationFailedEvent, and the achievement calls are recorded.
+// through GPGManager.authenticationFailedEvent, and the achievement calls are recorded and logged.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Prime31
 {
@@ -38,6 +39,7 @@ namespace Prime31
 		public static void unlockAchievement(string achievementId, bool showsCompletionNotification)
 		{
 			UnlockedAchievements.Add(achievementId);
+			Debug.Log("Play Games: achievement " + achievementId + " unlocked");
 		}
 
 		public static void incrementAchievement(string achievementId, int numSteps)
@@ -45,6 +47,7 @@ namespace Prime31
 			int steps;
 			AchievementSteps.TryGetValue(achievementId, out steps);
 			AchievementSteps[achievementId] = steps + numSteps;
+			Debug.Log("Play Games: achievement " + achievementId + " incremented by " + numSteps + " (" + AchievementSteps[achievementId] + " steps)");
 		}
 	}
 

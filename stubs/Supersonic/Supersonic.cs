@@ -2,9 +2,10 @@
 // SupersonicError, SupersonicPlacement), with the members the game calls. No ad network is
 // reached: once initialised, rewarded videos, interstitials and the offerwall are available;
 // showing one completes on a later frame with its events, and a video rewards the placement it
-// was shown for. The offerwall credits only what AddOfferwallCredits owes.
+// was shown for; each ad shown is logged. The offerwall credits only what AddOfferwallCredits owes.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 public class Supersonic
 {
@@ -65,6 +66,7 @@ public class Supersonic
 		}
 		StandInRunner.Later(() =>
 		{
+			Debug.Log("Supersonic: rewarded video shown, placement " + placementName + " rewarded");
 			SupersonicEvents.Raise(SupersonicEvents.onRewardedVideoAdOpenedEvent);
 			if (SupersonicEvents.onRewardedVideoAdRewardedEvent != null)
 			{
@@ -103,6 +105,7 @@ public class Supersonic
 		_interstitialReady = false;
 		StandInRunner.Later(() =>
 		{
+			Debug.Log("Supersonic: interstitial shown");
 			SupersonicEvents.Raise(SupersonicEvents.onInterstitialOpenEvent);
 			SupersonicEvents.Raise(SupersonicEvents.onInterstitialShowSuccessEvent);
 			SupersonicEvents.Raise(SupersonicEvents.onInterstitialCloseEvent);
@@ -123,6 +126,7 @@ public class Supersonic
 		}
 		StandInRunner.Later(() =>
 		{
+			Debug.Log("Supersonic: offerwall shown");
 			SupersonicEvents.Raise(SupersonicEvents.onOfferwallOpenedEvent);
 			SupersonicEvents.Raise(SupersonicEvents.onOfferwallClosedEvent);
 		});

@@ -1,5 +1,8 @@
 // Stand-in for UnityEngine.WWW and WWWForm. Real HTTP only to this machine (loopback), off-thread;
-// file:// reads the file. A request to any other host is not sent: it is recorded in Requests and
+// file:// reads the file. WWW_HOSTS maps named hosts to servers on this machine, e.g.
+// "api.wordgame.example=127.0.0.1:8000,elb.wordgame-dev.example=localhost:8001": a request to such a
+// host goes over plain HTTP to that address and port, path and query kept (a target that is not
+// loopback maps nothing). A request to any other host is not sent: it is recorded in Requests and
 // finishes with an error, as when offline. A coroutine yielding a WWW waits until isDone.
 using System;
 using System.Collections.Generic;
@@ -62,6 +65,14 @@ namespace UnityEngine
 		// No proxy and no redirects, so a request never goes beyond the local server.
 		static readonly HttpClient _http = new HttpClient(new HttpClientHandler { UseProxy = false, AllowAutoRedirect = false });
 
+		// The hosts WWW_HOSTS maps, each to its loopback server.
+		static readonly Dictionary<string, Uri> _hosts = (Environment.GetEnvironmentVariable("WWW_HOSTS") ?? "")
+			.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+			.Select(entry => entry.Split('=', 2))
+			.Select(pair => (host: pair[0], target: new Uri("http://" + pair[pair.Length - 1])))
+			.Where(pair => pair.target.IsLoopback)
+			.ToDictionary(pair => pair.host, pair => pair.target, StringComparer.OrdinalIgnoreCase);
+
 		readonly Task _task;
 		readonly CancellationTokenSource _cancel = new CancellationTokenSource();
 		byte[] _bytes = new byte[0];
@@ -79,6 +90,8 @@ namespace UnityEngine
 				if (File.Exists(uri.LocalPath)) _bytes = File.ReadAllBytes(uri.LocalPath);
 				else _error = "Couldn't open file " + uri.LocalPath;
 			}
+			else if (_hosts.TryGetValue(uri.Host, out Uri server))
+				_task = Send(new UriBuilder(uri) { Scheme = "http", Host = server.Host, Port = server.Port }.Uri, form);
 			else if (!uri.IsLoopback)
 			{
 				Requests.Add((url, form));
