@@ -193,6 +193,7 @@ public static class BootScene
 		menu.useSHDDialog = Screen("UseSHD", ui);
 		menu.selectOpponentDialog = Screen("SelectOpponent", ui, typeof(SelectOpponentList)).GetComponent<SelectOpponentList>();
 		menu.selectOpponentDialog.specialOfferDialog = Screen("DuelOffer", ui, typeof(MultiplayerSpecialOfferDialog)).GetComponent<MultiplayerSpecialOfferDialog>();
+		Back("Close", menu.selectOpponentDialog.specialOfferDialog.transform, 3, menu.selectOpponentDialog.specialOfferDialog.gameObject, "OnCloseMsg");
 		duel.allowPowerupsToggle = Comp<UIToggle>("AllowPowerups", menu.levelInfoScreen.transform, typeof(BoxCollider));
 		var modal = Screen("ModalDialog", ui, typeof(ModalDialog)).GetComponent<ModalDialog>();
 		modal.cancelButton = Back("Cancel", modal.transform, 3, modal.gameObject, "OnCancelClickedMsg");

@@ -20,11 +20,6 @@ public class AssetBundleDownloadManager : MonoBehaviour
 			{
 				_instance = FindObjectOfType(typeof(AssetBundleDownloadManager)) as AssetBundleDownloadManager;
 			}
-			if (_instance == null)
-			{
-				_instance = new GameObject("AssetBundleDownloadManager").AddComponent<AssetBundleDownloadManager>();
-				DontDestroyOnLoad(_instance.gameObject);
-			}
 			return _instance;
 		}
 	}

@@ -57,16 +57,8 @@ public class BoardDoor : MonoBehaviour, IDescribed
 		MoveTo(0f, null);
 	}
 
-	/// <summary>
-	/// Without a door on the screen the game ends at once.
-	/// </summary>
 	public static void CloseForEndOfGame()
 	{
-		if (Instance == null)
-		{
-			NotificationCenter.Post(NotificationType.BoardDoorClosed);
-			return;
-		}
 		Instance.MoveTo(0f, () => NotificationCenter.Post(NotificationType.BoardDoorClosed));
 	}
 

@@ -14,14 +14,6 @@ public class Character : CharacterMaskSetter
 	private string _currentAnimation = IDLE_ANIMATION;
 	private int _animationCount;
 
-	public string CurrentAnimation
-	{
-		get
-		{
-			return _currentAnimation;
-		}
-	}
-
 	public void Idle()
 	{
 		PlayAnimation(IDLE_ANIMATION, null, true);

@@ -6,8 +6,8 @@ using System.Globalization;
 /// </summary>
 public class CurrencyConverter
 {
-	public const double NO_RATE = -1;
-	public const double UNPARSEABLE_PRICE = -2;
+	private const double NO_RATE = -1;
+	private const double UNPARSEABLE_PRICE = -2;
 
 	private static CurrencyConverter _instance;
 

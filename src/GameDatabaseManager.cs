@@ -22,11 +22,6 @@ public class GameDatabaseManager : MonoBehaviour
 			{
 				_instance = FindObjectOfType(typeof(GameDatabaseManager)) as GameDatabaseManager;
 			}
-			if (_instance == null)
-			{
-				_instance = new GameObject("GameDatabaseManager").AddComponent<GameDatabaseManager>();
-				DontDestroyOnLoad(_instance.gameObject);
-			}
 			return _instance;
 		}
 	}

@@ -12,8 +12,8 @@ using UnityEngine;
 /// </summary>
 public class GenericStoreManager<T> : MonoBehaviour where T : struct, IComparable, IConvertible, IFormattable
 {
-	public const int VERIFICATION_NO_RECEIPT = 1;
-	public const int VERIFICATION_WRONG_PRODUCT = 2;
+	private const int VERIFICATION_NO_RECEIPT = 1;
+	private const int VERIFICATION_WRONG_PRODUCT = 2;
 
 	private static GenericStoreManager<T> _instance;
 
@@ -32,10 +32,6 @@ public class GenericStoreManager<T> : MonoBehaviour where T : struct, IComparabl
 			if (_instance == null)
 			{
 				_instance = FindObjectOfType(typeof(GenericStoreManager<T>)) as GenericStoreManager<T>;
-			}
-			if (_instance == null)
-			{
-				new GameObject("GenericStoreManager").AddComponent<GenericStoreManager<T>>();
 			}
 			return _instance;
 		}

@@ -6,7 +6,6 @@ using System.IO.Compression;
 /// Compressed blocks with a 9-byte header: a flags byte (bit 0 compressed, bit 1 long header,
 /// bits 2-3 the level, bit 6 always set), the total size and the decompressed size as int32.
 /// The payload is Deflate data, or the raw bytes when compressing does not make them smaller.
-/// Decompress also reads the 3-byte header (one-byte sizes) of blocks under 256 bytes.
 /// </summary>
 public static class LZCompression
 {
@@ -17,7 +16,7 @@ public static class LZCompression
 		byte[] packed;
 		using (MemoryStream output = new MemoryStream())
 		{
-			using (DeflateStream deflate = new DeflateStream(output, level >= 3 ? CompressionLevel.SmallestSize : CompressionLevel.Fastest))
+			using (DeflateStream deflate = new DeflateStream(output, CompressionLevel.SmallestSize))
 			{
 				deflate.Write(source, 0, source.Length);
 			}
@@ -35,10 +34,8 @@ public static class LZCompression
 
 	public static byte[] decompress(byte[] source)
 	{
-		bool isLongHeader = (source[0] & 0x02) != 0;
-		int headerSize = isLongHeader ? HEADER_SIZE : 3;
-		int totalSize = isLongHeader ? BitConverter.ToInt32(source, 1) : source[1];
-		int size = isLongHeader ? BitConverter.ToInt32(source, 5) : source[2];
+		int totalSize = BitConverter.ToInt32(source, 1);
+		int size = BitConverter.ToInt32(source, 5);
 		if (totalSize != source.Length || size < 0)
 		{
 			throw new FormatException("Compressed block sizes do not match its length.");
@@ -46,10 +43,10 @@ public static class LZCompression
 		byte[] result = new byte[size];
 		if ((source[0] & 0x01) == 0)
 		{
-			Buffer.BlockCopy(source, headerSize, result, 0, size);
+			Buffer.BlockCopy(source, HEADER_SIZE, result, 0, size);
 			return result;
 		}
-		using (DeflateStream deflate = new DeflateStream(new MemoryStream(source, headerSize, source.Length - headerSize), CompressionMode.Decompress))
+		using (DeflateStream deflate = new DeflateStream(new MemoryStream(source, HEADER_SIZE, source.Length - HEADER_SIZE), CompressionMode.Decompress))
 		{
 			deflate.ReadExactly(result, 0, size);
 		}

@@ -30,10 +30,7 @@ public abstract class ListBase : MonoBehaviour
 			Destroy(itemsParent.GetChild(i).gameObject);
 		}
 		bool hasItems = HasItems();
-		if (emptyIndicator != null)
-		{
-			emptyIndicator.SetActive(!hasItems);
-		}
+		emptyIndicator.SetActive(!hasItems);
 		if (hasItems)
 		{
 			CreateItems();

@@ -20,11 +20,6 @@ public class LiveManager : MonoBehaviour
 			{
 				_instance = FindObjectOfType(typeof(LiveManager)) as LiveManager;
 			}
-			if (_instance == null)
-			{
-				_instance = new GameObject("LiveManager").AddComponent<LiveManager>();
-				DontDestroyOnLoad(_instance.gameObject);
-			}
 			return _instance;
 		}
 	}

@@ -21,11 +21,6 @@ public class MatchableWrapper : MonoBehaviour
 			{
 				_instance = FindObjectOfType(typeof(MatchableWrapper)) as MatchableWrapper;
 			}
-			if (_instance == null)
-			{
-				_instance = new GameObject("MatchableWrapper").AddComponent<MatchableWrapper>();
-				DontDestroyOnLoad(_instance.gameObject);
-			}
 			return _instance;
 		}
 	}
@@ -63,7 +58,7 @@ public class MatchableWrapper : MonoBehaviour
 	private void Send(string type, string value)
 	{
 		WWWForm form = new WWWForm();
-		form.AddField("user", SocialManager.Instance != null ? SocialManager.Instance.ServerUserId : string.Empty);
+		form.AddField("user", SocialManager.Instance.ServerUserId);
 		form.AddField("type", type);
 		form.AddField("value", value);
 		StartCoroutine(SendCoroutine(form));

@@ -56,12 +56,12 @@ public static class MyTween
 		}, onComplete, loop, loops, ignoreTimeScale);
 	}
 
-	public static int MoveFrom(this MonoBehaviour target, Vector3 from, float time, float delay = 0f, CoordinateSystem coordinateSystem = CoordinateSystem.Local, Ease ease = Ease.linear, Action onComplete = null, Loop loop = Loop.none, int loops = int.MaxValue, bool ignoreTimeScale = false)
+	public static int MoveFrom(this MonoBehaviour target, Vector3 from, float time, float delay = 0f, CoordinateSystem coordinateSystem = CoordinateSystem.Local, Ease ease = Ease.linear, Action onComplete = null)
 	{
 		Transform t = target.transform;
 		Vector3 to = GetPosition(t, coordinateSystem);
 		SetPosition(t, coordinateSystem, from);
-		return MoveTo(target, to, time, delay, coordinateSystem, ease, onComplete, loop, loops, ignoreTimeScale);
+		return MoveTo(target, to, time, delay, coordinateSystem, ease, onComplete);
 	}
 
 	public static int MoveXTo(this MonoBehaviour target, float x, float time, float delay = 0f, CoordinateSystem coordinateSystem = CoordinateSystem.Local, Ease ease = Ease.linear, Action onComplete = null, Loop loop = Loop.none, int loops = int.MaxValue, bool ignoreTimeScale = false)
@@ -104,17 +104,17 @@ public static class MyTween
 		}, onComplete, loop, loops, ignoreTimeScale);
 	}
 
-	public static int ScaleFrom(this MonoBehaviour target, Vector3 from, float time = 0.5f, float delay = 0f, Ease ease = Ease.linear, Action onComplete = null, Loop loop = Loop.none, int loops = int.MaxValue, bool ignoreTimeScale = false)
+	public static int ScaleFrom(this MonoBehaviour target, Vector3 from, float time = 0.5f, float delay = 0f, Ease ease = Ease.linear, Action onComplete = null)
 	{
 		Vector3 to = target.transform.localScale;
 		target.transform.localScale = from;
-		return ScaleTo(target, to, time, delay, ease, onComplete, loop, loops, ignoreTimeScale);
+		return ScaleTo(target, to, time, delay, ease, onComplete);
 	}
 
-	public static int ScaleXTo(this MonoBehaviour target, float x, float time = 0.5f, float delay = 0f, Ease ease = Ease.linear, Action onComplete = null, Loop loop = Loop.none, int loops = int.MaxValue, bool ignoreTimeScale = false)
+	public static int ScaleXTo(this MonoBehaviour target, float x, float time = 0.5f, Action onComplete = null)
 	{
 		Transform t = target.transform;
-		return Run(target, time, delay, ease, () =>
+		return Run(target, time, 0f, Ease.linear, () =>
 		{
 			float from = t.localScale.x;
 			return f =>
@@ -123,10 +123,10 @@ public static class MyTween
 				s.x = from + (x - from) * f;
 				t.localScale = s;
 			};
-		}, onComplete, loop, loops, ignoreTimeScale);
+		}, onComplete, Loop.none, 1, false);
 	}
 
-	public static int RotateTo(this MonoBehaviour target, Quaternion to, float time, float delay = 0f, CoordinateSystem coordinateSystem = CoordinateSystem.Local, Ease ease = Ease.linear, Action onComplete = null, Loop loop = Loop.none, int loops = int.MaxValue, bool ignoreTimeScale = false)
+	public static int RotateTo(this MonoBehaviour target, Quaternion to, float time, float delay = 0f, CoordinateSystem coordinateSystem = CoordinateSystem.Local, Ease ease = Ease.linear, Action onComplete = null)
 	{
 		Transform t = target.transform;
 		return Run(target, time, delay, ease, () =>
@@ -144,7 +144,7 @@ public static class MyTween
 					t.rotation = r;
 				}
 			};
-		}, onComplete, loop, loops, ignoreTimeScale);
+		}, onComplete, Loop.none, 1, false);
 	}
 
 	public static int ValueTo(this MonoBehaviour target, float from, float to, float time, Action<float> onUpdate, float delay = 0f, Ease ease = Ease.linear, Action onComplete = null, Loop loop = Loop.none, int loops = int.MaxValue, bool ignoreTimeScale = false)

@@ -9,7 +9,7 @@ public static class NativeUtils
 	{
 		AndroidJavaClass player = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		AndroidJavaObject activity = player.GetStatic<AndroidJavaObject>("currentActivity");
-		AndroidJavaObject content = activity == null ? null : activity.Call<AndroidJavaObject>("getContentResolver");
+		AndroidJavaObject content = activity.Call<AndroidJavaObject>("getContentResolver");
 		AndroidJavaClass secure = new AndroidJavaClass("android.provider.Settings$Secure");
 		return secure.CallStatic<string>("getString", content, "android_id");
 	}

@@ -88,8 +88,8 @@ public class ObjectiveHudItem : MonoBehaviour
 
 	private void OnUpdateObjectiveMultiplayerHUD(Notification note)
 	{
-		byte[] data = note.data as byte[];
-		if (data != null && data.Length >= 2 && data[0] == index)
+		byte[] data = (byte[])note.data;
+		if (data[0] == index)
 		{
 			_opponentValue = data[1];
 		}

@@ -30,11 +30,6 @@ public class SocialManager : MonoBehaviour
 			{
 				_instance = FindObjectOfType(typeof(SocialManager)) as SocialManager;
 			}
-			if (_instance == null)
-			{
-				_instance = new GameObject("SocialManager").AddComponent<SocialManager>();
-				DontDestroyOnLoad(_instance.gameObject);
-			}
 			return _instance;
 		}
 	}

@@ -25,7 +25,6 @@ public class TileMatcher
 	}
 
 	private const int MIN_MATCH = 3;
-	private const int MAX_MATCH = 9;
 	private const int NO_COLOR = -1;
 
 	private TilePuzzleController _controller;
@@ -37,7 +36,7 @@ public class TileMatcher
 	}
 
 	/// <summary>
-	/// Every horizontal and vertical run of 3 to 9 cells of one colour, each ordered along its
+	/// Every horizontal and vertical run of 3 or more cells of one colour, each ordered along its
 	/// line (left to right, bottom to top). A cell where two runs cross is in both.
 	/// </summary>
 	public TilePlaceHolder[][] GetMatches()
@@ -68,7 +67,7 @@ public class TileMatcher
 				continue;
 			}
 			int runLength = i - runStart;
-			if (runLength >= MIN_MATCH && runLength <= MAX_MATCH)
+			if (runLength >= MIN_MATCH)
 			{
 				TilePlaceHolder[] run = new TilePlaceHolder[runLength];
 				for (int k = 0; k < runLength; k++)

@@ -43,10 +43,7 @@ public class TutorialSpeechBubble : MonoBehaviour
 		{
 			GameInput.IsSwipingEnabled = false;
 		}
-		if (continueButton != null)
-		{
-			continueButton.SetActive(false);
-		}
+		continueButton.SetActive(false);
 		StopAllCoroutines();
 		// A message alone is read on with the button, unless the step hides it.
 		bool showContinueButton = step.enableContinueButton || (step.actionType == TutorialStep.ActionType.MessageOnly && !step.doNotShowOkButton);
@@ -57,16 +54,10 @@ public class TutorialSpeechBubble : MonoBehaviour
 	{
 		for (int i = 1; i <= text.Length; i++)
 		{
-			if (label != null)
-			{
-				label.text = text.Substring(0, i);
-			}
+			label.text = text.Substring(0, i);
 			yield return new WaitForSeconds(TIME_PER_CHARACTER);
 		}
-		if (continueButton != null)
-		{
-			continueButton.SetActive(showContinueButton);
-		}
+		continueButton.SetActive(showContinueButton);
 		NotificationCenter.Post(NotificationType.FinishedSpeechBubbleTextAnimation);
 	}
 
@@ -79,10 +70,7 @@ public class TutorialSpeechBubble : MonoBehaviour
 	private void OnFinishedTutorial(Notification note)
 	{
 		StopAllCoroutines();
-		if (label != null)
-		{
-			label.text = string.Empty;
-		}
+		label.text = string.Empty;
 		Release();
 	}
 
@@ -93,9 +81,6 @@ public class TutorialSpeechBubble : MonoBehaviour
 			isActive = false;
 			GameInput.IsSwipingEnabled = true;
 		}
-		if (continueButton != null)
-		{
-			continueButton.SetActive(false);
-		}
+		continueButton.SetActive(false);
 	}
 }
