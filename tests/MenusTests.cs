@@ -105,8 +105,8 @@ public class MenusTests
 		PlayerLoop.Reset();
 		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
 		PlayerPrefs.DeleteAll();
-		// Analytics, once started by an earlier test, reads the duel and endless managers.
-		new GameObject("Managers", typeof(LeanplumWrapper), typeof(InventoryManager), typeof(MultiplayerManager), typeof(EndlessModeManager));
+		// Analytics, once started by an earlier test, reads the duel and endless managers; the duel one the social one.
+		new GameObject("Managers", typeof(LeanplumWrapper), typeof(InventoryManager), typeof(SocialManager), typeof(MultiplayerManager), typeof(EndlessModeManager));
 		PlayerLoop.Wait(1);
 		var inventory = GenericInventoryManager<TypocalyptoInventoryItem>.Instance;
 		// A zero weight is never drawn, so only the bombs can come out.
