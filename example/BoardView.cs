@@ -3,8 +3,8 @@ using UnityEngine;
 
 // Stands in for the board's art on the screen: names each cell of the current board like a chess
 // square (columns a-h, rows 1 up) so commands can press or drag it, and prints the board with
-// `show`: a tile's colour initial (b r g c y p; = striped, * bomb), @ a gem, a letter tile's letter
-// in capitals (selected ones in brackets), # a blocker, . no tile.
+// `show`: a tile's colour initial (b r g c y p; = striped, * bomb), @ a gem, & a character to bring
+// down, a letter tile's letter in capitals (selected ones in brackets), # a blocker, . no tile.
 public class BoardView : MonoBehaviour, IDescribed
 {
 	void LateUpdate()
@@ -37,7 +37,7 @@ public class BoardView : MonoBehaviour, IDescribed
 				Tile tile = cell is TilePlaceHolder holder ? holder.tile : null;
 				string c = cell == null || cell.HolderType == PlaceHolderType.InvisibleBlocker ? "   " : cell.HolderType == PlaceHolderType.Blocker ? " # "
 					: tile == null ? " . " : tile.IsLetter ? (tile.IsLetterSelected ? "[" + char.ToUpper(tile.Letter) + "]" : " " + char.ToUpper(tile.Letter) + " ")
-					: tile.tileMode == TileMode.SuperBomb ? " @ " : " " + tile.tileColor.ToString().ToLower()[0] + (tile.tileMode == TileMode.Striped ? "=" : tile.tileMode == TileMode.Bomb ? "*" : " ");
+					: tile.tileMode == TileMode.SuperBomb ? " @ " : tile.tileMode == TileMode.BringToBottom ? " & " : " " + tile.tileColor.ToString().ToLower()[0] + (tile.tileMode == TileMode.Striped ? "=" : tile.tileMode == TileMode.Bomb ? "*" : " ");
 				text.Append(c);
 			}
 		}

@@ -66,6 +66,7 @@ public static class BootScene
 		launcher.boardAnchor = anchor;
 		launcher.puzzlePrefab = Prefab<TilePuzzleController>("TilePuzzleController", typeof(MovesConstraint));
 		launcher.puzzlePrefab.tileHolderPrefab = Prefab<TilePlaceHolder>("TilePlaceHolder", typeof(BoxCollider));
+		launcher.puzzlePrefab.bringToBottomPrefabs = new[] { BringToBottom() };
 		launcher.placeHolderPrefabs = new PlaceHolder[]
 		{
 			Prefab<TilePlaceHolder>(nameof(PlaceHolderType.InteractableTile), typeof(BoxCollider)),
@@ -329,6 +330,15 @@ public static class BootScene
 		tile.tileMode = mode;
 		// Special tiles fire when matched instead of turning into letters.
 		tile.canSwitchToLetter = mode == TileMode.Normal;
+		return tile;
+	}
+
+	// A bring-to-bottom tile: its character rides down in the prop and opens its door.
+	static BringToBottomTile BringToBottom()
+	{
+		var tile = (BringToBottomTile)TilePrefab(TileColor.Unset, TileMode.BringToBottom, typeof(BringToBottomTile));
+		tile.character = Comp<Character>("character", tile.transform);
+		tile.animationPropPrefab = Prefab<PoolObject>("BringToBottomAnimationProp", typeof(BringToBottomAnimationProp));
 		return tile;
 	}
 

@@ -4,7 +4,8 @@ using UnityEngine;
 /// Counts the moves left in a level, on the controller's object. A game starts with the level's
 /// moves; each successful swap (ReduceMoves) uses one, extra moves (AddExtraMovesOrTime) add
 /// continueGameExtraMoves. Every change is posted as UpdateMovesConstraintHUD; the count is shown
-/// beside the object.
+/// beside the object. While characters are still to be brought down, every
+/// frequencyForBringToBottom swaps the next refill brings one.
 /// </summary>
 public class MovesConstraint : MonoBehaviour, IDescribed
 {
@@ -12,6 +13,7 @@ public class MovesConstraint : MonoBehaviour, IDescribed
 
 	private int _movesLeft;
 	private int _movesLeftWhenWon = -1;
+	private int _movesMade;
 
 	public static MovesConstraint Instance
 	{
@@ -71,12 +73,21 @@ public class MovesConstraint : MonoBehaviour, IDescribed
 	private void OnGameStart(Notification note)
 	{
 		_movesLeftWhenWon = -1;
+		_movesMade = 0;
 		MovesLeft = TilePuzzleController.Instance.CurrentLevel.numOfMoves;
 	}
 
 	private void OnReduceMoves(Notification note)
 	{
 		ReduceMoves();
+		_movesMade++;
+		foreach (LevelObjective objective in TilePuzzleController.Instance.CurrentLevel.objectives)
+		{
+			if (objective.type == LevelObjectiveType.RemoveBringToBottomTiles && !objective.IsMet && objective.frequencyForBringToBottom > 0 && _movesMade % objective.frequencyForBringToBottom == 0)
+			{
+				TilePuzzleController.Instance.canCreateBtbTile = true;
+			}
+		}
 	}
 
 	private void OnAddExtraMovesOrTime(Notification note)
