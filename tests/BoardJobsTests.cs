@@ -113,9 +113,7 @@ public class BoardJobsTests : GameTest
 		foreach (bool frozen in new[] { false, true })
 		{
 			Boot();
-			Play(ToLevel(10).Take(5).ToArray());
-			LevelLauncher.Instance.CurrentLevel.inGamePowerUps = new[] { TypocalyptoInventoryItem.freezeTimedLettersPowerUp };
-			Play(ToLevel(10).Skip(5).ToArray());
+			Play(ToLevel(10));
 			string[] letters = Tiles.Where(t => t.IsLetter).Select(t => t.currentHolder.name).ToArray();
 			if (frozen)
 				Play("PowerUp0 OnClick", "PowerUpHelp OnConfirmClickedMsg");
@@ -146,15 +144,12 @@ public class BoardJobsTests : GameTest
 		Assert.Equal(LeanplumWrapper.Instance.PowerUpStackSize - 1, Stock.GetItemCount(item));
 	}
 
-	// The other power-ups, in the slots of a level that offers them (level 5, its board known).
+	// The other power-ups, in the slots level 5 offers (its board known).
 	[Fact]
 	public void PowerUpsPlaceSpecialTilesSwitchTwoTilesAndRaiseLetterMultipliers()
 	{
 		Boot();
-		Play(ToLevel(5).Take(5).ToArray());
-		LevelLauncher.Instance.CurrentLevel.inGamePowerUps = new[] { TypocalyptoInventoryItem.placeStripedTilePowerUp, TypocalyptoInventoryItem.placeGemPowerUp,
-			TypocalyptoInventoryItem.switchTilesPowerUp, TypocalyptoInventoryItem.increaseMultipliersPowerUp };
-		Play(ToLevel(5).Skip(5).ToArray());
+		Play(ToLevel(5));
 		TileColor a8 = TileAt("a8").tileColor, b8 = TileAt("b8").tileColor;
 		Tile letter = Tiles.First(t => t.IsLetter);
 		int multiplier = letter.Multiplier;
@@ -166,6 +161,25 @@ public class BoardJobsTests : GameTest
 		Assert.Equal(TileMode.SuperBomb, TileAt("c6").tileMode);
 		Assert.Equal((b8, a8), (TileAt("a8").tileColor, TileAt("b8").tileColor));
 		Assert.Equal(multiplier + 1, letter.Multiplier);
+	}
+
+	// Level 13 brings a character onto the board with the refill after every third move (here the
+	// one the removed h1 leaves); freed at the bottom of its column, it counts toward the objective.
+	[Fact]
+	public void ACharacterBroughtOnTheBoardEveryThirdMoveCountsOnceDownAtTheBottom()
+	{
+		Boot();
+		Play(ToLevel(13), new[] { "SpeechBubble/Continue OnClick", "wait 1", "drag a2 40 0", "wait 4", "drag a1 0 40", "wait 4", "drag c5 40 0", "wait 4",
+			"PowerUp0 OnClick", "h1 OnPress true", "PowerUpHelp OnConfirmClickedMsg", "wait 4" });
+		Assert.IsType<BringToBottomTile>(TileAt("h8"));
+
+		// Columns g and h swept twice: their tiles turn into letters, then the letters go.
+		Stock.Increment(TypocalyptoInventoryItem.remove3RowsOrColumnsPowerUp);
+		Play("PowerUp1 OnClick", "drag h4 0 -40", "wait 4", "PowerUp1 OnClick", "drag h4 0 -40", "wait 6");
+
+		Assert.Equal(1, LevelLauncher.Instance.CurrentLevel.objectives[0].Actual);
+		Assert.Equal("01", Text("Hud/Objective0/remainingLabel"));
+		Assert.Single(InGameCharacterController.Instance.characters);
 	}
 
 	static void Paint(string cell, TileColor color, TileMode mode = TileMode.Normal) => GameObject.Find(cell).GetComponent<TilePlaceHolder>().ChangeTileTo(color, mode);
