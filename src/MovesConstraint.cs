@@ -14,6 +14,7 @@ public class MovesConstraint : MonoBehaviour, IDescribed
 	private int _movesLeft;
 	private int _movesLeftWhenWon = -1;
 	private int _movesMade;
+	private LevelObjective _bringToBottom;
 
 	public static MovesConstraint Instance
 	{
@@ -74,6 +75,7 @@ public class MovesConstraint : MonoBehaviour, IDescribed
 	{
 		_movesLeftWhenWon = -1;
 		_movesMade = 0;
+		_bringToBottom = System.Array.Find(TilePuzzleController.Instance.CurrentLevel.objectives, o => o.type == LevelObjectiveType.RemoveBringToBottomTiles);
 		MovesLeft = TilePuzzleController.Instance.CurrentLevel.numOfMoves;
 	}
 
@@ -81,12 +83,9 @@ public class MovesConstraint : MonoBehaviour, IDescribed
 	{
 		ReduceMoves();
 		_movesMade++;
-		foreach (LevelObjective objective in TilePuzzleController.Instance.CurrentLevel.objectives)
+		if (_bringToBottom != null && !_bringToBottom.IsMet && _movesMade % _bringToBottom.frequencyForBringToBottom == 0)
 		{
-			if (objective.type == LevelObjectiveType.RemoveBringToBottomTiles && !objective.IsMet && objective.frequencyForBringToBottom > 0 && _movesMade % objective.frequencyForBringToBottom == 0)
-			{
-				TilePuzzleController.Instance.canCreateBtbTile = true;
-			}
+			TilePuzzleController.Instance.canCreateBtbTile = true;
 		}
 	}
 
