@@ -4,7 +4,8 @@ using UnityEngine;
 /// Counts the moves left in a level, on the controller's object. A game starts with the level's
 /// moves; each successful swap (ReduceMoves) uses one, extra moves (AddExtraMovesOrTime) add
 /// continueGameExtraMoves. Every change is posted as UpdateMovesConstraintHUD; the count is shown
-/// beside the object.
+/// beside the object. While characters are still to be brought down, every
+/// frequencyForBringToBottom swaps the next refill brings one.
 /// </summary>
 public class MovesConstraint : MonoBehaviour, IDescribed
 {
@@ -12,6 +13,8 @@ public class MovesConstraint : MonoBehaviour, IDescribed
 
 	private int _movesLeft;
 	private int _movesLeftWhenWon = -1;
+	private int _movesMade;
+	private LevelObjective _bringToBottom;
 
 	public static MovesConstraint Instance
 	{
@@ -71,12 +74,19 @@ public class MovesConstraint : MonoBehaviour, IDescribed
 	private void OnGameStart(Notification note)
 	{
 		_movesLeftWhenWon = -1;
+		_movesMade = 0;
+		_bringToBottom = System.Array.Find(TilePuzzleController.Instance.CurrentLevel.objectives, o => o.type == LevelObjectiveType.RemoveBringToBottomTiles);
 		MovesLeft = TilePuzzleController.Instance.CurrentLevel.numOfMoves;
 	}
 
 	private void OnReduceMoves(Notification note)
 	{
 		ReduceMoves();
+		_movesMade++;
+		if (_bringToBottom != null && !_bringToBottom.IsMet && _movesMade % _bringToBottom.frequencyForBringToBottom == 0)
+		{
+			TilePuzzleController.Instance.canCreateBtbTile = true;
+		}
 	}
 
 	private void OnAddExtraMovesOrTime(Notification note)
