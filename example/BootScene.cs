@@ -121,6 +121,10 @@ public static class BootScene
 		anagram.boardDoor = GameObject.Find("BoardDoor").GetComponent<BoardDoor>();
 		anagram.anagramLetterTilePrefab = Prefab<AnagramLetterTile>("AnagramLetter", typeof(BoxCollider));
 		Comp<AnagramTimedPass>("Pass", anagram.transform, typeof(UISprite), typeof(BoxCollider)).anagramUI = anagram;
+		var unlock = Comp<UnlockAnagramPowerUp>("UnlockAnagram", anagram.transform, typeof(BoxCollider));
+		unlock.anagramUI = anagram;
+		anagram.unlockAnagramPowerUp = unlock.gameObject;
+		DecipherTutorial.Instance.decipherWordPowerup = unlock.transform;
 		launcher.objectivesReminder = Comp<ObjectivesReminder>("ObjectivesReminder", graphics.transform);
 		launcher.objectivesReminder.objectiveSummaryScore = Comp<ObjectiveSummaryScore>("Score", launcher.objectivesReminder.transform);
 		launcher.objectivesReminder.objectiveSummaries = Rows<ObjectiveSummaryItem>(launcher.objectivesReminder.transform);

@@ -1,10 +1,13 @@
 /// <summary>
 /// The level is lost. Out of moves, extra moves are offered first: accepted, they are added and
 /// play resumes; declined, or with no offer to make (endless mode, no move possible), GameLost is
-/// posted and the board's door closes, which brings the summary.
+/// posted and the board's door closes, which brings the summary. Without an offer GameLost waits for
+/// the state's first update, so the transition that entered it has returned first.
 /// </summary>
 public class GameLoseState : FSMState<TilePuzzleController, TilePuzzleTransition, TilePuzzleStateID>
 {
+	private bool _isLosing;
+
 	public GameLoseState()
 	{
 		stateID = TilePuzzleStateID.GameLoseState;
@@ -13,9 +16,9 @@ public class GameLoseState : FSMState<TilePuzzleController, TilePuzzleTransition
 	public override void OnEnter()
 	{
 		owner.StopHint();
-		if (EndlessModeManager.Instance.IsPlayingEndlessMode || MovesConstraint.Instance.MovesLeft > 0)
+		_isLosing = EndlessModeManager.Instance.IsPlayingEndlessMode || MovesConstraint.Instance.MovesLeft > 0;
+		if (_isLosing)
 		{
-			Lose();
 			return;
 		}
 		NotificationCenter.AddListener(OnUserProcessedOfferToContinuePlayingDialog, NotificationType.UserProcessedOfferToContinuePlayingDialog);
@@ -29,6 +32,11 @@ public class GameLoseState : FSMState<TilePuzzleController, TilePuzzleTransition
 
 	public override void OnUpdate()
 	{
+		if (_isLosing)
+		{
+			_isLosing = false;
+			Lose();
+		}
 	}
 
 	/// <summary>

@@ -1748,8 +1748,8 @@ public class MultiplayerManager : MonoBehaviour
 
 	private void LostMatch()
 	{
-		_fsm.PerformTransition(MultiplayerGameTransition.Lost);
 		TilePuzzleController.Instance.SetTransition(TilePuzzleTransition.LoseGame);
+		_fsm.PerformTransition(MultiplayerGameTransition.Lost);
 	}
 
 	private void ShowOtherPlayerForfeitDialog(System.Action onClose = null)

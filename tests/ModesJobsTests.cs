@@ -191,13 +191,17 @@ public class ModesJobsTests : GameTest
 
 	// The decipher tutorial of a first duel: the bot waits while its first part runs; a word is
 	// built and sent, then read on; the bot's anagram brings the second part, which grants an
-	// unlock-anagram power-up and ends once the anagram is passed (allowed after 40 s).
+	// unlock-anagram power-up (shown with power-ups allowed) and ends once a tap on it spends it and
+	// deciphers the word.
 	[Fact]
 	public void TheDecipherTutorialGuidesAFirstDuelThroughSendingAndDeciphering()
 	{
 		Boot();
 		FiveLevelsDone();
-		Play("wait 6", "MenuManager OnMultiplayerButtonClickedMsg", "wait 1", "SelectOpponent OnPlayWithBotMsg", "wait 2", "LevelInfo OnPlayClickedMsg", "wait 10");
+		string anagram = null;
+		NotificationCenter.AddListener(note => anagram = (string)note.data, NotificationType.ReceivedAnagram);
+		Play("wait 6", "MenuManager OnMultiplayerButtonClickedMsg", "wait 1", "SelectOpponent OnPlayWithBotMsg", "wait 2",
+			"LevelInfo/AllowPowerups OnClick", "LevelInfo OnPlayClickedMsg", "wait 10");
 		Assert.Equal("multiplayer.decipherTutorial.text1", Text("SpeechBubble/label"));
 		Play("wait 20");
 		Assert.Equal(0, Duel.OpponentScore);
@@ -213,7 +217,11 @@ public class ModesJobsTests : GameTest
 		Assert.Equal("multiplayer.decipherTutorial.decipherOpponentWord.text3", Text("SpeechBubble/label"));
 		Assert.Equal(1, GenericInventoryManager<TypocalyptoInventoryItem>.Instance.GetItemCount(TypocalyptoInventoryItem.unlockAnagram));
 
-		Play("wait 40", "Anagram/Pass OnClick", "wait 5");
+		Play("Anagram/UnlockAnagram OnClick", "wait 1");
+		Assert.Equal(0, GenericInventoryManager<TypocalyptoInventoryItem>.Instance.GetItemCount(TypocalyptoInventoryItem.unlockAnagram));
+		Assert.Equal(anagram, string.Concat(GameObject.Find("Anagram").GetComponentsInChildren<AnagramLetterTile>().OrderBy(t => t.transform.localPosition.x).Select(t => t.Letter)));
+		Play("wait 5");
+		Assert.False(Shown("Anagram"));
 		Assert.Equal(MultiplayerManager.MultiplayerGameState.PlayingAndMyTurnToSendWord, Duel.CurrentState);
 		Play(Continue);
 		Assert.False(DecipherTutorial.Instance.IsInTutorial);
