@@ -217,10 +217,11 @@ public class ModesJobsTests : GameTest
 		Assert.Equal("multiplayer.decipherTutorial.decipherOpponentWord.text3", Text("SpeechBubble/label"));
 		Assert.Equal(1, GenericInventoryManager<TypocalyptoInventoryItem>.Instance.GetItemCount(TypocalyptoInventoryItem.unlockAnagram));
 
-		Play("Anagram/UnlockAnagram OnClick", "wait 1");
+		string picked = "";
+		NotificationCenter.AddListener(note => picked += ((AnagramLetterTile)note.data).Letter, NotificationType.SelectedAnagramLetter);
+		Play("Anagram/UnlockAnagram OnClick", "wait 5");
 		Assert.Equal(0, GenericInventoryManager<TypocalyptoInventoryItem>.Instance.GetItemCount(TypocalyptoInventoryItem.unlockAnagram));
-		Assert.Equal(anagram, string.Concat(GameObject.Find("Anagram").GetComponentsInChildren<AnagramLetterTile>().OrderBy(t => t.transform.localPosition.x).Select(t => t.Letter)));
-		Play("wait 5");
+		Assert.Equal(anagram, picked);
 		Assert.False(Shown("Anagram"));
 		Assert.Equal(MultiplayerManager.MultiplayerGameState.PlayingAndMyTurnToSendWord, Duel.CurrentState);
 		Play(Continue);
