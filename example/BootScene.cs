@@ -96,6 +96,7 @@ public static class BootScene
 		hints.matchThreeHint = Screen("MatchThreeHint", ui, typeof(Dialog));
 		Back("Close", hints.matchThreeHint.transform, 2, hints.matchThreeHint.gameObject, "ClosedByPlayerMsg");
 		// The level's in-game power-ups, a slot each, and the help bar of the one in use.
+		var sparkle = Prefab<SpriteParticle>("Sparkle", typeof(UISprite));
 		for (int i = 0; i < 4; i++)
 		{
 			var slot = Comp<InGamePowerUp>("PowerUp" + i, graphics.transform, typeof(BoxCollider));
@@ -104,6 +105,7 @@ public static class BootScene
 			slot.letterTilePrefab = (Tile)tiles.prefabs[0];
 			slot.attentionHighlight = Obj("attentionHighlight", slot.transform, typeof(TweenAlpha));
 			slot.replenishedSparkles = Comp<NGUIParticleSystem>("replenishedSparkles", slot.transform);
+			slot.replenishedSparkles.spritePrefab = sparkle;
 		}
 		Obj("PowerUpHelp", ui, typeof(InGamePowerUpHelp));
 		// The joker's letters to pick from.

@@ -12,6 +12,8 @@ public abstract class GameTest : IDisposable
 {
 	public void Dispose()
 	{
+		int exceptions = UnityEngine.Debug.ExceptionsLogged;
+		UnityEngine.Debug.ExceptionsLogged = 0;
 		PlayerLoop.Reset();
 		NotificationCenter.Reset_USE_ONLY_FOR_UNIT_TESTS();
 		typeof(StatsManager).TypeInitializer.Invoke(null, null);
@@ -32,6 +34,8 @@ public abstract class GameTest : IDisposable
 		// collector's thread while the next test adds listeners.
 		GC.Collect();
 		GC.WaitForPendingFinalizers();
+		// A test fails when the game logged an exception.
+		Xunit.Assert.Equal(0, exceptions);
 	}
 
 	// A fresh game on a fresh data folder (or, on a restart, the last one), from the start's scene,
@@ -39,7 +43,10 @@ public abstract class GameTest : IDisposable
 	protected void Boot(bool restart = false)
 	{
 		if (!restart)
+		{
 			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("prefs").FullName);
+			UnityEngine.Debug.ExceptionsLogged = 0;
+		}
 		Dispose();
 		BootScene.Load();
 		PlayerLoop.RunFrame();
