@@ -41,6 +41,11 @@ public static class BootScene
 			typeof(SHDLoader), typeof(AssetBundleDownloadManager) })
 			Art(Obj(t.Name, null, t));
 
+		Obj("App", null, typeof(App));
+		Obj("ConnectivityPollManager", null, typeof(ConnectivityPollManager));
+		GameObject.Find("InGameCharacterController").GetComponent<InGameCharacterController>().characterPrefab = Prefab<InGameCharacter>("InGameCharacter");
+		GameObject.Find("SocialManager").GetComponent<SocialManager>().anonymousProfilePic = new Texture2D(128, 128);
+
 		// The HD/SHD art switch; no atlas art ships, so it has no atlases to switch.
 		GameObject art = Obj("ResolutionSwitchController", null);
 		art.SetActive(false);
@@ -84,8 +89,16 @@ public static class BootScene
 		var words = Obj("WordInProgress", graphics.transform, typeof(WordInProgressManager)).GetComponent<WordInProgressManager>();
 		words.tilePrefab = Prefab<LetterTileInProgress>("LetterTileInProgress");
 		words.invalidWordsWarningDialog = Screen("InvalidWordsWarning", ui, typeof(Dialog));
+		Close(words.invalidWordsWarningDialog, 2);
 		Obj("BoardDoor", graphics.transform, typeof(BoardDoor));
 		GameObject processWord = Obj("ProcessWord", graphics.transform, typeof(BoxCollider), typeof(ProcessWordButton));
+		// The bar's cancel buttons and a duel's confirm: each sprite lies on its button, whose collider the bar turns off.
+		var bar = processWord.GetComponent<ProcessWordButton>();
+		bar.cancelOrConfirm = Obj("cancelOrConfirm", processWord.transform);
+		bar.cancelOrConfirmOrSend = Obj("cancelOrConfirmOrSend", processWord.transform);
+		bar.cancelSprite = Comp<UISprite>("sprite", Button("Cancel", bar.cancelOrConfirm.transform, processWord, "OnCancelWordMsg").transform);
+		bar.multiplayerCancelSprite = Comp<UISprite>("sprite", Button("Cancel", bar.cancelOrConfirmOrSend.transform, processWord, "OnCancelWordMsg").transform);
+		bar.multiplayerConfirmSprite = Comp<UISprite>("sprite", Button("Confirm", bar.cancelOrConfirmOrSend.transform, processWord, "OnProcessWordMsg").transform);
 		// The level tutorials: the speech bubble, the hand and the skip button.
 		var bubble = Comp<TutorialSpeechBubble>("SpeechBubble", graphics.transform);
 		bubble.continueButton = Button("Continue", bubble.transform, bubble.gameObject, "OnContinueButtonClickedMsg");
@@ -95,6 +108,8 @@ public static class BootScene
 		var hints = Comp<HintDialogsManager>("HintDialogs", ui);
 		hints.matchThreeHint = Screen("MatchThreeHint", ui, typeof(Dialog));
 		Back("Close", hints.matchThreeHint.transform, 2, hints.matchThreeHint.gameObject, "ClosedByPlayerMsg");
+		Close(hints.level66Hint = Screen("Level66Hint", ui, typeof(Dialog)), 2);
+		Close(hints.level82Hint = Screen("Level82Hint", ui, typeof(Dialog)), 2);
 		// The level's in-game power-ups, a slot each, and the help bar of the one in use.
 		var sparkle = Prefab<SpriteParticle>("Sparkle", typeof(UISprite));
 		for (int i = 0; i < 4; i++)
@@ -117,10 +132,14 @@ public static class BootScene
 		// The duel: the opponent's banner and race on the heads-up display, the anagram to decipher.
 		var duel = GameObject.Find("MultiplayerManager").GetComponent<MultiplayerManager>();
 		duel.multiplayerStateHUD = Comp<MultiplayerStateHUD>("MultiplayerHud", graphics.transform);
+		duel.phoenixAvatar = new Texture2D(128, 128);
 		duel.hudItems = launcher.objectiveHudItems;
 		duel.scoreHudItem = hud.Find("Score").GetComponent<ScoreObjectiveHudItem>();
 		var anagram = Comp<AnagramUI>("Anagram", graphics.transform, typeof(ScreenBase));
 		anagram.boardDoor = GameObject.Find("BoardDoor").GetComponent<BoardDoor>();
+		em.boardDoor = anagram.boardDoor;
+		em.backgroundSelector = Comp<LevelBackgroundSelector>("Background", graphics.transform);
+		em.backgroundSelector.backgrounds = Enumerable.Range(0, 3).Select(i => Obj("background" + i, em.backgroundSelector.transform)).ToArray();
 		anagram.anagramLetterTilePrefab = Prefab<AnagramLetterTile>("AnagramLetter", typeof(BoxCollider));
 		Comp<AnagramTimedPass>("Pass", anagram.transform, typeof(UISprite), typeof(BoxCollider)).anagramUI = anagram;
 		launcher.objectivesReminder = Comp<ObjectivesReminder>("ObjectivesReminder", graphics.transform);
@@ -172,6 +191,7 @@ public static class BootScene
 		resume.functionName = "OnResumePlayingButtonMsg";
 		menu.gameOverScreen = Screen("GameOver", ui, typeof(GameOverSummary));
 		menu.gameOverScreen.GetComponent<GameOverSummary>().objectives = Rows<ObjectiveGameOverItem>(menu.gameOverScreen.transform);
+		Close(menu.gameOverScreen, 2, "OnCloseClickedMsg");
 		// A duel's summary: both sides' score and objectives, and the duel offer to collect on the map.
 		var summary = menu.gameOverScreen.GetComponent<GameOverSummary>();
 		summary.multiplayerObjectivesSection = Obj("DuelObjectives", summary.transform);
@@ -191,20 +211,29 @@ public static class BootScene
 		_weeklyDialog = weekly.GetComponent<ScreenBase>();
 		Wired<WeeklyChallengeInGameState>("WeeklyInGame", graphics.transform, w => w.graphics = Comp<ScreenBase>("graphics", w.transform).gameObject);
 		menu.noMoreLivesDialog = Screen("NoMoreLives", ui, typeof(Dialog), typeof(NoMoreLivesDialog));
+		Close(menu.noMoreLivesDialog, 3);
 		menu.charactersDialog = Screen("Characters", ui);
 		menu.useSHDDialog = Screen("UseSHD", ui);
 		menu.selectOpponentDialog = Screen("SelectOpponent", ui, typeof(SelectOpponentList)).GetComponent<SelectOpponentList>();
+		menu.selectOpponentDialog.friendItemPrefab = Prefab<FriendMultiplayerItem>("FriendMultiplayerItem", typeof(BoxCollider), typeof(UIDragScrollView));
+		// While the duel connects, and a friend's challenge with its answers.
+		Close(Comp<ScreenBase>("OperationInProgress", ui, typeof(OperationInProgressDialog)), 3, "OnCloseClickedButtonMsg");
+		var challenge = Dlg<ChallengeDialog>("Challenge", ui);
+		Also(Button("Accept", challenge.transform, duel.gameObject, "OnChallengeAcceptedMsg"), challenge.gameObject, "ClosedByPlayerMsg");
+		Also(Close(challenge, 3), duel.gameObject, "OnChallengeRejectedMsg");
 		menu.selectOpponentDialog.specialOfferDialog = Screen("DuelOffer", ui, typeof(MultiplayerSpecialOfferDialog)).GetComponent<MultiplayerSpecialOfferDialog>();
 		duel.allowPowerupsToggle = Comp<UIToggle>("AllowPowerups", menu.levelInfoScreen.transform, typeof(BoxCollider));
 		var modal = Screen("ModalDialog", ui, typeof(ModalDialog)).GetComponent<ModalDialog>();
-		modal.cancelButton = Back("Cancel", modal.transform, 3, modal.gameObject, "OnCancelClickedMsg");
-		Screen("OfferToContinue", ui, typeof(Dialog), typeof(OfferToContinuePlayingDialog));
+		modal.cancelButton = Back("Cancel", modal.transform, 5, modal.gameObject, "OnCancelClickedMsg");
+		Close(Screen("OfferToContinue", ui, typeof(Dialog), typeof(OfferToContinuePlayingDialog)), 2, "RejectedOffer");
 		CoinShop(ui);
 		var buy = Screen("NeedsToBuyPowerUp", ui, typeof(Dialog), typeof(NeedsToBuyPowerUpDialog)).GetComponent<NeedsToBuyPowerUpDialog>();
 		buy.wathcAdButton = Comp<WatchAdForInGamePowerUpButton>("WatchAd", buy.transform, typeof(BoxCollider));
+		Close(buy, 2, "OnCloseClickedMsg");
 		var sale = Screen("SaleOffer", ui, typeof(Dialog), typeof(SaleOfferDialog)).GetComponent<SaleOfferDialog>();
 		sale.bundle = Comp<BuyBundleItem>("Bundle", sale.transform, typeof(BoxCollider));
 		sale.bundle.dialog = sale.GetComponent<Dialog>();
+		Also(Close(sale, 2), sale.gameObject, "OnClosedButtonMsg");
 		Screen("InfoBar", ui, typeof(InfoBar));
 		menu.enableOnStart = new GameObject[0];
 		menu.storyBoardPrefab = Prefab<StoryBoard>("StoryBoard").transform;
@@ -219,16 +248,27 @@ public static class BootScene
 		inbox.ticketRequestItemPrefab = Prefab<TicketRequestItem>("TicketRequestItem");
 		inbox.ticketGiftItemPrefab = Prefab<TicketGiftItem>("TicketGiftItem");
 		dailies.dailyDialogs[4].GetComponent<FacebookFriendsSelectorDialog>().friendInviteItemPrefab = Prefab<FriendInviteItem>("FriendInviteItem", typeof(UIDragScrollView));
+		Array.ForEach(dailies.dailyDialogs, d => Close(d, 2));
 		foreach (Type t in new[] { typeof(FreePowerUpForRetentionDialog), typeof(FollowUsDialog), typeof(RegisterEmailDialog), typeof(FacebookCommentBanner),
 			typeof(LeaderboardActionsPopup), typeof(ShareLongestWordsDialog), typeof(ShareScreenshotDialog) })
 			if (Dlg(t.Name.Replace("Dialog", ""), ui, t) is FreePowerUpForRetentionDialog retention)
 				retention.character = Comp<Character>("character", retention.transform);
+		// The follow-us dialog's like and follow buttons, each paying its coins once.
+		foreach (SocialIncentiveReward r in new[] { SocialIncentiveReward.LikeFacebookPage, SocialIncentiveReward.FollowTwitterPage })
+			Comp<OnClickGiveReward>(r.ToString(), ui.Find("FollowUs"), typeof(BoxCollider)).type = r;
+		// The e-mail field the player types into, showing the placeholder address until then.
+		var email = ui.Find("RegisterEmail").GetComponent<RegisterEmailDialog>();
+		email.emailField = Comp<UILabel>("emailField", email.transform, typeof(UIInput));
+		email.emailField.GetComponent<UIInput>().label = email.emailField;
+		email.emailField.text = RegisterEmailDialog.DEFAULT_EMAIL;
 		Dlg<ReportInvalidWordsDialog>("ReportInvalidWords", ui).invalidWordItemPrefab = Prefab<InvalidWordItem>("InvalidWordItem", typeof(UIDragScrollView));
-		foreach (var friends in new SelectableFriendsRowDialogBase[] { Dlg<FriendsBeatenDialog>("FriendsBeaten", ui), Dlg<FriendsJoinedDialog>("FriendsJoined", ui) })
+		foreach (var friends in new SelectableFriendsRowDialogBase[] { summary.friendsBeatenDialog = Dlg<FriendsBeatenDialog>("FriendsBeaten", ui), Dlg<FriendsJoinedDialog>("FriendsJoined", ui) })
 			friends.friendItemPrefab = Prefab<SelectableFriendItem>("SelectableFriendItem");
 		var rate = Comp<RateGameManager>("RateGameManager", null);
 		rate.likeGameDialog = Screen("LikeGame", ui, typeof(Dialog));
 		rate.rateGameDialog = Screen("RateGame", ui, typeof(Dialog));
+		Also(Close(rate.likeGameDialog, 2), rate.gameObject, "OnClosedLikeGameDialogMsg");
+		Also(Close(rate.rateGameDialog, 3), rate.gameObject, "OnClosedRateGameDialogMsg");
 		var review = Comp<ReviewInvalidWordsButton>("ReviewInvalidWords", menu.mainMenuScreen.transform, typeof(BoxCollider));
 		review.count = Comp<LabelWithScalingBackground>("count", review.transform);
 		Obj("Achievements", menu.mainMenuScreen.transform, typeof(BoxCollider), typeof(AchievementsButton));
@@ -265,14 +305,21 @@ public static class BootScene
 	}
 
 	// A button sending its message to the target.
-	static GameObject Button(string name, Transform parent, GameObject target, string message)
+	static GameObject Button(string name, Transform parent, GameObject target, string message) =>
+		Also(Obj(name, parent, typeof(BoxCollider)), target, message);
+
+	// The button also sends that message to that target on the same click.
+	static GameObject Also(GameObject button, GameObject target, string message)
 	{
-		GameObject go = Obj(name, parent, typeof(BoxCollider), typeof(UIButtonMessage));
-		var send = go.GetComponent<UIButtonMessage>();
+		var send = button.AddComponent<UIButtonMessage>();
 		send.target = target;
 		send.functionName = message;
-		return go;
+		return button;
 	}
+
+	// A dialog's close button, which the back key clicks too (see Back).
+	static GameObject Close(Component dialog, float layer, string message = "ClosedByPlayerMsg") =>
+		Back("Close", dialog.transform, layer, dialog.gameObject, message);
 
 	// A button the Android back key clicks when it is the nearest (higher layers lie nearer the camera).
 	static GameObject Back(string name, Transform parent, float layer, GameObject target, string message)
@@ -331,6 +378,8 @@ public static class BootScene
 		tile.tileMode = mode;
 		// Special tiles fire when matched instead of turning into letters.
 		tile.canSwitchToLetter = mode == TileMode.Normal;
+		// A golden letter's shimmer.
+		tile.goldLetterTileShimmer.AddComponent<UISpriteAnimation>();
 		return tile;
 	}
 
@@ -390,6 +439,7 @@ public static class BootScene
 			pack.disableButtonOnClick = pack.GetComponent<DisableButtonOnClick>();
 			return pack;
 		}).ToArray();
+		Close(shop, 4);
 	}
 
 	static readonly decimal[] PackPrices = { 0.99m, 1.99m, 4.99m, 9.99m, 19.99m, 49.99m };
@@ -403,7 +453,11 @@ public static class BootScene
 		for (int i = 0; i < 4; i++)
 			prizes[i].transform.localPosition = new Vector3((i - 1) * 300, 0);
 		(scroll.prize0, scroll.prize1, scroll.prize2, scroll.prize3) = (prizes[0], prizes[1], prizes[2], prizes[3]);
-		return chest.GetComponent<OpenChestDialog>();
+		// The chest's look for each kind, and its close button, shown once the prize is picked.
+		var dialog = chest.GetComponent<OpenChestDialog>();
+		(dialog.bronzeMaterial, dialog.silverMaterial, dialog.goldMaterial) = (new Material { name = "bronze" }, new Material { name = "silver" }, new Material { name = "gold" });
+		dialog.buttons = new[] { Also(Close(chest, 4, "OnChestClosedMsg"), chest.gameObject, "ClosedByPlayerMsg") };
+		return dialog;
 	}
 
 	// A node for each shipped level (src/Resources/level_<n>.bytes), five to an island.
@@ -425,10 +479,15 @@ public static class BootScene
 			return island;
 		}).ToArray();
 		var nodes = Enumerable.Range(0, levels).Select(n => Comp<LevelNode>("Node" + (n + 1), view.islandSelectors[n / 5].nodesCluster.transform)).ToList();
+		// What the HUD shows and its tap target lie under graphics, hidden once the week is won.
 		Wired<WeeklyChallengeMapState>("WeeklyChallengeHud", view.transform, w =>
 		{
 			w.weeklyChallengeDialog = _weeklyDialog;
-			w.character = Comp<CharacterMaskSetter>("character", w.transform);
+			Transform graphics = (w.graphics = Obj("graphics", w.transform)).transform;
+			w.character = Comp<CharacterMaskSetter>("character", graphics);
+			(w.letter, w.counter, w.timeLeft) = (Comp<UILabel>("letter", graphics), Comp<UILabel>("counter", graphics), Comp<UILabel>("timeLeft", graphics));
+			w.checkmark = Obj("checkmark", graphics);
+			Button("button", graphics, w.gameObject, "OnClick");
 		});
 		Art(view.gameObject);
 		nodes.ForEach(n => Array.ForEach(n.stars, s => s.SetActive(false)));

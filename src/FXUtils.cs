@@ -28,10 +28,6 @@ public class FXUtils : MonoBehaviour
 	private void Awake()
 	{
 		_instance = this;
-		if (godRays == null)
-		{
-			godRays = CreateEffect("GodRays", transform.position, 0f).AddComponent<ParticleSystem>();
-		}
 	}
 
 	public void CreateLightningFromGod(Vector3 position)

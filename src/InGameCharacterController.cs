@@ -65,7 +65,7 @@ public class InGameCharacterController : MonoBehaviour
 	/// </summary>
 	public InGameCharacter CreateCharacterAtX(float x, int maskIndex)
 	{
-		InGameCharacter character = characterPrefab != null ? (InGameCharacter)Instantiate(characterPrefab) : new GameObject("InGameCharacter").AddComponent<InGameCharacter>();
+		InGameCharacter character = (InGameCharacter)Instantiate(characterPrefab);
 		Transform characterTransform = character.transform;
 		characterTransform.parent = transform;
 		characterTransform.position = new Vector3(x, transform.position.y, transform.position.z);

@@ -17,6 +17,10 @@ public class BoardJobsTests : GameTest
 			.Concat(onLevelInfo).Concat(new[] { "LevelInfo OnPlayClickedMsg", "wait 2", "StoryBoard(Clone) OnClick", "wait 8" }).ToArray();
 	}
 
+	// The level-info tutorial of the power-up that unlocks at level 2: read on, then pick it, as it
+	// alone can be picked until then.
+	static readonly string[] LevelInfoTutorial = { "wait 2", "LevelInfoTutorial/SpeechBubble/Continue OnClick", "LevelInfo/MovesOrBlockers OnClick" };
+
 	// Level 3: four reds in column g make a striped tile; matched, it turns its row into letters.
 	[Fact]
 	public void FourInARowMakesAStripedTileThatClearsItsRowWhenMatched()
@@ -56,7 +60,7 @@ public class BoardJobsTests : GameTest
 	public void GameStartPowerUpsPickedOnLevelInfoAreOnTheBoardWhenPlayStarts()
 	{
 		Boot();
-		Play(ToLevel(3, "LevelInfo/Gem OnClick", "LevelInfo/Bomb OnClick", "LevelInfo/MovesOrBlockers OnClick"));
+		Play(ToLevel(3, LevelInfoTutorial.Concat(new[] { "LevelInfo/Gem OnClick", "LevelInfo/Bomb OnClick" }).ToArray()));
 
 		Assert.Single(Tiles, t => t.tileMode == TileMode.SuperBomb);
 		Assert.Single(Tiles, t => t.tileMode == TileMode.Bomb);
@@ -94,7 +98,7 @@ public class BoardJobsTests : GameTest
 	public void BlockersLoseATierToTheStartPowerUpAndToAMatchBeside()
 	{
 		Boot();
-		Play(ToLevel(9, "LevelInfo/MovesOrBlockers OnClick"));
+		Play(ToLevel(9, LevelInfoTutorial));
 		var g1 = (BlockerPlaceHolder)GameObject.Find("g1").GetComponent<TilePlaceHolder>();
 		Assert.Equal(1, g1.TiersLeft);
 		Assert.Equal(0, Stock.GetItemCount(TypocalyptoInventoryItem.beginWithRemoveAllBlockers));

@@ -167,12 +167,12 @@ public class ModesJobsTests : GameTest
 		Play("wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 3");
 		string letter = Weekly.Letter.ToString().ToUpper();
 		Assert.True(Shown("WeeklyChallengeHud/graphics"));
-		Assert.Equal(letter, Text("WeeklyChallengeHud/letter"));
-		Assert.Equal("0/" + Weekly.WordsToForm, Text("WeeklyChallengeHud/counter"));
+		Assert.Equal(letter, Text("WeeklyChallengeHud/graphics/letter"));
+		Assert.Equal("0/" + Weekly.WordsToForm, Text("WeeklyChallengeHud/graphics/counter"));
 		Assert.True(Shown("WeeklyChallenge"));
 		Assert.False(Shown("WeeklyChallenge/collectButton"));
 
-		Play("WeeklyChallenge/Close OnClick", "wait 2", "gui Debug", "gui Complete Weekly Challenge (In-Game)", "gui Close", "WeeklyChallengeHud OnClick", "wait 2");
+		Play("WeeklyChallenge/Close OnClick", "wait 2", "gui Debug", "gui Complete Weekly Challenge (In-Game)", "gui Close", "WeeklyChallengeHud/graphics/button OnClick", "wait 2");
 		Assert.Equal(Weekly.WordsToForm + "/" + Weekly.WordsToForm, Text("WeeklyChallenge/counter"));
 		int items = Inventory();
 

@@ -614,6 +614,10 @@ namespace UnityEngine
 
 		static void Deliver(GameObject target, Vector2 delta, Action<GameObject> send)
 		{
+			// As the UI camera, a click or drag reaches no object whose collider is disabled.
+			Collider collider = target.GetComponent<Collider>();
+			if (collider != null && !collider.enabled)
+				return;
 			PointerTarget = target;
 			PointerDelta = delta;
 			try
