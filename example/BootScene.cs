@@ -263,7 +263,7 @@ public static class BootScene
 		email.emailField.text = RegisterEmailDialog.DEFAULT_EMAIL;
 		Dlg<ReportInvalidWordsDialog>("ReportInvalidWords", ui).invalidWordItemPrefab = Prefab<InvalidWordItem>("InvalidWordItem", typeof(UIDragScrollView));
 		foreach (var friends in new SelectableFriendsRowDialogBase[] { summary.friendsBeatenDialog = Dlg<FriendsBeatenDialog>("FriendsBeaten", ui), Dlg<FriendsJoinedDialog>("FriendsJoined", ui) })
-			friends.friendItemPrefab = Prefab<SelectableFriendItem>("SelectableFriendItem");
+			friends.friendItemPrefab = Prefab<SelectableFriendItem>("SelectableFriendItem", typeof(UIDragScrollView));
 		var rate = Comp<RateGameManager>("RateGameManager", null);
 		rate.likeGameDialog = Screen("LikeGame", ui, typeof(Dialog));
 		rate.rateGameDialog = Screen("RateGame", ui, typeof(Dialog));

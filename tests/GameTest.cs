@@ -93,6 +93,7 @@ public abstract class GameTest : IDisposable
 		game.StandardInput.Close();
 		string output = game.StandardOutput.ReadToEnd();
 		game.WaitForExit();
+		Xunit.Assert.DoesNotContain("Exception: ", output);
 		return output;
 	}
 }

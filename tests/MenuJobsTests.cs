@@ -143,7 +143,8 @@ public class MenuJobsTests : GameTest
 	}
 
 	// Each press of the back key closes only the topmost: the quit confirmation over the pause
-	// menu, then the pause menu; on the map the level info, then the map.
+	// menu, then the pause menu; the invalid-words warning over the level, not the level; the
+	// game-over summary, back to the map. On the map the level info, then the map.
 	[Fact]
 	public void BackKeyClosesTheTopmostDialogOrScreen()
 	{
@@ -158,6 +159,17 @@ public class MenuJobsTests : GameTest
 
 		Play("key Escape", "wait 1");
 		Assert.Equal(MenuManager.MenuState.Paused, State);
+
+		Play(new[] { "key Escape", "wait 1", "drag f7 0 -40", "wait 3" }, Word("a3", "a2", "c1"), Word("d6", "f6", "e6"));
+		Assert.True(Shown("InvalidWordsWarning"));
+		Play("key Escape", "wait 1");
+		Assert.False(Shown("InvalidWordsWarning"));
+		Assert.Equal(MenuManager.MenuState.Playing, State);
+
+		Play(Word("e6", "d6", "h5"), new[] { "wait 30" });
+		Assert.Equal(MenuManager.MenuState.GameOver, State);
+		Play("key Escape", "wait 2");
+		Assert.Equal(MenuManager.MenuState.ViewingMap, State);
 	}
 
 	[Fact]

@@ -185,6 +185,15 @@ public class ModesJobsTests : GameTest
 		Assert.False(Shown("OpenChest"));
 		Assert.False(Shown("WeeklyChallengeHud/graphics"));
 		Assert.False(Weekly.IsLetterGolden(Weekly.Letter));
+
+		// Once: nothing of the HUD is left to tap, nor after a restart.
+		items = Inventory();
+		Assert.Empty(GameObject.Find("WeeklyChallengeHud").GetComponentsInChildren<Collider>());
+		Boot(restart: true);
+		Play("wait 6", "MenuManager OnMainMenuPlayButtonClickedMsg", "wait 3");
+		Assert.Empty(GameObject.Find("WeeklyChallengeHud").GetComponentsInChildren<Collider>());
+		Assert.False(Shown("WeeklyChallenge"));
+		Assert.Equal(items, Inventory());
 	}
 
 	static string[] Continue => new[] { "SpeechBubble/Continue OnClick", "wait 2" };

@@ -70,15 +70,11 @@ public class SocialJobsTests : GameTest
 
 		int coins = VirtualCurrency.Amount;
 		NotificationCenter.Post(NotificationType.TriggerRegisterEmailPopup);
-		Play("wait 1");
-		UILabel email = GameObject.Find("RegisterEmail/emailField").GetComponent<UILabel>();
-		email.text = RegisterEmailDialog.DEFAULT_EMAIL;
-		Play("RegisterEmail OnSignupButtonClickedMsg", "wait 1", "ModalDialog OnOkClickedMsg", "wait 1");
+		Play("wait 1", "RegisterEmail OnSignupButtonClickedMsg", "wait 1", "ModalDialog OnOkClickedMsg", "wait 1");
 
 		Assert.Equal(coins, VirtualCurrency.Amount);
 
-		email.text = "ann@example.com";
-		Play("RegisterEmail OnSignupButtonClickedMsg", "wait 1");
+		Play("RegisterEmail/emailField OnInput ann@example.com", "RegisterEmail OnSignupButtonClickedMsg", "wait 1");
 
 		Assert.Equal(coins + 10, VirtualCurrency.Amount);
 		Assert.Equal("ann@example.com", SocialManager.Instance.Email);
