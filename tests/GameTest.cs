@@ -23,7 +23,9 @@ public abstract class GameTest : IDisposable
 			t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		Facebook.Unity.FB.LogOut();
 		Facebook.Unity.LocalGraph.Clear();
+		// The open dialogs' stack, as the input switches, is static.
 		typeof(GameInput).TypeInitializer.Invoke(null, null);
+		typeof(Dialog).TypeInitializer.Invoke(null, null);
 		typeof(DebugViewManager).GetField(nameof(DebugViewManager.OnDebugView), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		DebugViewManager.isShowingDebug = false;
 		// The ad events are static: a destroyed AdsManager's handlers would answer the next test's ads.
@@ -87,8 +89,9 @@ public abstract class GameTest : IDisposable
 		};
 		start.Environment["PERSISTENT_DATA_PATH"] = data;
 		using Process game = Process.Start(start);
-		// The player types once the game is up and its dictionary read (on a thread of its own).
-		Thread.Sleep(1000);
+		// The player types once the game is up and its dictionary read (on a thread of its own, slower on a
+		// loaded machine).
+		Thread.Sleep(3000);
 		game.StandardInput.Write(string.Join("\n", commands) + "\n");
 		game.StandardInput.Close();
 		string output = game.StandardOutput.ReadToEnd();
