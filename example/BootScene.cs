@@ -112,6 +112,18 @@ public static class BootScene
 		Transform hud = Obj("Hud", graphics.transform).transform;
 		var hudScore = Comp<ScoreObjectiveHudItem>("Score", hud);
 		launcher.objectiveHudItems = Hud(hud);
+		// The texts posted for the player over the board: pooled labels that animate in and out, the
+		// round's from the left of the screen, a score rising where it was made.
+		Wired<GameTextSpawner>("GameTexts", ui, s =>
+		{
+			s.encouragementPrefab = Prefab<PoolObject>("Encouragement", typeof(UILabel), typeof(EncouragementAnimation));
+			var fromLeft = Prefab<EncouragementAnimation>("EncouragementFromLeft", typeof(UILabel), typeof(PoolObject));
+			(fromLeft.startPos, fromLeft.startScale, fromLeft.endPos) = (new Vector3(-720f, 0f), 1f, new Vector3(720f, 0f));
+			s.encouragementFromLeftPrefab = fromLeft.GetComponent<PoolObject>();
+			var score = Prefab<EncouragementAnimation>("ScoreText", typeof(UILabel), typeof(PoolObject));
+			(score.delay, score.idleTime, score.endPos) = (0f, 0.5f, new Vector3(0f, 100f));
+			s.scorePrefab = score.GetComponent<PoolObject>();
+		});
 		// The duel: the opponent's banner and race on the heads-up display, the anagram to decipher.
 		var duel = GameObject.Find("MultiplayerManager").GetComponent<MultiplayerManager>();
 		duel.multiplayerStateHUD = Comp<MultiplayerStateHUD>("MultiplayerHud", graphics.transform);
@@ -189,7 +201,14 @@ public static class BootScene
 		_weeklyDialog = weekly.GetComponent<ScreenBase>();
 		Wired<WeeklyChallengeInGameState>("WeeklyInGame", graphics.transform, w => w.graphics = Comp<ScreenBase>("graphics", w.transform).gameObject);
 		menu.noMoreLivesDialog = Screen("NoMoreLives", ui, typeof(Dialog), typeof(NoMoreLivesDialog));
-		menu.charactersDialog = Screen("Characters", ui);
+		// The character an island's first win unlocks; its Close goes on to the map.
+		menu.charactersDialog = Wired<CharactersDialog>("Characters", ui, c =>
+		{
+			c.gameObject.AddComponent<ScreenBase>();
+			c.gameObject.AddComponent<Dialog>();
+			c.character = Comp<CharacterMaskSetter>("character", c.transform);
+			Back("Close", c.transform, 2, c.gameObject, "OnCloseClickedMsg");
+		}).GetComponent<ScreenBase>();
 		menu.useSHDDialog = Screen("UseSHD", ui);
 		menu.selectOpponentDialog = Screen("SelectOpponent", ui, typeof(SelectOpponentList)).GetComponent<SelectOpponentList>();
 		menu.selectOpponentDialog.specialOfferDialog = Screen("DuelOffer", ui, typeof(MultiplayerSpecialOfferDialog)).GetComponent<MultiplayerSpecialOfferDialog>();

@@ -15,6 +15,9 @@ public class JobsTests : GameTest
 
 	static LevelObjective Objective => TilePuzzleController.Instance.Objectives[0];
 
+	// The texts shown over the board.
+	static UILabel[] Texts => GameObject.Find("GameTexts").GetComponentsInChildren<UILabel>();
+
 	[Fact]
 	public void BootGoesToTheMainMenuAndPlayOpensTheMapFromTheSavedProgress()
 	{
@@ -58,6 +61,34 @@ public class JobsTests : GameTest
 		Assert.Equal(1, StatsManager.GetNumWonForLevel(0));
 	}
 
+	// Level 5 ends island 1: its first win shows the character it unlocks in place of the summary,
+	// and closing that goes on to the map with level 6 open.
+	[Fact]
+	public void TheFirstWinOfAnIslandsLastLevelShowsItsNewCharacterThenTheMap()
+	{
+		Boot();
+		AVPrefs.SetInt("numOfLevelsCompleted", 4);
+		AVPrefs.SetInt("WonLevel", 3);
+		AVPrefs.SetString("CachedMapState", "{\"myScores\":[9000,9000,9000,9000],\"friends\":[]}");
+		Play(ToMap, new[] { "Node5 OnClick", "wait 1", "LevelInfo OnPlayClickedMsg", "wait 10" });
+
+		// Three words for the words objective; two swaps and three more words clear the blues.
+		Play(Word("a2", "a3", "a1"), Word("h2", "h1", "f1"), Word("e7", "e1", "d7"), new[] { "drag h7 0 -40", "wait 4", "drag b5 40 0", "wait 4" },
+			Word("d8", "c7", "f6", "g7"), Word("g6", "h6", "e7", "h7"), Word("e3", "c5", "c6", "c4"), new[] { "wait 40" });
+
+		Assert.Equal(MenuManager.MenuState.GameOver, MenuManager.Instance.CurrentState);
+		Assert.False(Shown("GameOver"));
+		Assert.Equal(1, StatsManager.NumOfUnlockedCharacters);
+		Assert.Equal("mask 0 eyes 1", GameObject.Find("Characters/character").GetComponent<CharacterMaskSetter>().Describe());
+
+		Play("Characters/Close OnClick", "wait 5");
+
+		Assert.Equal(MenuManager.MenuState.ViewingMap, MenuManager.Instance.CurrentState);
+		Assert.False(Shown("Characters"));
+		Assert.True(StatsManager.HasAlreadyWonLevel(4));
+		Assert.False(Shown("Node6/lockedIcon"));
+	}
+
 	[Fact]
 	public void AMatchOfThreeTurnsItsTilesIntoLettersShowingTheirPoints()
 	{
@@ -83,17 +114,29 @@ public class JobsTests : GameTest
 		int points = lie.Sum(t => StatsManager.LETTER_SCORE_MULTIPLIER * LanguinisLetterDistributor.Instance.GetPointsForLetter(t.Letter) * t.Multiplier);
 		int score = StatsManager.GetScore();
 
-		Play(Word("a3", "a2", "c1"));
+		Vector3[] cells = new[] { "a3", "a2", "c1" }.Select(c => GameObject.Find(c).transform.position).ToArray();
+
+		// Each letter's points pop up where it stood, until their animation ends.
+		Play(Word("a3", "a2", "c1").SkipLast(1).Append("wait 1").ToArray());
+		Assert.Equal(lie.Select(t => (StatsManager.LETTER_SCORE_MULTIPLIER * LanguinisLetterDistributor.Instance.GetPointsForLetter(t.Letter) * t.Multiplier).ToString()),
+			Texts.Select(l => l.text));
+		Assert.Equal(cells, Texts.Select(l => l.transform.position));
+		Play("wait 2");
+		Assert.Empty(Texts);
 
 		Assert.Equal(score + points, StatsManager.GetScore());
 		Assert.Equal(1, Objective.Actual);
 		Assert.All(new[] { "a3", "a2", "c1" }, cell => Assert.False(TileAt(cell).IsLetter));
 
+		string rejected = new string(new[] { "d6", "f6", "e6" }.Select(c => TileAt(c).Letter).ToArray());
 		Play(Word("d6", "f6", "e6"));
 
 		Assert.Equal(score + points, StatsManager.GetScore());
 		Assert.Equal(1, Objective.Actual);
 		Assert.True(new[] { "d6", "f6", "e6" }.Select(TileAt).All(t => t.IsLetter && !t.IsLetterSelected));
+		Assert.Equal(string.Format(Localization.Get("feedback.wrongWord"), rejected), Texts.Single().text);
+		Play("wait 2");
+		Assert.Empty(Texts);
 	}
 
 	[Fact]
