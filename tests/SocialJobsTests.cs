@@ -235,7 +235,7 @@ public class SocialJobsTests : GameTest
 			.Select(id => AVPrefs.GetString("MixpanelCachedEvent" + id, "")).ToArray();
 
 	// Offline (the IP lookup fails), Mixpanel's events and profile updates wait in the cache; Adjust
-	// and Leanplum record the launch and the start's attributes.
+	// and Leanplum record the launch and the start's attributes; the network back, the IP is looked up again.
 	[Fact]
 	public void OfflineTheAnalyticsEventsAreCachedAndTheLaunchIsTracked()
 	{
@@ -248,6 +248,11 @@ public class SocialJobsTests : GameTest
 		Assert.Contains(CachedMixpanelEvents(), e => e.StartsWith("engage,{"));
 		Assert.Equal("True", com.adjust.sdk.Adjust.TrackedEvents.Single(e => e.EventToken == "app_launch").CallbackParameters["is_first_launch"]);
 		Assert.True(LeanplumSDK.Leanplum.UserAttributes.ContainsKey("total_unique_levels_played"));
+
+		// The network lost and back: the connectivity poll tells Mixpanel, which looks its IP up again.
+		int lookups = WWW.Requests.Count(r => r.url.Contains("ip-lookup"));
+		Play("offline", "wait 4", "online", "wait 4");
+		Assert.Equal(lookups + 1, WWW.Requests.Count(r => r.url.Contains("ip-lookup")));
 	}
 
 	// The next start caches its own updates before reading the saved cache: the events waiting

@@ -32,7 +32,8 @@ namespace UnityEngine
 
 		public static RuntimePlatform platform => RuntimePlatform.Android;
 		public static bool isEditor => false;
-		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+		// Reachable unless the player loop's `offline` command took the device off the network.
+		public static NetworkReachability internetReachability { get; internal set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static SystemLanguage systemLanguage => SystemLanguage.English;
 
 		public static void OpenURL(string url) => Debug.Log("Application.OpenURL " + url);

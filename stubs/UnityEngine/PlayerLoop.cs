@@ -1,7 +1,7 @@
 // Stand-in only (no engine counterpart): the host's player loop. It keeps the scene's objects, runs
 // frames (messages, coroutines, Invoke, deferred Destroy, scene loads) on simulated time, and reads
 // the player's commands: `<object> <message> [argument]`, `wait <seconds>`, `key <KeyCode>`,
-// `drag <object> <dx> <dy>`, `show [object]`, `pause`, `resume`, `gui <button text>`.
+// `drag <object> <dx> <dy>`, `show [object]`, `pause`, `resume`, `offline`, `online`, `gui <button text>`.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -561,6 +561,10 @@ namespace UnityEngine
 					case "resume":
 						Pause(p[0] == "pause");
 						break;
+					case "offline":
+					case "online":
+						Application.internetReachability = p[0] == "online" ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+						break;
 					case "show":
 						if (p.Length == 1)
 							Show();
@@ -670,6 +674,7 @@ namespace UnityEngine
 			Time.Reset();
 			Input.Reset();
 			Random.InitState(0);
+			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			WWW.Requests.Clear();
 		}
 	}
