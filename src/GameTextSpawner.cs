@@ -4,7 +4,8 @@ using UnityEngine;
 /// <summary>
 /// Shows the texts the game posts for the player over the board: a pooled label for each
 /// EncouragePlayer (a localization key or a text), one that comes in from the left of the screen
-/// for EncouragePlayerFromLeftOfScreen, and a score where it was made for CreateGameTextNotification.
+/// for EncouragePlayerFromLeftOfScreen, and a score where it was made for CreateGameTextNotification
+/// (a move's total where it scored more than once for CreateLastMoveTotalScoreNotification).
 /// Each label animates, then returns to its pool by itself (EncouragementAnimation).
 /// </summary>
 public class GameTextSpawner : MonoBehaviour
@@ -27,6 +28,7 @@ public class GameTextSpawner : MonoBehaviour
 		NotificationCenter.AddListener(OnEncouragePlayer, NotificationType.EncouragePlayer);
 		NotificationCenter.AddListener(OnEncouragePlayerFromLeftOfScreen, NotificationType.EncouragePlayerFromLeftOfScreen);
 		NotificationCenter.AddListener(OnCreateGameTextNotification, NotificationType.CreateGameTextNotification);
+		NotificationCenter.AddListener(OnCreateGameTextNotification, NotificationType.CreateLastMoveTotalScoreNotification);
 	}
 
 	void OnDestroy()
@@ -40,6 +42,7 @@ public class GameTextSpawner : MonoBehaviour
 		NotificationCenter.RemoveListener(OnEncouragePlayer, NotificationType.EncouragePlayer);
 		NotificationCenter.RemoveListener(OnEncouragePlayerFromLeftOfScreen, NotificationType.EncouragePlayerFromLeftOfScreen);
 		NotificationCenter.RemoveListener(OnCreateGameTextNotification, NotificationType.CreateGameTextNotification);
+		NotificationCenter.RemoveListener(OnCreateGameTextNotification, NotificationType.CreateLastMoveTotalScoreNotification);
 	}
 
 	void OnEncouragePlayer(Notification note)

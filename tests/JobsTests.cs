@@ -122,7 +122,10 @@ public class JobsTests : GameTest
 		Assert.Equal(lie.Select(t => (StatsManager.LETTER_SCORE_MULTIPLIER * LanguinisLetterDistributor.Instance.GetPointsForLetter(t.Letter) * t.Multiplier).ToString()),
 			Texts.Select(l => l.text));
 		Assert.Equal(cells, Texts.Select(l => l.transform.position));
-		Play("wait 2");
+		// Then the move's total, the board idle again.
+		Play("wait 1");
+		Assert.Contains(points.ToString(), Texts.Select(l => l.text));
+		Play("wait 1.5");
 		Assert.Empty(Texts);
 
 		Assert.Equal(score + points, StatsManager.GetScore());
