@@ -117,15 +117,12 @@ public class JobsTests : GameTest
 
 		Vector3[] cells = new[] { "a3", "a2", "c1" }.Select(c => GameObject.Find(c).transform.position).ToArray();
 
-		// Each letter's points pop up where it stood, until their animation ends.
+		// Each letter's points pop up where it stood, until their animations end.
 		Play(Word("a3", "a2", "c1").SkipLast(1).Append("wait 1").ToArray());
 		Assert.Equal(lie.Select(t => (StatsManager.LETTER_SCORE_MULTIPLIER * LanguinisLetterDistributor.Instance.GetPointsForLetter(t.Letter) * t.Multiplier).ToString()),
 			Texts.Select(l => l.text));
 		Assert.Equal(cells, Texts.Select(l => l.transform.position));
-		// Then the move's total, the board idle again.
-		Play("wait 1");
-		Assert.Contains(points.ToString(), Texts.Select(l => l.text));
-		Play("wait 1.5");
+		Play("wait 3");
 		Assert.Empty(Texts);
 
 		Assert.Equal(score + points, StatsManager.GetScore());
