@@ -25,6 +25,7 @@ public abstract class GameTest : IDisposable
 		Facebook.Unity.LocalGraph.Clear();
 		// The open dialogs' stack, as the input switches, is static.
 		typeof(GameInput).TypeInitializer.Invoke(null, null);
+		GameInput.IsGamePaused = GameInput.IsGameTimerPaused = GameInput.isSelectingTileForPowerUp = GameInput.isWaitingForSwipeForPowerUp = false;
 		typeof(Dialog).TypeInitializer.Invoke(null, null);
 		typeof(DebugViewManager).GetField(nameof(DebugViewManager.OnDebugView), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		DebugViewManager.isShowingDebug = false;
