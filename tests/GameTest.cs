@@ -10,6 +10,9 @@ using UnityEngine;
 // or listener is left for the next test; the statics are as a new process has them.
 public abstract class GameTest : IDisposable
 {
+	// The exceptions a test counts are its own, not those of a test before it that ran frames outside this base.
+	protected GameTest() => UnityEngine.Debug.ExceptionsLogged = 0;
+
 	public void Dispose()
 	{
 		int exceptions = UnityEngine.Debug.ExceptionsLogged;
