@@ -49,10 +49,7 @@ public abstract class GameTest : IDisposable
 	protected void Boot(bool restart = false)
 	{
 		if (!restart)
-		{
 			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("prefs").FullName);
-			UnityEngine.Debug.ExceptionsLogged = 0;
-		}
 		Dispose();
 		BootScene.Load();
 		PlayerLoop.RunFrame();
