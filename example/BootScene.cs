@@ -305,6 +305,9 @@ public static class BootScene
 		Back("Back", map.closeButton.transform, 1, menu.gameObject, "OnBackButtonClickedMsg");
 		foreach (Transform root in new[] { ui, menu.transform })
 			Art(root.gameObject);
+		// Indicators the game only toggles start hidden.
+		foreach (GameObject shown in new[] { duel.multiplayerStateHUD.connectionError, map.syncProgressIndicator, map.syncErrorIndicator })
+			shown.SetActive(false);
 		graphics.SetActive(false);
 	}
 

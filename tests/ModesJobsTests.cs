@@ -89,6 +89,7 @@ public class ModesJobsTests : GameTest
 		Play("SelectOpponent OnPlayWithBotMsg", "wait 2", "LevelInfo OnPlayClickedMsg", "wait 10", "drag f7 0 -40", "wait 3",
 			"a3 OnPress true", "a2 OnPress true", "c1 OnPress true", "ProcessWord OnSendWordMsg", "wait 1");
 		Assert.Equal("Your opponent deciphers LIE", Text("MultiplayerHud/stateLabel"));
+		Assert.False(Shown("MultiplayerHud/connectionError"));
 		Play("wait 10");
 		Assert.Equal("multiplayer.hud.opponentTurn", Text("MultiplayerHud/stateLabel"));
 

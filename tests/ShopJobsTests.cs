@@ -136,6 +136,7 @@ public class ShopJobsTests : GameTest
 
 		Play("drag f7 0 -40", "wait 3");
 		Assert.True(Shown("OfferToContinue"));
+		Assert.Equal("Get 5 more moves for 90 coins?", Text("OfferToContinue/label"));
 
 		Play("OfferToContinue OnAcceptedOfferMsg", "wait 3");
 		Assert.False(Shown("OfferToContinue"));
