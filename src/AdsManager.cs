@@ -563,9 +563,14 @@ public class AdsManager : MonoBehaviour {
             int prefMinOfDay = (prefLastViewTime.Minute + prefLastViewTime.Hour * 60) / 10;                      
             DateTime nowDate = DateTime.Now;
             int minOfDay = (nowDate.Minute + nowDate.Hour * 60) / 10;
-            // Reading the count has side effects. On a new slot it deletes the counter and stamps
-            // the current time into the key shared with the hour and day counters.
+            // Reading the count has side effects. On a new slot it deletes the counter, clears the
+            // hour and day counters whose windows have passed, and stamps the current time into
+            // the key shared with the hour and day counters.
             if (prefMinOfDay != minOfDay) {
+                if (prefLastViewTime.Hour != nowDate.Hour)
+                    AVPrefs.DeleteKey(OPTIN_ADS_FOR_BOOST_VIEWED_LAST_HOUR_KEY);
+                if (prefLastViewTime.DayOfYear != nowDate.DayOfYear)
+                    AVPrefs.DeleteKey(OPTIN_ADS_FOR_BOOST_VIEWED_TODAY_KEY);
                 AVPrefs.DeleteKey(OPTIN_ADS_FOR_BOOST_VIEWED_LAST_10MIN_KEY);
                 AVPrefs.SetString(OPTIN_ADS_FOR_BOOST_LAST_VIEW_TIME_KEY, now);
                 AVPrefs.Save();      
@@ -653,6 +658,10 @@ public class AdsManager : MonoBehaviour {
             DateTime nowDate = DateTime.Now;
             int minOfDay = (nowDate.Minute + nowDate.Hour * 60) / 20;
             if (prefMinOfDay != minOfDay) {
+                if (prefLastViewTime.Hour != nowDate.Hour)
+                    AVPrefs.DeleteKey(OPTIN_ADS_FOR_INGAME_POWERUP_VIEWED_LAST_HOUR_KEY);
+                if (prefLastViewTime.DayOfYear != nowDate.DayOfYear)
+                    AVPrefs.DeleteKey(OPTIN_ADS_FOR_INGAME_POWERUP_VIEWED_TODAY_KEY);
                 AVPrefs.DeleteKey(OPTIN_ADS_FOR_INGAME_POWERUP_VIEWED_LAST_20MIN_KEY);
                 AVPrefs.SetString(OPTIN_ADS_FOR_INGAME_POWERUP_LAST_VIEW_TIME_KEY, now);
                 AVPrefs.Save();      
