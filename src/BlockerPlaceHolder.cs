@@ -66,6 +66,7 @@ public class BlockerPlaceHolder : RemovablePlaceHolder
 		// coroutine would otherwise never be released.
 		if (_isIncrementingWaitCount)
 		{
+			_isIncrementingWaitCount = false;
 			TilePuzzleController.Instance.DecrementTransitionWaitCount();
 		}
 		base.OnDisable();
