@@ -20,6 +20,7 @@ public class BringToBottomTile : Tile
 		base.Awake();
 
 		_originalCharacterScale = character.transform.localScale;
+		_originalCharacterPos	= character.transform.localPosition;
 	}
 	
 	private void OnEnable()
