@@ -302,9 +302,9 @@ public class ChestPrizesScrollAnimation : MonoBehaviour {
 			// Reset every frame because Update decelerates it.
 			_velocity = autoScrollVelocity;
 			if (_centerPrize.Index == index) {
-				// Just below the snap threshold: with defaults 0.5 - 1 = -0.5, the next Update
-				// adds 0.1 to get -0.4, passes -0.5 and snaps at once.
-				_velocity = minSpeedToSnap - 1;
+				// Stop the free scroll and bring the slot now in the center to x = 0.
+				_velocity = 0;
+				SnapToCenterChestPrize ();
 				break;
 			}
 			yield return null;

@@ -180,6 +180,8 @@ public class ModesJobsTests : GameTest
 		Play("WeeklyChallenge OnCollectButtonMsg", "wait 10");
 		Assert.Equal("openChestDialog.title.weeklyChallenge", Text("OpenChest/title"));
 		Assert.True(Inventory() > items);
+		// The slot that stops in the middle shows the prize awarded, the first of the list.
+		Assert.Equal(0, GameObject.Find("OpenChest").GetComponentsInChildren<ChestPrize>().OrderBy(p => Mathf.Abs(p.transform.localPosition.x)).First().Index);
 		Assert.True(Weekly.HasAlreadyWonWeeklyChallenge);
 
 		Play("OpenChest OnChestClosedMsg", "OpenChest ClosedByPlayerMsg", "wait 3");
