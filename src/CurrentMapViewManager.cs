@@ -590,12 +590,11 @@ public class CurrentMapViewManager : MonoBehaviour
             {
                 UIUtils.ShowServerError(jsonData);
             }
-            // Reprocesses the cached state with isFromCache true, so a bad cached value ends in
-            // the same branch without showing a server error.
-            OnMapResponse(MapViewManager.GetCachedJsonMapState(), true);
-
+            // Bad server data reprocesses the cached state with isFromCache true; a bad cached
+            // value ends here without being reprocessed again.
             if (!isFromCache)
             {
+                OnMapResponse(MapViewManager.GetCachedJsonMapState(), true);
                 MapViewManager.Instance.ShowSyncErrorIndicator(true);
             }
             return;
@@ -711,7 +710,7 @@ public class CurrentMapViewManager : MonoBehaviour
         // These are the exact score counts for a player who has just entered map 2 or 3
         // (startScoreIndex still at its start value after the loop). The last unlocked node is
         // then pinned to the first node of that map.
-        if (startScoreIndex == 210 && myScores.Count == 211 || startScoreIndex == 375 && myScores.Count == 212)
+        if (startScoreIndex == 210 && myScores.Count == 211 || startScoreIndex == 375 && myScores.Count == 376)
         {
             MapViewManager.Instance.LastUnlockedNodeIndex = startNodeIndex;
         }
@@ -1145,9 +1144,9 @@ public class CurrentMapViewManager : MonoBehaviour
         }
 
         // Prevent going too far
-        if (islandIndex > startIslandIndex && islandIndex > startIslandIndex)
+        if (islandIndex > startIslandIndex && islandIndex >= islandSelectors.Length)
         {
-            islandIndex = startIslandIndex - 1;
+            islandIndex = islandSelectors.Length - 1;
         }
 
         for (int i = startIslandIndex; i <= islandIndex; i++)
