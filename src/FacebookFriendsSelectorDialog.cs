@@ -158,9 +158,9 @@ public class FacebookFriendsSelectorDialog : DailyDialogBase
 				throbbler.SetActive(false);
 				if (fbResult.Error != null)
 				{
-					// Any failure on another endpoint falls back once to me/friends, passing
-					// onComplete along so it still runs after the fallback.
-					if (endPoint != "me/friends")
+					// Any failure on another endpoint falls back once to me/friends while the list is
+					// empty, passing onComplete along so it still runs after the fallback.
+					if (endPoint != "me/friends" && _friends.Count == 0)
 					{
 						CallFacebookEndPoint("me/friends", onComplete);
 						return;
@@ -182,7 +182,7 @@ public class FacebookFriendsSelectorDialog : DailyDialogBase
 						}
 						else
 						{
-							if (endPoint != "me/friends")
+							if (endPoint != "me/friends" && _friends.Count == 0)
 							{
 								CallFacebookEndPoint("me/friends", onComplete);
 								return;
