@@ -19,6 +19,7 @@ public class FacebookHelper : MonoBehaviour
 	private bool _fbInitialised = false;
 	private bool _isLoginInInProgress = false;
 	private bool _isListeningForComments = false;
+	private NotificationCenter.OnNotificationDelegate _pendingPublishPermissionsListener = null;
 
 	private string[] READ_PERMISSIONS = new string[] { "user_friends", "email" };
 	private string[] WRITE_PERMISSIONS = new string[] { "publish_actions" };
@@ -195,6 +196,9 @@ public class FacebookHelper : MonoBehaviour
 			else
 			{
 				FB.LogInWithReadPermissions(new[] { specificPermission }, delegate(ILoginResult result) {
+					_isLoginInInProgress = false;
+					HideProgressIndicator();
+
 					if (result.Error == null)
 					{
 						NotificationCenter.Post(NotificationType.FacebookPermissionsUpdated);
@@ -950,6 +954,9 @@ public class FacebookHelper : MonoBehaviour
 
 		if (!HasPublishPermissions())
 		{
+			// A share still waiting from an earlier attempt is dropped, so a grant posts only this one.
+			NotificationCenter.RemoveListener(_pendingPublishPermissionsListener, NotificationType.GotPublishPermissions);
+
 			// Declared null first so the delegate can remove itself. It is removed before
 			// retrying, so a later permission grant does not repeat this share.
 			NotificationCenter.OnNotificationDelegate onGotPublishPermissions = null;
@@ -958,6 +965,7 @@ public class FacebookHelper : MonoBehaviour
 				NotificationCenter.RemoveListener(onGotPublishPermissions, NotificationType.GotPublishPermissions);
 				ShareScreenshot(screenshot, text, onComplete);
 			};
+			_pendingPublishPermissionsListener = onGotPublishPermissions;
 			NotificationCenter.AddListener(onGotPublishPermissions, NotificationType.GotPublishPermissions);
 
 			ShowPublishPermissionsRequired();
