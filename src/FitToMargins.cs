@@ -106,7 +106,7 @@ public class FitToMargins : MonoBehaviour
 		{
 			get
 			{
-				return (right.isFromCenter ? Mathf.Min(edges.Right, (edges.Right - edges.Left) / 2 + right.value) : (edges.Right - right.value)) * FitToMargins.ScreenScaleFactor;
+				return (right.isFromCenter ? Mathf.Min(edges.Right, edges.Left + (edges.Right - edges.Left) / 2 + right.value) : (edges.Right - right.value)) * FitToMargins.ScreenScaleFactor;
 			}
 		}
 		
@@ -114,7 +114,7 @@ public class FitToMargins : MonoBehaviour
 		{
 			get
 			{
-				return (top.isFromCenter ? Mathf.Min(edges.Top, (edges.Top - edges.Bottom) / 2 + top.value) : (edges.Top - top.value)) * FitToMargins.ScreenScaleFactor;
+				return (top.isFromCenter ? Mathf.Min(edges.Top, edges.Bottom + (edges.Top - edges.Bottom) / 2 + top.value) : (edges.Top - top.value)) * FitToMargins.ScreenScaleFactor;
 			}
 		}
 		
@@ -222,35 +222,35 @@ public class FitToMargins : MonoBehaviour
 		UIAnchor.Side anchor = DeviceOrientationChecker.IsPortrait() ? anchorPortrait : anchorLandscape;
 		if(anchor != UIAnchor.Side.Center) {
 			// A side anchor moves the centre so the scaled content touches that side of the box.
-			// For Left the shift is -distance.x + dims.x / 2.
+			// For Left the shift is -distance.x + dims.x.
 			dims *= amountToScale;
 			Vector3 adjust;
 			switch (anchor)
 			{
 				case UIAnchor.Side.Bottom:
-					adjust = new Vector3(0, -distance.y + dims.y / 2);
+					adjust = new Vector3(0, -distance.y + dims.y);
 					break;
 				case UIAnchor.Side.BottomLeft:
-					adjust = new Vector3(-distance.x + dims.x / 2, -distance.y + dims.y / 2);
+					adjust = new Vector3(-distance.x + dims.x, -distance.y + dims.y);
 					break;
 				case UIAnchor.Side.BottomRight:
-					adjust = new Vector3(distance.x - dims.x / 2, -distance.y + dims.y / 2);
+					adjust = new Vector3(distance.x - dims.x, -distance.y + dims.y);
 					break;
 				case UIAnchor.Side.Left:
-					adjust = new Vector3(-distance.x + dims.x / 2, 0);
+					adjust = new Vector3(-distance.x + dims.x, 0);
 					break;
 				case UIAnchor.Side.Right:
-					adjust = new Vector3(distance.x - dims.x / 2, 0);
+					adjust = new Vector3(distance.x - dims.x, 0);
 					break;
 				case UIAnchor.Side.Top:
-					adjust = new Vector3(0, distance.y - dims.y / 2);
+					adjust = new Vector3(0, distance.y - dims.y);
 					break;
 				case UIAnchor.Side.TopLeft:
 				Debug.Log(distance.x + ", " + dims.x);
-					adjust = new Vector3(-distance.x + dims.x / 2, distance.y - dims.y / 2);
+					adjust = new Vector3(-distance.x + dims.x, distance.y - dims.y);
 					break;
 				case UIAnchor.Side.TopRight:
-					adjust = new Vector3(distance.x - dims.x / 2, distance.y - dims.y / 2);
+					adjust = new Vector3(distance.x - dims.x, distance.y - dims.y);
 					break;
 				default:
 					adjust = Vector3.zero;
