@@ -72,9 +72,9 @@ public class FriendsJoinedDialog : SelectableFriendsRowDialogBase
         System.Action EARN_REWARD = () => {
             VirtualCurrency.IncrementBy(reward);
             VirtualCurrency.lastIncrement = 0;
-            // Counts once per notification, not per friend, so a batch of 3 adds 1 toward the
+            // Counts once per friend, so a batch of 3 adds 3 toward the
             // bonus threshold.
-            NumFriendsJoined++;
+            NumFriendsJoined += ids.Count;
         };
         ModalDialogInfo modalDialog = new ModalDialogInfo(
             string.Format(Localization.Get("friendsJoinedReward.title"), ids.Count),
