@@ -373,7 +373,7 @@ public class GameOverSummary : MonoBehaviour
 				_alreadyInitialisedWindowForThisViewing = true;
 				if(allObjectivesMet)
 				{
-					MatchableWrapper.Instance.ReportGameWon(nextStarIndex);
+					MatchableWrapper.Instance.ReportGameWon((int)level.GetStarTypeFromScore(score));
 				} else {
 					MatchableWrapper.Instance.ReportGameLost();
 				}

@@ -51,6 +51,7 @@ public class JobsTests : GameTest
 		int stars = (int)LevelLauncher.Instance.CurrentLevel.GetStarTypeFromScore(StatsManager.GetScore());
 		Assert.Equal(stars, Enumerable.Range(0, 3).Count(i => Shown("GameOver/stars" + i)));
 		Assert.True(stars > 0);
+		Assert.Contains(WWW.Requests, r => r.form != null && System.Text.Encoding.UTF8.GetString(r.form.data).EndsWith("type=game_won&value=" + stars));
 		Assert.Equal("Score: " + StatsManager.GetScore(), Text("GameOver/scoreLabel"));
 
 		Play(new[] { "GameOver OnNextClickedMsg", "wait 5" });
