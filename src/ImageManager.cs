@@ -85,7 +85,9 @@ public class ImageManager : MonoBehaviour
 		// A memory hit calls back before GetImage returns, while disk and network results arrive
 		// later from a coroutine.
 		if (Instance.loadedImages.ContainsKey(textureName)) {
-			onComplete(true, Instance.loadedImages[textureName]);
+			if (onComplete != null) {
+				onComplete(true, Instance.loadedImages[textureName]);
+			}
 			return;
 		} 
 
@@ -128,10 +130,11 @@ public class ImageManager : MonoBehaviour
 		yield return imageWWW;
 		// Only a texture that passes IsBogus is saved and reported as a success; anything else
 		// reaches the callback as (false, null).
-		if (imageWWW.texture != null && !imageWWW.texture.IsBogus()) {
-			Instance.SaveImage(imageWWW.texture, textureName);
+		Texture2D downloadedTexture = imageWWW.texture;
+		if (downloadedTexture != null && !downloadedTexture.IsBogus()) {
+			Instance.SaveImage(downloadedTexture, textureName);
 			if (onComplete != null) {
-				onComplete(true, imageWWW.texture);
+				onComplete(true, downloadedTexture);
 			}
 		} else {
 			if (onComplete != null) {
