@@ -1103,6 +1103,8 @@ public class InGamePowerUp : MonoBehaviour
 			if (_numOfJokersBeingUsed > 0)
 			{
 				FinishedPowerUp();
+				RegisterNotificationListener(OnPreWordMatchedForJoker, NotificationType.PreWordMatched);
+				RegisterNotificationListener(OnProcessWordImmediatelyForJoker, NotificationType.ProcessWordImmediately);
 			}
 		}
 	}
@@ -1244,6 +1246,7 @@ public class InGamePowerUp : MonoBehaviour
 			NotificationCenter.Post(NotificationType.EnableLetterSelection, true);
 			FinishedPowerUp();
 			GameInput.IsGameTimerPaused = false;
+			_isLongestWordInProgress = false;
 		}
 		else
 		{
