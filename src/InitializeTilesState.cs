@@ -20,17 +20,18 @@ public class InitializeTilesState : FSMState<TilePuzzleController,TilePuzzleTran
 		// A continued level keeps its saved colors, so only a fresh level picks random colors for
 		// every interactable, non-buffer holder.
 		bool continuingLevel = TilePuzzleController.GetLevelIndexToContinue() != -1;
-		if(!continuingLevel) {
-			for (int i = 0; i < owner.tilePlaceHolders.Length; i++) {
-				TilePlaceHolder tilePlaceHolder = owner.tilePlaceHolders[i];
-				if (tilePlaceHolder != null && 
-				    tilePlaceHolder.HolderType == PlaceHolderType.InteractableTile && 
-				    !tilePlaceHolder.isBuffer) {
-					validTilePlaceHolders.Add (tilePlaceHolder);
+		for (int i = 0; i < owner.tilePlaceHolders.Length; i++) {
+			TilePlaceHolder tilePlaceHolder = owner.tilePlaceHolders[i];
+			if (tilePlaceHolder != null && 
+			    tilePlaceHolder.HolderType == PlaceHolderType.InteractableTile && 
+			    !tilePlaceHolder.isBuffer) {
+				validTilePlaceHolders.Add (tilePlaceHolder);
+				if(!continuingLevel) {
 					tilePlaceHolder.SetColor (owner.GetRandomTileColor ());
 				}
 			}
-		} else {
+		}
+		if(continuingLevel) {
 			// If the saved board already meets every objective, the level ends here and no boosts
 			// are set up.
 			if(owner.AreAllObjectivesMet()) {
