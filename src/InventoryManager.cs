@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class InventoryManager : GenericInventoryManager<TypocalyptoInventoryItem>
 {
@@ -139,8 +140,8 @@ public class InventoryManager : GenericInventoryManager<TypocalyptoInventoryItem
         for(int i = 0; i < components.Length; i++)
         {
             float value;
-            // Parsed with the current culture's number format.
-            if(float.TryParse(components[i], out value)) {
+            // Parsed with the invariant culture's number format.
+            if(float.TryParse(components[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value)) {
                 result.Add(value);
             }
         }
