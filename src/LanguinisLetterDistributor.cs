@@ -693,13 +693,15 @@ public class LanguinisLetterDistributor
 	}
 	
 	/// <summary>
-	/// Rebuilds the bag and tables through TempInit before reading, so the bag in use is replaced
-	/// by a new one. An index past the last letter gives CHARACTER_NOT_AVAILABLE. The order matches
+	/// Rebuilds the tables through TempInit before reading; the bag in use is kept as it was.
+	/// An index past the last letter gives CHARACTER_NOT_AVAILABLE. The order matches
 	/// GetLettersUsedInCurrentLanguage.
 	/// </summary>
 	public char GetCurrentLanguageCharacterAtIndex(int index)
 	{
+		var bagInUse = _bag;
 		TempInit();
+		_bag = bagInUse;
 		var charsUsed = _charToPoints.Keys;
 		if(index >= charsUsed.Count)
 		{
