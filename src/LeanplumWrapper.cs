@@ -828,7 +828,7 @@ public class LeanplumWrapper : MonoBehaviour
         Dictionary<string, object> returnDict = new Dictionary<string, object>();
         returnDict["wordsToForm"] = 20;
         returnDict["isEnabled"] = true;
-        returnDict["daysGoldenLetterProbabilities"] = "0.015,0.025,0.05,075,0.1,0.2,0.25";
+        returnDict["daysGoldenLetterProbabilities"] = "0.015,0.025,0.05,0.075,0.1,0.2,0.25";
         returnDict["prizes"] = "coins,coins,coins,placeGemPowerUp,findLongestWord,placeBombTilePowerUp";
         returnDict["prizeCounts"] = "15,20,50,3,3,3";
         returnDict["prizeWeights"] = "1,1,1,1,1,1";
