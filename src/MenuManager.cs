@@ -442,7 +442,7 @@ public class MenuManager : MonoBehaviour
 	{
 		// LaunchLevel before prepooling finishes would let pools be read early (see
 		// OnPrePoolingReady). Otherwise the coroutine polls and calls back here once ready.
-		if (_isPrePoolingReady)
+		if (_isPrePoolingReady && WordMatcher.Instance.IsDictionaryLoaded)
 		{
 			gameGraphics.SetActive(true);
 			
