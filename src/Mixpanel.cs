@@ -215,7 +215,7 @@ public class Mixpanel : MonoBehaviour
 	private void OnDestroy() 
 	{
 		// On quit the listeners are left registered.
-		if (App.isQuitting)
+		if (App.isQuitting || _instance != this)
 			return;
 
 		NotificationCenter.RemoveListener(OnConnectivityChange, NotificationType.ConnectivityChange);
@@ -581,7 +581,7 @@ public class Mixpanel : MonoBehaviour
 			yield break;
 
 		string jsonStr64 = EncodeTo64(jsonStr);
-		string url = string.Format(API_URL_FORMAT, endPoint, jsonStr64);
+		string url = string.Format(API_URL_FORMAT, endPoint, WWW.EscapeURL(jsonStr64));
 		WWW www = new WWW(url);
 		yield return www;
 		if (www.error != null)
@@ -682,9 +682,12 @@ public class Mixpanel : MonoBehaviour
 			string endPoint = cachedEvent.Substring(0, indexOfComma);
 			string jsonStr = cachedEvent.Substring(indexOfComma + 1);
 			Dictionary<string, object> jsonDict = jsonStr.dictionaryFromJson();
+			bool wasForwarded = false;
 			if (endPoint == "track")
 			{
 				Dictionary<string, object> properties = (Dictionary<string, object>)jsonDict["properties"];
+				// Entries stored with a real address were already forwarded to Leanplum on the live send.
+				wasForwarded = !UNASSIGNED_IP_ADDRESS.Equals(properties["ip"]);
 				// The entry may have been stored with the "UNASSIGNED" placeholder or an older
 				// address, so the current one is written in before resending.
 				properties["ip"] = _ipAddress;
@@ -699,7 +702,7 @@ public class Mixpanel : MonoBehaviour
 			{
 				jsonStr = JsonFx.Json.JsonWriter.Serialize (jsonDict);
 				string jsonStr64 = EncodeTo64(jsonStr);
-				string url = string.Format(API_URL_FORMAT, endPoint, jsonStr64);
+				string url = string.Format(API_URL_FORMAT, endPoint, WWW.EscapeURL(jsonStr64));
 				WWW www = new WWW(url);
 				yield return www;
 				if (www.error != null)
@@ -728,7 +731,7 @@ public class Mixpanel : MonoBehaviour
 				isSuccessful = true;
 			}
 			
-			if (endPoint == "track")
+			if (endPoint == "track" && !wasForwarded && (isSuccessful || !_cachedEventIds.Contains(cachedEventId)))
 			{
 				Dictionary<string, object> properties = (Dictionary<string, object>)jsonDict["properties"];
 				string eventName = (string)jsonDict["event"];
@@ -822,18 +825,21 @@ public class Mixpanel : MonoBehaviour
 
 
 	DateTime _timeWhenAppWentInBackground;
+	float _realtimeWhenAppWentInBackground;
 	void OnApplicationPause (bool isPaused)
 	{
 		if (isPaused)
 		{
 			_timeWhenAppWentInBackground = DateTime.UtcNow;
+			_realtimeWhenAppWentInBackground = Time.realtimeSinceStartup;
 		}
 		else
 		{
 			// Ten minutes or more in the background closes the old session with its duration event
 			// and opens a new one.
-			if ((DateTime.UtcNow - _timeWhenAppWentInBackground).TotalMinutes >= SESSION_EXPIRY_IN_MINUTES)
+			if (_timeWhenAppWentInBackground != DateTime.MinValue && (DateTime.UtcNow - _timeWhenAppWentInBackground).TotalMinutes >= SESSION_EXPIRY_IN_MINUTES)
 			{
+				_sessionStartTime += Time.realtimeSinceStartup - _realtimeWhenAppWentInBackground;
 				SendSessionDurationEvent();
 				UpdatePropertiesForNewSession();
 			}

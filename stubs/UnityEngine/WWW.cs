@@ -80,6 +80,8 @@ namespace UnityEngine
 
 		public WWW(string url) : this(url, (WWWForm)null) { }
 
+		public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
+
 		public WWW(string url, WWWForm form)
 		{
 			Uri uri;
