@@ -125,7 +125,7 @@ public abstract class ObjectiveInfoItemBase : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Disabling also hides passed, failed and all tile icons. Enabling leaves them to
+	/// Disabling also hides passed, failed, the mask and all tile icons. Enabling leaves them to
 	/// SetObjective.
 	/// </summary>
 	protected virtual void SetEnabledUIElements (bool isEnabled) {
@@ -147,6 +147,7 @@ public abstract class ObjectiveInfoItemBase : MonoBehaviour {
 			}
 			
 			gemIcon.SetActive(false);
+			mask.gameObject.SetActive(false);
 		}
 	}
 }
