@@ -61,15 +61,15 @@ public class OpenChestAnimation : MonoBehaviour {
 			// angleY stays in [0, 360); at 360 degrees per second and 60 fps it steps 6 degrees a
 			// frame.
 			angleY -= angularVelocity * Time.deltaTime;
-			while (angleY < 0) {
-				angleY += 360;
-			}
 			
 			// After selection, stops only on the frame the angle passes downward through the
 			// starting facing, so the chest ends front-on.
-			if (stopRotating && prev > originalAngleY && angleY <= originalAngleY) {
+			if (stopRotating && ((prev > originalAngleY && angleY <= originalAngleY) || angleY <= originalAngleY - 360)) {
 				isRotating = false;
 				angleY = originalAngleY;
+			}
+			while (angleY < 0) {
+				angleY += 360;
 			}
 			
 			chest.localEulerAngles = new Vector3 (0, angleY, 0);
