@@ -43,7 +43,7 @@ public abstract class SelectableFriendsRowDialogBase : MonoBehaviour
         if (App.isQuitting)
             return;
 
-        _items.Clear();
+        ClearBoard();
     }
 
     protected void ClearBoard()
