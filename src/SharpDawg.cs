@@ -186,7 +186,7 @@ public sealed class SharpDawg {
 					if (newNodePosition != -1) {
 						string remainderOfWord = GetFirstWordWithWildcard(word, i + 1, newNodePosition);
 						// The remainder counts only if it covers every remaining character of the
-						// input; a shorter string means a nested wildcard found no letter.
+						// input.
 						if (remainderOfWord != null && remainderOfWord.Length == word.Length - (i + 1)) {
 							sb.Append(chr);
 							sb.Append(remainderOfWord);
@@ -194,7 +194,7 @@ public sealed class SharpDawg {
 						}
 					}
 				}
-				break;
+				return null;
 			} else {
 				sb.Append(chr);
 				nodePosition = GetNextNodePositionForCharacter(chr, node, nodePosition);
