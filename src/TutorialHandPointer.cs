@@ -366,6 +366,7 @@ public class TutorialHandPointer : MonoBehaviour {
 		else {
 			handPosition = TutorialStep.HandPosition.FromBottomRight;
 		}
+		StopAllCoroutines ();
         AdjustHandScaleAndOrientation (handPosition);
         
 		Vector3 fromPos = swipeFrom;
