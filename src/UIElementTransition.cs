@@ -150,7 +150,7 @@ public class UIElementTransition : MonoBehaviour
                 );
                 StartCoroutine(BroadcastMarkAsChangedCoroutine(Time.time + transitionOutTime));
             }
-            else if (!fadeInAndOut)
+            else if (!fadeInAndOut || _widgets == null || _widgets.Length == 0)
             {
                 HideComplete(onHideComplete);
             }
