@@ -260,7 +260,7 @@ public class WeeklyChallengeData
 
 	/// <summary>
 	/// Maps whole days remaining to a 0-based day index. Example: 3 days left gives day 4, index 3;
-	/// 0 days gives index 6; more than 7 gives index 0.
+	/// 0 days gives index 6; 7 or more gives index 0.
 	/// </summary>
 	void OnGameStart(Notification note)
 	{
@@ -269,7 +269,7 @@ public class WeeklyChallengeData
 		int dayIndex;
 		if (daysElapsed <= 0)
 			dayIndex = 7;
-		else if (daysElapsed > 7)
+		else if (daysElapsed >= 7)
 			dayIndex = 1;
 		else
 			dayIndex = 7 - daysElapsed;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -197,6 +198,26 @@ public class ModesJobsTests : GameTest
 		Assert.Empty(GameObject.Find("WeeklyChallengeHud").GetComponentsInChildren<Collider>());
 		Assert.False(Shown("WeeklyChallenge"));
 		Assert.Equal(items, Inventory());
+	}
+
+	// A week that starts later today has seven whole days and more to run when a level starts: its
+	// first day's chance of a golden letter holds.
+	[Fact]
+	public void AWeekStartingLaterTodayPlaysOnItsFirstDay()
+	{
+		Boot();
+		FiveLevelsDone();
+		AVPrefs.SetInt("HasAlreadySeenEndlessModeTutorial", 1);
+		AVPrefs.SetInt("session_id", 3);
+		Play("wait 6");
+		Weekly.ParseFromLeanplum(new Dictionary<string, object>
+		{
+			["daysGoldenLetterProbabilities"] = "1,0,0,0,0,0,0", ["wordsToForm"] = 20, ["isEnabled"] = true,
+			["prizes"] = "coins", ["prizeCounts"] = "15", ["prizeWeights"] = "1",
+			["starts"] = Mixpanel.GetTimeStampInUtc(System.DateTime.UtcNow.AddHours(12)),
+		});
+		Play("MenuManager OnEndlessModeButtonClickedMsg", "wait 2", "LevelInfo OnPlayClickedMsg", "wait 10");
+		Assert.True(Weekly.IsLetterGolden(Weekly.Letter));
 	}
 
 	static string[] Continue => new[] { "SpeechBubble/Continue OnClick", "wait 2" };
