@@ -60,7 +60,7 @@ public class WeeklyChallengeData
 	{
 		get
 		{
-			//Enable only if the player is not new TK-9786 so that we dont have 6 windows at the same time ("Get free hearts", "Watch this video", "Weekly challenge" etc.)
+			//Enable only if the player is not new so that we dont have 6 windows at the same time ("Get free hearts", "Watch this video", "Weekly challenge" etc.)
 			return _isEnabledFromLeanplum && !Mixpanel.IsFirstSession && StatsManager.NumOfLevelsCompleted >= 5;
 		}
 	}
@@ -181,7 +181,7 @@ public class WeeklyChallengeData
 		_letter = LanguinisLetterDistributor.Instance.GetCurrentLanguageCharacterAtIndex(_letterIndex);
 		Log("Letter: " + _letter + " " + _letterIndex);
 
-		//the + 1 is because dialy reward are always a day late TK-8538
+		//the + 1 is because dialy reward are always a day late
 		_endDate = _startDate.AddDays(DAYS_IN_A_WEEK * (numOfWeeks + 1));
 
 		UpdateLetterAccordingToCurrentLanguage();
