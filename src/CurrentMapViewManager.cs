@@ -474,8 +474,8 @@ public class CurrentMapViewManager : MonoBehaviour
         // The level counts 210 and 375 are the last levels of maps 1 and 2, so finishing them
         // follows the island-change path even when the island index does not change.
         if (prevIslandIndex != CurrentIslandIndex
-            || (MapViewManager.CurrentMapNumber == 2 && StatsManager.NumOfLevelsCompleted == 210) 
-            || (MapViewManager.CurrentMapNumber == 3 && StatsManager.NumOfLevelsCompleted == 375))
+            || (MapViewManager.CurrentMapNumber == 2 && StatsManager.NumOfLevelsCompleted == MapViewManager.LAST_LEVEL_MAP1) 
+            || (MapViewManager.CurrentMapNumber == 3 && StatsManager.NumOfLevelsCompleted == MapViewManager.LAST_LEVEL_MAP2))
         {
             if (isUnlockingNewLevel)
             {
@@ -627,11 +627,11 @@ public class CurrentMapViewManager : MonoBehaviour
                 break;
             case 2:
                 startNodeIndex = 211;
-                startScoreIndex = 210;
+                startScoreIndex = MapViewManager.LAST_LEVEL_MAP1;
                 break;
             case 3:
                 startNodeIndex = 376;
-                startScoreIndex = 375;
+                startScoreIndex = MapViewManager.LAST_LEVEL_MAP2;
                 break;
             default:
                 startScoreIndex = 0;
@@ -710,7 +710,7 @@ public class CurrentMapViewManager : MonoBehaviour
         // These are the exact score counts for a player who has just entered map 2 or 3
         // (startScoreIndex still at its start value after the loop). The last unlocked node is
         // then pinned to the first node of that map.
-        if (startScoreIndex == 210 && myScores.Count == 211 || startScoreIndex == 375 && myScores.Count == 376)
+        if (startScoreIndex == MapViewManager.LAST_LEVEL_MAP1 && myScores.Count == 211 || startScoreIndex == MapViewManager.LAST_LEVEL_MAP2 && myScores.Count == 376)
         {
             MapViewManager.Instance.LastUnlockedNodeIndex = startNodeIndex;
         }

@@ -412,7 +412,7 @@ public class MenuManager : MonoBehaviour
 	{
 		// Storyboard levels do not start here. StartLevel runs only when StoryBoardFinished is
 		// posted. Resumed levels and multiplayer games skip the storyboard.
-		if ((LevelLauncher.Instance.CurrentLevelIndex == 0 || LevelLauncher.Instance.CurrentLevelIndex == 210) 
+		if ((LevelLauncher.Instance.CurrentLevelIndex == 0 || LevelLauncher.Instance.CurrentLevelIndex == MapViewManager.LAST_LEVEL_MAP1) 
 		    && (!TilePuzzleController.IsResumingALevel())
 		    && !MultiplayerManager.Instance.IsPlayingAMultiplayerGame)
 		{
