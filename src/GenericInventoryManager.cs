@@ -331,7 +331,7 @@ public class GenericInventoryManager<I> : MonoBehaviour where I : struct, ICompa
     public int GetSecondsToReplenish(I item) {
         if (IsFullyCharged(item)) {
             // Fully charged items report 0 and need no timestamp.
-            return (int)0;
+            return 0;
         }
     
         RechargeableItemData data = GetRechargeableItemDataForItem (item);
