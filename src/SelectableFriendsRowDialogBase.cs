@@ -64,17 +64,17 @@ public abstract class SelectableFriendsRowDialogBase : MonoBehaviour
 
     protected SelectableFriendItem SpawnItem(int i)
     {
-        SelectableFriendItem bc = Instantiate(friendItemPrefab);
+        SelectableFriendItem item = Instantiate(friendItemPrefab);
         // Lets drags that start on an item scroll the row.
-        bc.GetComponentInChildren<UIDragScrollView>().scrollView = _scrollView;
-        var trans = bc.transform;
+        item.GetComponentInChildren<UIDragScrollView>().scrollView = _scrollView;
+        var trans = item.transform;
         trans.parent = _scrollView.transform;
         trans.localScale = Vector3.one;
         // Staggered pop-in. Item i starts i × 0.1 s later, so i = 3 starts at 0.3 s.
-        MyTween.ScaleFrom(bc, Vector3.zero, ITEM_INTRO_ANIM_TIME, i * ITEM_INTRO_ANIM_DELAY, ITEM_INTRO_ANIM_TWEEN_EASE);
+        MyTween.ScaleFrom(item, Vector3.zero, ITEM_INTRO_ANIM_TIME, i * ITEM_INTRO_ANIM_DELAY, ITEM_INTRO_ANIM_TWEEN_EASE);
         // x = -186 + 110 × i, so i = 2 sits at 34. START_Y comes from subclasses.
         trans.localPosition = new Vector3(START_X + i * OFFSET_X, START_Y);
-        _items.Add(bc);
-        return bc;
+        _items.Add(item);
+        return item;
     }
 }
