@@ -825,21 +825,20 @@ public class Mixpanel : MonoBehaviour
 
 
 	DateTime _timeWhenAppWentInBackground;
-	float _realtimeWhenAppWentInBackground;
 	void OnApplicationPause (bool isPaused)
 	{
 		if (isPaused)
 		{
 			_timeWhenAppWentInBackground = DateTime.UtcNow;
-			_realtimeWhenAppWentInBackground = Time.realtimeSinceStartup;
 		}
 		else
 		{
 			// Ten minutes or more in the background closes the old session with its duration event
-			// and opens a new one.
-			if (_timeWhenAppWentInBackground != DateTime.MinValue && (DateTime.UtcNow - _timeWhenAppWentInBackground).TotalMinutes >= SESSION_EXPIRY_IN_MINUTES)
+			// and opens a new one. The time in the background is not counted in the closed session.
+			TimeSpan timeInBackground = DateTime.UtcNow - _timeWhenAppWentInBackground;
+			if (_timeWhenAppWentInBackground != DateTime.MinValue && timeInBackground.TotalMinutes >= SESSION_EXPIRY_IN_MINUTES)
 			{
-				_sessionStartTime += Time.realtimeSinceStartup - _realtimeWhenAppWentInBackground;
+				_sessionStartTime += (float)timeInBackground.TotalSeconds;
 				SendSessionDurationEvent();
 				UpdatePropertiesForNewSession();
 			}
