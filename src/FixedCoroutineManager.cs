@@ -57,7 +57,7 @@ public class FixedCoroutineManager : MonoBehaviour {
 		_fixedCoroutines.Add(new FixedCoroutine((f) => {
 			action();
 			f.Stop();
-		}));
+		}, 0f));
 	}
 	
 	public void Stop(FixedCoroutine fixedCoroutine) {

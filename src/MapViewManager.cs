@@ -375,8 +375,8 @@ public class MapViewManager : MonoBehaviour
         UpdateCachedMapStateWithJustWonLevel();
 		if (IsLastLevelOfCurrentMap(currentLevelIndex))
         {   
-            CurrentMapNumber++;
             UnloadCurrentMap(true);
+            CurrentMapNumber++;
         }
         else if (currentLevelIndex == 39)
         {

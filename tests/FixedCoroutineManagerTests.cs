@@ -17,4 +17,16 @@ public class FixedCoroutineManagerTests
 		PlayerLoop.Wait(1f);
 		Assert.Equal(1, runs);
 	}
+
+	[Fact]
+	public void RunOnNextTickWaitsForTheNextFixedTickAndRunsOnce()
+	{
+		PlayerLoop.Reset();
+		new GameObject("FixedCoroutineManager", typeof(FixedCoroutineManager));
+		int runs = 0;
+		FixedCoroutineManager.Instance.RunOnNextTick(() => runs++);
+		Assert.Equal(0, runs);
+		PlayerLoop.Wait(0.1f);
+		Assert.Equal(1, runs);
+	}
 }
