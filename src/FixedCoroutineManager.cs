@@ -54,10 +54,7 @@ public class FixedCoroutineManager : MonoBehaviour {
 	}
 	
 	public void RunOnNextTick(Action action) {
-		_fixedCoroutines.Add(new FixedCoroutine((f) => {
-			action();
-			f.Stop();
-		}, 0f));
+		RunAfterDelay(action, 0f);
 	}
 	
 	public void Stop(FixedCoroutine fixedCoroutine) {
